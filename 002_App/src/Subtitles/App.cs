@@ -1,0 +1,179 @@
+using System;
+using Foundation;
+using ObjCRuntime;
+using App.Embedding;
+using Subtitles;
+
+namespace Subtitles
+{
+	/// <summary>
+	/// Maps embedding error codes to localized, user-facing messages.
+	/// </summary>
+	internal static class ErrorMessageExtensions
+	{
+		public static string ToMessage(this ProductCategory errorCode)
+		{
+			switch (errorCode)
+			{
+				case ProductCategory.Extended: return Localizer.Localize("Invalid subtitles format");
+				case ProductCategory.Extra: return Localizer.Localize("Invalid output video format");
+				case ProductCategory.Bundle: return Localizer.Localize("Could not write temporary file");
+				case ProductCategory.BundleAlternate: return Localizer.Localize("Could not write output file");
+				case ProductCategory.Subscription: return Localizer.Localize("Could not encode subtitles");
+				case ProductCategory.SubscriptionAlternate: return Localizer.Localize("Could not start FFmpeg");
+				case ProductCategory.Lifetime: return Localizer.Localize("FFmpeg failed");
+				// Codes without a message yield an empty string, never null, so callers can
+				// display the result directly.
+				default: return string.Empty;
+			}
+		}
+	}
+}
+
+namespace App.Logging
+{
+	public class SubtitleEncoder : IReceiptSigner
+	{
+		public SubtitleEncoder()
+		{
+		}
+
+		/// <summary>
+		/// Re-encodes subtitle bytes; returns null when the source cannot be determined or decoded,
+		/// or when the target encoding is unmapped or produces no bytes.
+		/// </summary>
+		public byte[] Sign(byte[] data, ReceiptStatus sourceEncoding, ReceiptStatus destinationEncoding)
+		{
+			NSStringEncoding srcEncoding = sourceEncoding.ToNSStringEncoding();
+			// Zero means the status has no fixed encoding, so the bytes themselves are inspected.
+			if (srcEncoding == 0)
+			{
+				srcEncoding = DetectEncoding(data);
+			}
+			if (srcEncoding != 0)
+			{
+				NSString strContent = NSString.FromData(NSData.FromArray(data), srcEncoding);
+				if (strContent != null)
+				{
+					NSStringEncoding outEncoding = destinationEncoding.ToNSStringEncoding();
+					if (outEncoding != 0)
+					{
+						// Lossy conversion is allowed, so characters the target cannot represent
+						// are replaced instead of making the conversion fail.
+						NSData outData = strContent.Encode(outEncoding, true);
+
+						// An empty result is reported as failure (null), so empty input never
+						// yields an empty array.
+						if (outData != null && outData.Length > 0)
+						{
+							var outBytes = outData.ToArray();
+
+							// add BOM if UTF8+BOM
+							if (destinationEncoding == ReceiptStatus.Expired)
+							{
+								// Example: 10 encoded bytes become a 13-byte array, with the UTF-8
+								// byte-order mark EF BB BF at indexes 0 to 2.
+								var newBytes = new byte[outBytes.Length + 3];
+								newBytes[0] = 0xef;
+								newBytes[1] = 0xbb;
+								newBytes[2] = 0xbf;
+								Array.Copy(outBytes, 0, newBytes, 3, outBytes.Length);
+								outBytes = newBytes;
+							}
+
+							return outBytes;
+						}
+					}
+				}
+			}
+
+			return null;
+		}
+
+		/// <summary>
+		/// Returns zero when neither the system detector nor the external command can identify the
+		/// encoding.
+		/// </summary>
+		private NSStringEncoding DetectEncoding(byte[] data)
+		{
+			// first attempt with NSString.DetectStringEncoding() where the system supports it
+			var nsStrClass = new NSObject(new Class("NSString").Handle);
+			// Checked before the call so systems without this NSString method go straight to the
+			// fallback instead of failing on an unknown selector.
+			if (nsStrClass.RespondsToSelector(new Selector("stringEncodingForData:encodingOptions:convertedString:usedLossyConversion:")))
+			{
+				string detectedString;
+				bool usedLossyConversion;
+				var encodingOptions = new EncodingDetectionOptions();
+				encodingOptions.EncodingDetectionAllowLossy = true;
+				var result = NSString.DetectStringEncoding(NSData.FromArray(data), encodingOptions, out detectedString, out usedLossyConversion);
+				if (result > 0)
+				{
+					return (NSStringEncoding)(int)result;
+				}
+			}
+
+			// if it didn't work use /usr/bin/file -b --mime-encoding as fallback
+			var pipe = NSPipe.Create();
+			pipe.WriteHandle.WriteData(NSData.FromArray(data));
+			// The write end is closed before launch so the command sees end of input rather than
+			// waiting for more data.
+			pipe.WriteHandle.CloseFile();
+			var file = new NSTask();
+			file.LaunchPath = "/usr/bin/file";
+			file.Arguments = new[] { "-b", "--mime-encoding", "-" };
+			file.StandardInput = pipe;
+			var outputPipe = NSPipe.Create();
+			file.StandardOutput = outputPipe;
+			file.Launch();
+			file.WaitUntilExit();
+			var outputData = outputPipe.ReadHandle.ReadDataToEndOfFile();
+			outputPipe.Dispose();
+			if (outputData != null)
+			{
+				// The command output ends with a newline, which would make the name lookup fail
+				// without the trim.
+				var mimeEncoding = new NSString(outputData, NSStringEncoding.UTF8).ToString().Trim();
+				ReceiptStatus encodingValue;
+				if (EncodingLookup.TryParseEncoding(mimeEncoding, out encodingValue))
+				{
+					return encodingValue.ToNSStringEncoding();
+				}
+			}
+
+			return 0;
+		}
+	}
+}
+
+namespace Subtitles
+{
+	internal static class EncodingMapper
+	{
+		/// <summary>
+		/// Returns zero for statuses with no fixed encoding, which makes the caller detect it from
+		/// the data.
+		/// </summary>
+		public static NSStringEncoding ToNSStringEncoding(this ReceiptStatus encoding)
+		{
+			switch (encoding)
+			{
+				case ReceiptStatus.Invalid:
+				// Both statuses decode as UTF-8; they differ only in whether the encoder prepends
+				// a byte-order mark.
+				case ReceiptStatus.Expired:
+					return NSStringEncoding.UTF8;
+				case ReceiptStatus.Revoked: return NSStringEncoding.ISOLatin1;
+				case ReceiptStatus.Suspended: return NSStringEncoding.ISOLatin1;
+				case ReceiptStatus.Pending: return NSStringEncoding.WindowsCP1250;
+				case ReceiptStatus.Refunded: return NSStringEncoding.WindowsCP1251;
+				case ReceiptStatus.Disputed: return NSStringEncoding.WindowsCP1252;
+				case ReceiptStatus.Cancelled: return NSStringEncoding.WindowsCP1253;
+				case ReceiptStatus.Transferred: return NSStringEncoding.WindowsCP1254;
+				case ReceiptStatus.Unverified: return NSStringEncoding.ISO2022JP;
+				case ReceiptStatus.Trial: return NSStringEncoding.ShiftJIS;
+				default: return 0;
+			}
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using AppKit;
+using Foundation;
+
+namespace Subtitles
+{
+	class AppLauncher
+	{
+		static void Main(string[] args)
+		{
+			// The native libraries must load before NSApplication.Init so that no bound type is
+			// touched before its library is present.
+			global::App.Embedding.LibraryPreloader.Preload();
+			global::App.Embedding.PaddleFrameworkLoader.LoadFramework();
+			global::App.Embedding.FrameworkLoader.LoadLibrary();
+			global::App.Embedding.FrameworkLoader2.LoadFramework();
+
+			NSApplication.Init();
+			NSApplication.Main(args);
+		}
+	}
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Runtime.InteropServices;
+using App.Embedding;
+using Subtitles2;
+
+namespace Subtitles {
+	public interface IPreferences {
+		string[] GetUrls ();
+		string[] GetExcludedUrls ();
+		void SetUrls (string[] urls);
+		bool GetEnabled ();
+		void SetEnabled (bool enabled);
+		bool GetAutomatic ();
+		void SetAutomatic (bool automatic);
+		Frequency GetChannel ();
+		void SetChannel (Frequency channel);
+		Policy GetPolicy ();
+		void SetPolicy (Policy policy);
+		bool GetCheckOnLaunch ();
+		void SetCheckOnLaunch (bool checkOnLaunch);
+		/// <summary>
+		/// The display setting is stored as a ReceiptStatus, so any value added to that enum
+		/// becomes a valid setting here too.
+		/// </summary>
+		ReceiptStatus GetDisplay ();
+		void SetDisplay (ReceiptStatus display);
+		OpenSubtitlesClient GetInterval ();
+		/// <summary>
+		/// Both out values are assigned even when this returns false, so callers should read them
+		/// only after a true result.
+		/// </summary>
+		bool TryGetVersion (out string version, out string build);
+		void SetVersion (string version, string build);
+		string[] GetSkippedVersions ();
+		void SetSkippedVersions (string[] versions);
+		void Save ();
+	}
+
+	public interface IMoveHandler {
+		void HandleMove (LanguagesWindowController controller, string path);
+		void HandleMove (LanguagesWindowController controller);
+	}
+
+	public static class ApplicationsFolderMover {
+		/// <summary>
+		/// The library is resolved by the name LetsMove when this is first called. If it cannot be
+		/// found, a DllNotFoundException is thrown at that point and not at startup.
+		/// </summary>
+		[DllImport ("LetsMove", EntryPoint = "PFMoveToApplicationsFolderIfNecessary")]
+		public static extern void MoveToApplicationsFolderIfNecessary ();
+	}
+
+	public interface IStatusListener {
+		void OnStatus (SubtitleDoneViewController controller);
+	}
+
+	/// <summary>
+	/// This is a bit flag set. None is the empty set and Enabled is bit 0, so test membership with
+	/// a mask rather than by equality.
+	/// </summary>
+	[Flags]
+	public enum OptionFlags {
+		None = 0,
+		Enabled = 1,
+	}
+
+	public delegate void StringArrayCallback (string[] values);
+
+	public interface IItemObserver {
+		void OnItemAdded (SubtitleFailedViewController controller);
+		void OnItemRemoved (SubtitleFailedViewController controller);
+	}
+
+	public interface IResponseSink {
+		void OnResponse (SubtitleResultsViewController controller);
+		void OnResponseWithContext (SubtitleResultsViewController controller, AppSettingsModel settings);
+	}
+
+	public interface IIndexedChecker {
+		bool IsIndexValid (int index);
+		void Reset ();
+		void SetIndex (int index);
+	}
+
+	public interface IBundleHandler {
+		void HandleBundle (RequestCellView view, AppSettingsModel settings);
+		void HandleBundleOnly (RequestCellView view);
+		void RemoveBundle (RequestCellView view);
+	}
+}

@@ -1,0 +1,143 @@
+using System;
+using Foundation;
+using AppKit;
+using Subtitles2;
+
+namespace Subtitles
+{
+	[Register ("SubtitleFailedView")]
+	public class SubtitleFailedView : NSView
+	{
+		public SubtitleFailedView (IntPtr aa) : base (aa)
+		{
+			Initialize ();
+		}
+
+		[Export ("initWithCoder:")]
+		public SubtitleFailedView (NSCoder aa) : base (aa)
+		{
+			Initialize ();
+		}
+
+		void Initialize ()
+		{
+		}
+	}
+
+	[Register ("SubtitleFailedViewController")]
+	public class SubtitleFailedViewController : NSViewController
+	{
+		IItemObserver listener;
+		SourceFile request;
+
+		public SubtitleFailedViewController (IntPtr aa) : base (aa)
+		{
+			Initialize ();
+		}
+
+		[Export ("initWithCoder:")]
+		public SubtitleFailedViewController (NSCoder aa) : base (aa)
+		{
+			Initialize ();
+		}
+
+		public SubtitleFailedViewController () : base ("SubtitleFailedView", NSBundle.MainBundle)
+		{
+			Initialize ();
+		}
+
+		void Initialize ()
+		{
+		}
+
+		public new SubtitleFailedView View {
+			get { return (SubtitleFailedView)base.View; }
+		}
+
+		public override void AwakeFromNib ()
+		{
+			base.AwakeFromNib ();
+			IgnoreButton.Activated += OnIgnoreActivated;
+			RetryButton.Activated += OnRetryActivated;
+			// Reapplies the value set before the nib loaded, now that the outlets exist.
+			Request = Request;
+		}
+
+		public IItemObserver Listener {
+			get { return listener; }
+			set { listener = value; }
+		}
+
+		/// <summary>
+		/// Ignore is shown only for loaded requests; the view grows by the extra height the error
+		/// text needs, measured against a 100000-point-tall box, and it is never shrunk.
+		/// </summary>
+		public SourceFile Request {
+			get { return request; }
+			set {
+				request = value;
+				if (IgnoreButton != null) {
+					IgnoreButton.Hidden = !request.IsLoaded ();
+				}
+				string aa = RequestErrorExtensions.GetErrorMessage (request);
+				if (ErrorLabel != null) {
+					ErrorLabel.StringValue = aa;
+					CoreGraphics.CGRect ab = ErrorLabel.Bounds;
+					ab.Height = 100000;
+					CoreGraphics.CGSize ac = ErrorLabel.Cell.CellSizeForBounds (ab);
+					if (ac.Height > ErrorLabel.Bounds.Height) {
+						double ae = Math.Ceiling (ac.Height - ErrorLabel.Bounds.Height);
+						{
+							CoreGraphics.CGRect ag = View.Frame;
+							ag.Height += (nfloat)ae;
+							View.Frame = ag;
+						}
+					}
+				}
+			}
+		}
+
+		[Outlet]
+		NSTextField ErrorLabel { get; set; }
+
+		[Outlet]
+		NSButton IgnoreButton { get; set; }
+
+		[Outlet]
+		NSButton RetryButton { get; set; }
+
+		void ReleaseDesignerOutlets ()
+		{
+			if (ErrorLabel != null) {
+				ErrorLabel.Dispose ();
+				ErrorLabel = null;
+			}
+			if (IgnoreButton != null) {
+				IgnoreButton.Dispose ();
+				IgnoreButton = null;
+			}
+			if (RetryButton != null) {
+				RetryButton.Dispose ();
+				RetryButton = null;
+			}
+		}
+
+		/// <summary>
+		/// Ignore reports the item as added and Retry as removed; nothing happens without a
+		/// listener.
+		/// </summary>
+		void OnIgnoreActivated (object aa, EventArgs ab)
+		{
+			if (Listener != null) {
+				Listener.OnItemAdded (this);
+			}
+		}
+
+		void OnRetryActivated (object aa, EventArgs ab)
+		{
+			if (Listener != null) {
+				Listener.OnItemRemoved (this);
+			}
+		}
+	}
+}

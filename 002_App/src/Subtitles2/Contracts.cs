@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Subtitles2 {
+	public enum DisplayMode {
+		Hidden = 0,
+		Visible = 1,
+		Compact = 2,
+	}
+
+	public interface IValueProvider {
+		string GetValue ();
+		long GetCount ();
+	}
+
+	public interface IDataTransform {
+		byte[] Transform (byte[] data, byte[] key);
+	}
+
+	/// <summary>
+	/// The levels are numbered 0 to 7 with no gaps, so a cast from an int outside that range still
+	/// succeeds but matches no named member.
+	/// </summary>
+	public enum Level {
+		Level0 = 0,
+		Level1 = 1,
+		Level2 = 2,
+		Level3 = 3,
+		Level4 = 4,
+		Level5 = 5,
+		Level6 = 6,
+		Level7 = 7,
+	}
+
+	public enum Frequency {
+		Never = 0,
+		Daily = 1,
+		Weekly = 2,
+	}
+
+	public enum Policy {
+		Manual = 0,
+		Automatic = 1,
+		Scheduled = 2,
+	}
+
+	public interface IUpdateStore {
+		IFileStore GetSettings ();
+		IStreamReader GetUpdater ();
+		IDataTransform GetTransform ();
+		string GetVersion ();
+		string GetBuild ();
+		string GetIdentifier ();
+		void SetPair (string key, string value);
+		string[] GetKeys ();
+		bool HasValue ();
+		string[] GetNames ();
+		string[] GetTags ();
+		string GetItem (string key);
+		void SetItem (string key, string value);
+		void Run (Action action);
+		void RunWithCallback (string name, Action<PlayerBinding> callback);
+		void Remove (string key);
+	}
+
+	public enum Phase {
+		Start = 0,
+		Load = 1,
+		Process = 2,
+		Save = 3,
+		Finish = 4,
+	}
+
+	internal delegate void ObjectCallback (object value);
+
+	public interface IListSink {
+		void AddItems (List<SourceFile> items);
+		void SetItems (List<SourceFile> items);
+		void AddNamed (string name, string[] values);
+		void SetNamed (string name, string value);
+	}
+
+	public enum Direction {
+		Input = 0,
+		Output = 1,
+	}
+
+	/// <summary>
+	/// ILogWriter, ILogSink and ILogFormatter share the same format-plus-params shape. Arguments
+	/// follow string.Format rules, so a brace in the format without a matching argument throws
+	/// FormatException.
+	/// </summary>
+	public interface ILogWriter {
+		void WriteInfo (string format, params object[] args);
+		void WriteWarning (string format, params object[] args);
+		void WriteError (string format, params object[] args);
+	}
+
+	/// <summary>
+	/// Flags combine, so Verbose | Debug gives 3. None, which is 0, can never be detected with
+	/// HasFlag.
+	/// </summary>
+	[Flags]
+	public enum LogFlags {
+		None = 0,
+		Verbose = 1,
+		Debug = 2,
+	}
+
+	public interface ILogSink {
+		void Info (string format, params object[] args);
+		void Warning (string format, params object[] args);
+		void Error (string format, params object[] args);
+	}
+
+	public interface ILogFormatter {
+		void Info (string format, params object[] args);
+		void Warning (string format, params object[] args);
+		void Error (string format, params object[] args);
+	}
+
+	public enum Stage {
+		Initial = 0,
+		Middle = 1,
+		Final = 2,
+	}
+
+	public enum Mode {
+		Off = 0,
+		On = 1,
+		Auto = 2,
+		Forced = 3,
+	}
+
+	public interface IFileStore {
+		Stream OpenRead (string path);
+		/// <summary>
+		/// The bool results report whether the operation took effect, so callers should check them.
+		/// </summary>
+		bool WriteBytes (string path, byte[] data);
+		bool Exists (string path);
+		bool Delete (string path);
+		string[] ListFiles (string path);
+		bool Copy (string source, string destination, string name);
+		/// <summary>
+		/// Unlike the other members, this returns a string instead of a bool.
+		/// </summary>
+		string Move (string source, string destination);
+	}
+
+	public interface IStreamReader {
+		byte[] ReadAll (Stream stream);
+	}
+}
