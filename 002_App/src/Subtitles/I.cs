@@ -29,28 +29,28 @@ namespace Subtitles
 		{
 		}
 		
-		public static NSColor DarkBackgroundColor()
+		public static NSColor DarkBackgroundColor
 		{
 			// The calibrated white levels are kept in the 0 to 1 range, with full alpha, so the
 			// window stays opaque.
-			return NSColor.FromCalibratedWhite(0.0588235296f, 1f);
+			get { return NSColor.FromCalibratedWhite(0.0588235296f, 1f); }
 		}
 
-		public static NSColor PanelColor()
+		public static NSColor PanelColor
 		{
-			return NSColor.FromCalibratedWhite(0.156862751f, 1f);
+			get { return NSColor.FromCalibratedWhite(0.156862751f, 1f); }
 		}
 
-		public static NSColor LightTextColor()
+		public static NSColor LightTextColor
 		{
-			return NSColor.FromCalibratedWhite(0.7803922f, 1f);
+			get { return NSColor.FromCalibratedWhite(0.7803922f, 1f); }
 		}
 		/// <summary>
 		/// Rows are laid out at a fixed height; change it here so every row stays aligned.
 		/// </summary>
-		public static float DefaultRowHeight()
+		public static float DefaultRowHeight
 		{
-			return 72f;
+			get { return 72f; }
 		}
 	}
 	[Register("MainWindowController")]

@@ -36,12 +36,12 @@ namespace Subtitles
 		/// gives the offline text and any other error gives a connection message. With no message
 		/// at all it ends on the generic download failure, so the result is never empty.
 		/// </summary>
-		public static string LocalizedError ( this SourceFile request )
+		public static string GetErrorMessage ( this SourceFile request )
 		{
-			var message = request.ParseResult.LocalizedError ();
+			var message = request.ParseResult ().LocalizedError ();
 			if ( string.IsNullOrEmpty ( message ) ) {
-				if ( request.LoadError != null ) {
-					if ( Alerts.IsOfflineError ( request.LoadError ) ) {
+				if ( request.LoadError () != null ) {
+					if ( Alerts.IsOfflineError ( request.LoadError () ) ) {
 						message = Localizer.Localize ( "The Internet connection appears to be offline" );
 					}
 					else {

@@ -150,6 +150,6 @@ namespace Subtitles2 {
 	}
 
 	public interface IStreamReader {
-		byte[] ReadAll (Stream stream);
+		byte[] ComputeHash (Stream stream);
 	}
 }

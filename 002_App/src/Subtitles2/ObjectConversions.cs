@@ -10,7 +10,7 @@ namespace Subtitles2
 		/// Only boxed ints and strings are converted; any other type, null, or unparsable text
 		/// yields 0.
 		/// </summary>
-		internal static int ToInt(this object o)
+		internal static int ToInt32(this object o)
 		{
 			int result;
 

@@ -46,40 +46,32 @@ namespace Subtitles2 {
     /// <value>
     /// The file.
     /// </value>
-    public string SourcePath {
-      get {
+    public string SourcePath () {
         return this.fullFileName;
-      }
     }
 
     /// <summary>
     /// Gets a copy of the registered items.
     /// </summary>
-    public Dictionary<string, AppSettingsModel> Items {
-      get {
+    public Dictionary<string, AppSettingsModel> Items () {
         // Returns a copy so callers cannot add or remove registrations behind the version list.
         return new Dictionary<string, AppSettingsModel> (this.aliasedFileMatched);
-      }
     }
 
     /// <summary>
     /// Gets a copy of the registered values.
     /// </summary>
-    public Dictionary<string, string> ValueMap {
-      get {
+    public Dictionary<string, string> ValueMap () {
         return new Dictionary<string, string> (this.aliasedFileMapping);
-      }
     }
 
     /// <summary>
     /// Gets the tags.
     /// </summary>
-    public string[] Tags {
-      get {
+    public string[] Tags () {
         // Hands out a clone so callers cannot change the stored array; before any tags are set, an
         // empty array is returned instead of null.
         return this.excludedFileNames == null ? new string[0] : (string[])this.excludedFileNames.Clone ();
-      }
     }
 
     /// <summary>
@@ -94,51 +86,71 @@ namespace Subtitles2 {
     /// <summary>
     /// Gets the load state.
     /// </summary>
-    public Mode LoadState { get; private set; }
+    Mode loadState;
+
+    public Mode LoadState () {
+      return this.loadState;
+    }
 
     /// <summary>
     /// Sets the load state.
     /// </summary>
     /// <param name="kind">The kind.</param>
     internal void SetLoadState (Mode kind) {
-      this.LoadState = kind;
+      this.loadState = kind;
     }
 
     /// <summary>
     /// Gets the parse result.
     /// </summary>
-    public Level ParseResult { get; private set; }
+    Level parseResult;
+
+    public Level ParseResult () {
+      return this.parseResult;
+    }
 
     internal void SetParseResult (Level result) {
-      this.ParseResult = result;
+      this.parseResult = result;
     }
 
     /// <summary>
     /// Gets the error raised while loading.
     /// </summary>
-    public Exception LoadError { get; private set; }
+    Exception loadError;
+
+    public Exception LoadError () {
+      return this.loadError;
+    }
 
     internal void SetLoadError (Exception error) {
-      this.LoadError = error;
+      this.loadError = error;
     }
 
     /// <summary>
     /// Gets the references.
     /// </summary>
-    public Dictionary<string, List<AppSettingsModel>> References { get; private set; }
+    Dictionary<string, List<AppSettingsModel>> references;
+
+    public Dictionary<string, List<AppSettingsModel>> References () {
+      return this.references;
+    }
 
     internal void SetReferences (Dictionary<string, List<AppSettingsModel>> references) {
       // Stores the caller's dictionary itself, so its later changes show in the counts below.
-      this.References = references;
+      this.references = references;
     }
 
     /// <summary>
     /// Gets a value indicating whether this instance is loaded.
     /// </summary>
-    public bool IsLoaded { get; private set; }
+    bool isLoaded;
+
+    public bool IsLoaded () {
+      return this.isLoaded;
+    }
 
     internal void SetLoaded (bool loaded) {
-      this.IsLoaded = loaded;
+      this.isLoaded = loaded;
     }
 
     /// <summary>
@@ -154,41 +166,36 @@ namespace Subtitles2 {
     /// <summary>
     /// Gets a value indicating whether this instance has failed.
     /// </summary>
-    public bool HasFailed {
-      get {
+    public bool HasFailed () {
         // Only the Auto and Forced load states count as failure; every other state, including Off,
         // does not.
-        return this.LoadState == Mode.Auto || this.LoadState == Mode.Forced;
-      }
+        return this.LoadState () == Mode.Auto || this.LoadState () == Mode.Forced;
     }
 
     /// <summary>
     /// Gets the number of references.
     /// </summary>
-    public int ReferenceCount {
-      get {
+    public int ReferenceCount () {
         int matchedCount = 0;
-        if (this.References != null) {
+        if (this.References () != null) {
 
-          foreach (var matched in this.References) {
+          foreach (var matched in this.References ()) {
             // Null lists are skipped, so a key mapped to null adds nothing to the count.
             if (matched.Value != null)
               matchedCount += matched.Value.Count;
           }
         }
         return matchedCount;
-      }
     }
 
     /// <summary>
     /// Gets the distinct modes of all references.
     /// </summary>
-    public Direction[] GetReferencedSymbols {
-      get {
+    public Direction[] GetReferencedSymbols () {
         List<Direction> matchedNames = new List<Direction> ();
-        if (this.References != null) {
+        if (this.References () != null) {
 
-          foreach (var matched in this.References) {
+          foreach (var matched in this.References ()) {
             if (matched.Value != null) {
               foreach (var model in matched.Value) {
                 // Keeps the first occurrence of each mode, so the result follows the order in
@@ -200,14 +207,12 @@ namespace Subtitles2 {
           }
         }
         return matchedNames.ToArray ();
-      }
     }
 
     /// <summary>
     /// Gets the first non-empty value in registration order.
     /// </summary>
-    public string FirstValue {
-      get {
+    public string FirstValue () {
         // Walks versions in registration order, so the earliest registered version with a
         // non-empty value wins; returns null when none has one.
         foreach (var alias in this.languagePreferences) {
@@ -219,16 +224,13 @@ namespace Subtitles2 {
           }
         }
         return null;
-      }
     }
 
     /// <summary>
     /// Gets the registered keys.
     /// </summary>
-    public string[] Keys {
-      get {
+    public string[] Keys () {
         return this.languagePreferences.ToArray ();
-      }
     }
 
     /// <summary>

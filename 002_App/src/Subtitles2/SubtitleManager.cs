@@ -1021,7 +1021,7 @@ namespace Subtitles2
             return false;
         }
 
-        public async Task<Level> DownloadSubtitleAsync(SourceFile item, SubtitleModel subtitle, bool markBusy = false, bool tagVideo = true)
+        public async Task<Level> DownloadSubtitleAsync(SourceFile item, AppSettingsModel subtitle, bool markBusy = false, bool tagVideo = true)
         {
             this.Log("downloading subtitle {0}", subtitle.GetKey());
 

@@ -318,9 +318,8 @@ namespace Subtitles2
 
 		[DataMember(Name = "kind")]
 		internal string Kind;
-		public Stage GetKind
+		public Stage GetKind()
 		{
-			get
 			{
 				// Maps "movie" to Middle and "series" to Final; a missing or unknown kind,
 				// including null, gives Initial.

@@ -21,7 +21,7 @@ namespace App.Embedding {
 	}
 
 	public enum ProductCategory {
-		General = 0,
+		WasSuccessful = 0,
 		Alternate = 1,
 		Extended = 2,
 		Extra = 3,

@@ -102,7 +102,7 @@ namespace App.Embedding
 		/// Mode.Off shows neither.
 		/// </summary>
 		void UpdateView () {
-			switch (request.LoadState) {
+			switch (request.LoadState ()) {
 				case Mode.Off:
 					progressView.RemoveFromSuperview();
 					RemoveButton ();
@@ -143,11 +143,11 @@ namespace App.Embedding
 		void ShowPopover () {
 			// Opens a popover only when none is already open and the state has a button; other
 			// states leave it closed.
-			if (popover == null && request != null && request.LoadState != Mode.Off && request.LoadState != Mode.On) {
+			if (popover == null && request != null && request.LoadState () != Mode.Off && request.LoadState () != Mode.On) {
 				popover = new NSPopover();
 				popover.Delegate = new PopoverCloseDelegate(this);
 				popover.Behavior = NSPopoverBehavior.Transient;
-				Mode state = request.LoadState;
+				Mode state = request.LoadState ();
 				switch (state) {
 					case Mode.Auto: {
 						popover.ContentViewController = CreateActionsController();
@@ -242,7 +242,7 @@ namespace App.Embedding
 				request = value;
 				if (request != null) {
 					request.Changed += HandleHjStateChangedEvent;
-					TextField.StringValue = value.FileName;
+					TextField.StringValue = value.FileName ();
 				}
 				else {
 					TextField.StringValue = string.Empty;

@@ -14,7 +14,7 @@ namespace App.Embedding
 		/// Returns the 20-byte SHA-1 digest of the stream, read from its current position to the
 		/// end.
 		/// </summary>
-		public byte[] ReadAll(Stream stream)
+		public byte[] ComputeHash(Stream stream)
 		{
 			var managed = new SHA1Managed ();
 			return managed.ComputeHash(stream);

@@ -1,0 +1,155 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Runtime.InteropServices;
+using Foundation;
+using ObjCRuntime;
+using App.Embedding;
+
+namespace App.Embedding {
+	// @interface SUAppcast : NSObject
+	[Register ("SUAppcast", true)]
+	public class SUAppcast : NSObject {
+		static readonly IntPtr class_ptr = Class.GetHandle ("SUAppcast");
+
+		[EditorBrowsable (EditorBrowsableState.Advanced)]
+		protected internal SUAppcast (IntPtr handle) : base (handle)
+		{
+		}
+
+		public override IntPtr ClassHandle {
+			get { return class_ptr; }
+		}
+	}
+
+	/// <summary>
+	/// Loads Sparkle.framework from the app bundle once, the way the other framework loaders do.
+	/// </summary>
+	public static class LibraryPreloader {
+		static IntPtr handle = IntPtr.Zero;
+
+		public static void Preload ()
+		{
+			if (handle != IntPtr.Zero)
+				return;
+			string path = System.Reflection.Assembly.GetExecutingAssembly ().Location;
+			while (!string.IsNullOrEmpty (path) && Path.GetFileName (path) != "Contents")
+				path = Path.GetDirectoryName (path);
+			string library = path + "/Frameworks/Sparkle.framework/Sparkle";
+			handle = Dlfcn.dlopen (library, 0);
+			if (handle == IntPtr.Zero)
+				throw new Exception ("could not load shared library " + library);
+		}
+	}
+
+	internal static partial class BlockInterop {
+		internal static partial class BlockCallbackCache {
+			/// <summary>
+			/// The block handle is a GCHandle of the managed handler it was made from.
+			/// </summary>
+			[Preserve (Conditional = true)]
+			static void Invoke (IntPtr block, IntPtr message, nint result, IntPtr error)
+			{
+				var handler = (MessagePresentedHandler) GCHandle.FromIntPtr (block).Target;
+				if (handler != null)
+					handler (Runtime.GetNSObject<MessagePresenter> (message), (PresentationResult) (long) result, Runtime.GetNSObject<NSError> (error));
+			}
+		}
+	}
+}
+
+namespace App.Logging {
+	// @protocol SUUpdaterDelegate <NSObject>
+	[Protocol]
+	[Register ("SUUpdaterDelegate", false)]
+	[Model]
+	public class UpdaterDelegate : NSObject {
+		[EditorBrowsable (EditorBrowsableState.Advanced)]
+		protected internal UpdaterDelegate (IntPtr handle) : base (handle)
+		{
+		}
+	}
+
+	// @protocol PaddleDelegate <NSObject>
+	[Protocol]
+	[Register ("PaddleDelegate", false)]
+	[Model]
+	public class PaddleDelegate : NSObject {
+		[EditorBrowsable (EditorBrowsableState.Advanced)]
+		protected internal PaddleDelegate (IntPtr handle) : base (handle)
+		{
+		}
+	}
+
+	internal sealed class ReceiptVerificationObserver : BaseWrapper, IReceiptVerificationDelegate {
+		static readonly IntPtr selVerificationSuccess_Handle = Selector.GetHandle ("verificationSuccess:");
+		static readonly IntPtr selVerificationFail_Handle = Selector.GetHandle ("verificationFail:");
+
+		public ReceiptVerificationObserver (IntPtr handle) : base (handle, false)
+		{
+		}
+
+		[Preserve (Conditional = true)]
+		public ReceiptVerificationObserver (IntPtr handle, bool owns) : base (handle, owns)
+		{
+		}
+
+		[Export ("verificationSuccess:")]
+		public void OnVerificationSuccess (NSObject p0)
+		{
+			global::ApiDefinitions.NativeBindings.void_objc_msgSend_IntPtr (this.Handle, selVerificationSuccess_Handle, p0 == null ? IntPtr.Zero : p0.Handle);
+		}
+
+		[Export ("verificationFail:")]
+		public void OnVerificationFail (NSObject p0)
+		{
+			global::ApiDefinitions.NativeBindings.void_objc_msgSend_IntPtr (this.Handle, selVerificationFail_Handle, p0 == null ? IntPtr.Zero : p0.Handle);
+		}
+	}
+
+	internal sealed class AppcastDelegateWrapper : BaseWrapper, ISUAppcastDelegate {
+		static readonly IntPtr selAppcastDidFinishLoading_Handle = Selector.GetHandle ("appcastDidFinishLoading:");
+		static readonly IntPtr selAppcastFailedToLoadWithError_Handle = Selector.GetHandle ("appcast:failedToLoadWithError:");
+
+		public AppcastDelegateWrapper (IntPtr handle) : base (handle, false)
+		{
+		}
+
+		[Preserve (Conditional = true)]
+		public AppcastDelegateWrapper (IntPtr handle, bool owns) : base (handle, owns)
+		{
+		}
+
+		[Export ("appcastDidFinishLoading:")]
+		public void OnAppcastLoaded (SUAppcast p0)
+		{
+			if (p0 == null)
+				throw new ArgumentNullException ("p0");
+			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr (this.Handle, selAppcastDidFinishLoading_Handle, p0.Handle);
+		}
+
+		[Export ("appcast:failedToLoadWithError:")]
+		public void OnAppcastFailed (SUAppcast p0, NSError p1)
+		{
+			if (p0 == null)
+				throw new ArgumentNullException ("p0");
+			if (p1 == null)
+				throw new ArgumentNullException ("p1");
+			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selAppcastFailedToLoadWithError_Handle, p0.Handle, p1.Handle);
+		}
+	}
+
+	sealed partial class NativeObjectWrapper {
+		static readonly IntPtr selFormatVersion_AndVersion_Handle = Selector.GetHandle ("formatVersion:andVersion:");
+
+		[Export ("formatVersion:andVersion:")]
+		public unsafe void FormatVersion (out string inOutVersion, out string inOutBuildVersion)
+		{
+			IntPtr version = IntPtr.Zero;
+			IntPtr build = IntPtr.Zero;
+			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selFormatVersion_AndVersion_Handle, (IntPtr) (&version), (IntPtr) (&build));
+			inOutVersion = NSString.FromHandle (version);
+			inOutBuildVersion = NSString.FromHandle (build);
+		}
+	}
+}
