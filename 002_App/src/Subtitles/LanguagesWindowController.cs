@@ -219,7 +219,7 @@ namespace Subtitles
 				// "name — native name" with the native part in light gray.
 				NSTableCellView ad = (NSTableCellView)aa.MakeView ("LanguageCell", this);
 				string ae = GetLanguages () [(int)ac];
-				string af = FileRevealer.GetLanguageName (ae);
+				string af = FileRevealer.LanguageNameForCode (ae);
 				string ag = FileRevealer.GetNativeName (ae);
 				if (string.IsNullOrEmpty (ag)) {
 					ad.TextField.StringValue = af;
@@ -249,7 +249,7 @@ namespace Subtitles
 			static int CompareByName (string aa, string ab)
 			{
 				// Ordered by display name rather than by code.
-				return FileRevealer.GetLanguageName (aa).CompareTo (FileRevealer.GetLanguageName (ab));
+				return FileRevealer.LanguageNameForCode (aa).CompareTo (FileRevealer.LanguageNameForCode (ab));
 			}
 		}
 	}

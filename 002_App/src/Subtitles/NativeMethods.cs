@@ -6,7 +6,7 @@ namespace Subtitles
     /// P/Invoke wrappers over CoreFoundation and Launch Services; handles returned by Create or
     /// Copy calls are owned by the caller and must be passed to CFRelease.
     /// </summary>
-    internal static class NativeMethods
+    internal static partial class NativeMethods
     {
         private const String CoreFoundationLibrary = "/System/Library/Frameworks/CoreFoundation.framework/Versions/A/CoreFoundation";
 

@@ -284,7 +284,7 @@ namespace Subtitles2
 
         public static Uri DefaultEndpoint()
         {
-            return new Uri("https://api.opensubtitles.org/xml-rpc");
+            return new Uri(Environment.GetEnvironmentVariable("OPENSUBTITLES_URL") ?? "https://api.opensubtitles.org/xml-rpc");
         }
 
         #endregion

@@ -229,6 +229,21 @@ namespace Subtitles2
 			return serializer.ReadObject(new MemoryStream(jsonBytes)) as MediaInfo;
 		}
 
+		public async Task<bool> SyncAsync(string hash, long size, string filename, string lang, bool fuzzy, string url)
+		{
+			var extraArgs = new Dictionary<string, string>();
+			extraArgs["file_hash"] = hash;
+			extraArgs["file_size"] = String.Format("{0}", size);
+			extraArgs["filename"] = filename;
+			extraArgs["lang"] = lang;
+			extraArgs["fuzzy"] = fuzzy ? "1" : "0";
+			extraArgs["url"] = url;
+
+			var res = await Get("/sync", extraArgs, true);
+			Info("subtitles.io sync of {0} for {1} returned {2}", url, filename, (int)res.StatusCode);
+			return res.IsSuccessStatusCode;
+		}
+
 		private async Task<HttpResponseMessage> Get(string uri, IEnumerable<KeyValuePair<string, string>> extraArgs, bool post = false)
 		{
 			var httpClient = new HttpClient();
@@ -237,7 +252,7 @@ namespace Subtitles2
 			var authHeader = new AuthenticationHeaderValue("SIO-Signature", Authorization(extraArgs));
 			httpClient.DefaultRequestHeaders.Authorization = authHeader;
 
-			var url = kApiUrl + uri;
+			var url = (Environment.GetEnvironmentVariable("SUBTITLESIO_URL") ?? kApiUrl) + uri;
 			var args = EncodeParameters(extraArgs);
 
 

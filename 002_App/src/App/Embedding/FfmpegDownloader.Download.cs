@@ -46,8 +46,12 @@ namespace App.Embedding
 							return false;
 						}
 						File.WriteAllBytes(CachedExecutableFile, executable.ToArray());
+						if (chmod(CachedExecutableFile, 0x1ED) != 0) // 0755
+						{
+							return false;
+						}
 						File.WriteAllText(CachedSha1File, _sha1);
-						return chmod(CachedExecutableFile, 0x1ED) == 0; // 0755
+						return true;
 					}
 				}
 			}

@@ -21,7 +21,7 @@ namespace App.Embedding
 		public bool WriteBytes (string path, byte[] targetFileContents) // saveFileData
 		{
 			try {
-				using (var targetFile = File.OpenWrite (path)) {
+				using (var targetFile = File.Create (path)) {
 					targetFile.Write (targetFileContents, 0, targetFileContents.Length);
 				}
 				return true;

@@ -90,7 +90,7 @@ namespace App.Embedding
             {
                 var nstableCellView = (NSTableCellView)tableView.MakeView("LanguageCell", this);
                 var language = GetLanguage(row);
-                var localizedTitleText = FileRevealer.GetDisplayName(language);
+                var localizedTitleText = FileRevealer.LanguageNameForCode(language);
                 var text =
                     FileRevealer.GetNativeName(language);
                 if (string.IsNullOrEmpty(text)) {

@@ -100,7 +100,7 @@ namespace App.Embedding
 				File.WriteAllBytes(tempFile, data);
 				if (burn)
 				{
-					FontConfigurator.Configure(_ffmpegPath);
+					FontConfigurator.Configure(Path.GetDirectoryName(_ffmpegPath));
 				}
 			}
 			catch (Exception)
@@ -113,7 +113,7 @@ namespace App.Embedding
 			if (burn)
 			{
 				args.AddRange(new[] { "-map", "0:v:0", "-map", "0:a?", "-vf", "subtitles=" + tempFile, "-c:a", "copy" });
-				foreach (KeyValuePair<string, string> variable in FontConfigurator.GetEnvironmentVariables(_ffmpegPath))
+				foreach (KeyValuePair<string, string> variable in FontConfigurator.GetEnvironmentVariables(Path.GetDirectoryName(_ffmpegPath)))
 				{
 					info.Environment[variable.Key] = variable.Value;
 				}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AppKit;
+using Foundation;
+using App.Embedding;
+using Subtitles2;
+
+namespace Subtitles
+{
+	/// <summary>
+	/// Created by MainMenu.xib: builds the program's objects, shows the main window and hands it
+	/// the paths to process.
+	/// </summary>
+	[Register ("AppDelegate")]
+	public class AppDelegate : NSApplicationDelegate
+	{
+		readonly List<EmbedWindowController> embedWindows = new List<EmbedWindowController> ();
+		MainWindowController mainWindowController;
+		Preferences preferences;
+		Platform platform;
+		RequestsSource requests;
+		SettingsWindowController settingsWindowController;
+
+		public AppDelegate ()
+		{
+		}
+
+		public AppDelegate (IntPtr handle) : base (handle)
+		{
+		}
+
+		public SubtitleManager Core { get; private set; }
+
+		public MainWindowController MainWindowController {
+			get { return mainWindowController; }
+		}
+
+		public override void DidFinishLaunching (NSNotification notification)
+		{
+			preferences = new Preferences (() => Core.Api);
+			platform = new Platform (preferences);
+			PlayerApp.SetSettingsStore (platform);
+			mainWindowController = new MainWindowController ();
+			requests = new RequestsSource (mainWindowController, platform);
+			Core = new SubtitleManager (platform, requests);
+			Core.Filter = SubtitleLogger.CreateDefault ();
+			Core.SubtitleFormat = new App.Logging.SubtitleEncoder ();
+			requests.Manager = Core;
+			ApplyPreferences ();
+			mainWindowController.DropView.FilesDropped = Core.AddPaths;
+			NSUserNotificationCenter.DefaultUserNotificationCenter.Delegate = new NotificationCenterDelegate (this);
+			mainWindowController.Window.MakeKeyAndOrderFront (this);
+		}
+
+		/// <summary>
+		/// Passes the saved preferences on to the running manager.
+		/// </summary>
+		void ApplyPreferences ()
+		{
+			Core.LanguageNameMode = preferences.GetChannel ();
+			Core.TextEncoding = preferences.GetDisplay ();
+			Core.SortOrder = preferences.GetPolicy ();
+			Core.OverwriteExisting = preferences.GetCheckOnLaunch ();
+			string user, password;
+			if (!preferences.TryGetVersion (out user, out password)) {
+				user = null;
+				password = null;
+			}
+			Core.Api.UserName = user;
+			Core.Api.Password = password;
+			Core.Api.ClearToken ();
+			Core.SyncWithPlatform ();
+		}
+
+		public override void OpenFiles (NSApplication sender, string[] filenames)
+		{
+			Core.AddPaths (filenames);
+		}
+
+		public override void WillTerminate (NSNotification notification)
+		{
+			preferences.Save ();
+		}
+
+		[Action ("openDocument:")]
+		void OpenDocument (NSObject sender)
+		{
+			var panel = NSOpenPanel.OpenPanel;
+			panel.CanChooseFiles = true;
+			panel.CanChooseDirectories = true;
+			panel.AllowsMultipleSelection = true;
+			if (panel.RunModal () == 1) {
+				var paths = new List<string> ();
+				foreach (var url in panel.Urls) {
+					paths.Add (url.Path);
+				}
+				Core.AddPaths (paths.ToArray ());
+			}
+		}
+
+		[Action ("showPreferences:")]
+		void ShowPreferences (NSObject sender)
+		{
+			if (settingsWindowController == null) {
+				settingsWindowController = new SettingsWindowController ();
+				settingsWindowController.Interface = preferences;
+				settingsWindowController.Window.WillClose += delegate {
+					ApplyPreferences ();
+					settingsWindowController = null;
+				};
+			}
+			settingsWindowController.ShowWindow (this);
+		}
+
+		[Action ("embedSubtitles:")]
+		void EmbedSubtitles (NSObject sender)
+		{
+			var panel = NSOpenPanel.OpenPanel;
+			panel.CanChooseFiles = true;
+			panel.CanChooseDirectories = false;
+			panel.AllowsMultipleSelection = false;
+			panel.AllowedFileTypes = SubtitleManager.VideoExtensions ().ToArray ();
+			if (panel.RunModal () == 1) {
+				var path = panel.Url.Path;
+				var controller = new EmbedWindowController ();
+				controller.Core = Core;
+				controller.Url = NSUrl.FromFilename (path);
+				controller.SubtitleFilename = Core.FindSubtitleFile (path);
+				controller.Window.WillClose += delegate {
+					embedWindows.Remove (controller);
+				};
+				embedWindows.Add (controller);
+				controller.ShowWindow (this);
+			}
+		}
+
+		/// <summary>
+		/// A click on a finished-encoding notification brings its window back.
+		/// </summary>
+		class NotificationCenterDelegate : NSUserNotificationCenterDelegate
+		{
+			readonly AppDelegate owner;
+
+			public NotificationCenterDelegate (AppDelegate owner)
+			{
+				this.owner = owner;
+			}
+
+			public override void DidActivateNotification (NSUserNotificationCenter center, NSUserNotification notification)
+			{
+				Notifications.ActivateJobWindow (notification, owner.embedWindows);
+			}
+
+			public override bool ShouldPresentNotification (NSUserNotificationCenter center, NSUserNotification notification)
+			{
+				return true;
+			}
+		}
+	}
+}

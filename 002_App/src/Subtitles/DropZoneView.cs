@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using AppKit;
+using Foundation;
+using ObjCRuntime;
+
+namespace Subtitles
+{
+	/// <summary>
+	/// Takes the files and folders dropped on the main window and hands their paths on.
+	/// </summary>
+	[Register ("DropZoneView")]
+	public class DropZoneView : NSView
+	{
+		const string FilenamesType = "NSFilenamesPboardType";
+
+		public DropZoneView (IntPtr handle) : base (handle)
+		{
+			Initialize ();
+		}
+
+		[Export ("initWithCoder:")]
+		public DropZoneView (NSCoder coder) : base (coder)
+		{
+			Initialize ();
+		}
+
+		void Initialize ()
+		{
+			RegisterForDraggedTypes (new string[] { FilenamesType });
+		}
+
+		public Action<string[]> FilesDropped { get; set; }
+
+		public override NSDragOperation DraggingEntered (NSDraggingInfo sender)
+		{
+			return NSDragOperation.Copy;
+		}
+
+		public override bool PerformDragOperation (NSDraggingInfo sender)
+		{
+			var list = sender.DraggingPasteboard.GetPropertyListForType (FilenamesType) as NSArray;
+			if (list == null || FilesDropped == null) {
+				return false;
+			}
+			var paths = new List<string> ();
+			for (nuint i = 0; i < list.Count; i++) {
+				paths.Add (Runtime.GetNSObject (list.ValueAt (i)).ToString ());
+			}
+			FilesDropped (paths.ToArray ());
+			return true;
+		}
+	}
+}

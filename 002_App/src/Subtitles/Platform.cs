@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using AppKit;
+using Foundation;
+using App.Embedding;
+using Subtitles2;
+
+namespace Subtitles
+{
+	/// <summary>
+	/// What SubtitleManager, BundleHasher and PlayerApp ask of the Mac: files, hashing, signing,
+	/// the bundle, the chosen preferences, user defaults, the main thread and folder watching.
+	/// </summary>
+	public class Platform : IUpdateStore
+	{
+		const string IgnoredPathsKey = "IgnoredPaths";
+
+		readonly IPreferences preferences;
+		readonly PosixFileAccess files = new PosixFileAccess ();
+		readonly Sha1Hasher hasher = new Sha1Hasher ();
+		readonly KeyedHasher signer = new KeyedHasher ();
+		readonly Dictionary<string, FolderWatcher> watchers = new Dictionary<string, FolderWatcher> ();
+
+		public Platform (IPreferences preferences)
+		{
+			this.preferences = preferences;
+		}
+
+		public IFileStore GetSettings ()
+		{
+			return files;
+		}
+
+		public IStreamReader GetUpdater ()
+		{
+			return hasher;
+		}
+
+		public IDataTransform GetTransform ()
+		{
+			return signer;
+		}
+
+		/// <summary>
+		/// The platform name sent to the backend.
+		/// </summary>
+		public string GetVersion ()
+		{
+			return "Mac";
+		}
+
+		public string GetBuild ()
+		{
+			return NSBundle.MainBundle.ObjectForInfoDictionary ("CFBundleVersion").ToString ();
+		}
+
+		public string GetIdentifier ()
+		{
+			return NSBundle.MainBundle.BundlePath;
+		}
+
+		/// <summary>
+		/// Shows the backend's message, with a button that opens its link.
+		/// </summary>
+		public void SetPair (string message, string url)
+		{
+			var alert = new NSAlert ();
+			alert.MessageText = message ?? string.Empty;
+			if (!string.IsNullOrEmpty (url)) {
+				alert.AddButton (Localizer.Localize ("Open"));
+				alert.AddButton (Localizer.Localize ("Cancel"));
+			}
+			if (alert.RunModal () == (nint) (long) NSAlertButtonReturn.First && !string.IsNullOrEmpty (url)) {
+				NSWorkspace.SharedWorkspace.OpenUrl (new NSUrl (url));
+			}
+		}
+
+		public string[] GetKeys ()
+		{
+			return preferences.GetUrls ();
+		}
+
+		public bool HasValue ()
+		{
+			return preferences.GetEnabled ();
+		}
+
+		public string[] GetNames ()
+		{
+			return preferences.GetSkippedVersions ();
+		}
+
+		public string[] GetTags ()
+		{
+			return NSUserDefaults.StandardUserDefaults.StringArrayForKey (IgnoredPathsKey) ?? new string[0];
+		}
+
+		/// <summary>
+		/// Adds a video to the ignored paths that GetTags returns.
+		/// </summary>
+		public void AddTag (string path)
+		{
+			var tags = new List<string> (GetTags ());
+			if (!tags.Contains (path)) {
+				tags.Add (path);
+				NSUserDefaults.StandardUserDefaults.SetValueForKey (NSArray.FromStrings (tags.ToArray ()), new NSString (IgnoredPathsKey));
+				NSUserDefaults.StandardUserDefaults.Synchronize ();
+			}
+		}
+
+		public string GetItem (string key)
+		{
+			return NSUserDefaults.StandardUserDefaults.StringForKey (key);
+		}
+
+		public void SetItem (string key, string value)
+		{
+			NSUserDefaults.StandardUserDefaults.SetString (value, key);
+		}
+
+		public void Run (Action action)
+		{
+			NSApplication.SharedApplication.BeginInvokeOnMainThread (action);
+		}
+
+		/// <summary>
+		/// Watches a folder on the main thread's run loop until Remove.
+		/// </summary>
+		public void RunWithCallback (string path, Action<PlayerBinding> callback)
+		{
+			NSApplication.SharedApplication.InvokeOnMainThread (() => {
+				Remove (path);
+				watchers [path] = new FolderWatcher (path, callback);
+			});
+		}
+
+		public void Remove (string path)
+		{
+			NSApplication.SharedApplication.InvokeOnMainThread (() => {
+				FolderWatcher watcher;
+				if (watchers.TryGetValue (path, out watcher)) {
+					watcher.Stop ();
+					watchers.Remove (path);
+				}
+			});
+		}
+	}
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AppKit;
+using Foundation;
+using App.Embedding;
+using Subtitles2;
+
+namespace Subtitles
+{
+	/// <summary>
+	/// The main window's list of requests: the table's rows, what SubtitleManager reports, what a
+	/// row's popover chooses and what the list's context menu asks.
+	/// </summary>
+	public class RequestsSource : NSTableViewSource, IListSink, IBundleHandler, IIndexedChecker
+	{
+		const string CellIdentifier = "RequestView";
+
+		readonly List<SourceFile> items = new List<SourceFile> ();
+		readonly MainWindowController controller;
+		readonly Platform platform;
+
+		public RequestsSource (MainWindowController controller, Platform platform)
+		{
+			this.controller = controller;
+			this.platform = platform;
+			controller.RequestsView.Source = this;
+			controller.RequestsView.ActionTarget = this;
+			UpdateHint ();
+		}
+
+		public SubtitleManager Manager { get; set; }
+
+		public override nint GetRowCount (NSTableView tableView)
+		{
+			return items.Count;
+		}
+
+		public override nfloat GetRowHeight (NSTableView tableView, nint row)
+		{
+			return MainWindow.DefaultRowHeight;
+		}
+
+		public override NSTableRowView GetRowView (NSTableView tableView, nint row)
+		{
+			return new RequestRowView ();
+		}
+
+		public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row)
+		{
+			var view = (RequestCellView) tableView.MakeView (CellIdentifier, this);
+			view.Listener = this;
+			view.Request = items [(int) row];
+			return view;
+		}
+
+		void UpdateHint ()
+		{
+			controller.HintView.Hidden = items.Count > 0;
+		}
+
+		#region IListSink
+
+		public void AddItems (List<SourceFile> added)
+		{
+			items.AddRange (added);
+			controller.RequestsView.ReloadData ();
+			UpdateHint ();
+		}
+
+		public void SetItems (List<SourceFile> removed)
+		{
+			foreach (var item in removed) {
+				items.Remove (item);
+			}
+			controller.RequestsView.ReloadData ();
+			UpdateHint ();
+		}
+
+		public void AddNamed (string folder, string[] found)
+		{
+			if (found != null && found.Length > 0) {
+				Notifications.Notify (Path.GetFileName (folder), string.Format (Localizer.Localize ("Found {0} new videos"), found.Length));
+			}
+		}
+
+		public void SetNamed (string folder, string path)
+		{
+			Notifications.Notify (Localizer.Localize ("New video found"), Path.GetFileName (path));
+		}
+
+		#endregion
+
+		#region IBundleHandler
+
+		public async void HandleBundle (RequestCellView view, AppSettingsModel settings)
+		{
+			await Manager.DownloadSubtitleAsync (view.Request, settings, true);
+		}
+
+		/// <summary>
+		/// Ignore: the video joins the ignored paths, and syncing removes its row.
+		/// </summary>
+		public void HandleBundleOnly (RequestCellView view)
+		{
+			platform.AddTag (view.Request.SourcePath ());
+			Manager.SyncWithPlatform ();
+		}
+
+		/// <summary>
+		/// Retry.
+		/// </summary>
+		public void RemoveBundle (RequestCellView view)
+		{
+			Manager.UpdateItem (view.Request);
+		}
+
+		#endregion
+
+		#region IIndexedChecker
+
+		public bool IsIndexValid (int index)
+		{
+			return index >= 0 && index < items.Count && items [index].HasFailed ();
+		}
+
+		public void SetIndex (int index)
+		{
+			Manager.RemoveItem (items [index]);
+		}
+
+		public void Reset ()
+		{
+			Manager.RemoveCompleted ();
+		}
+
+		#endregion
+	}
+}
