@@ -42,6 +42,7 @@ namespace Subtitles
 			platform = new Platform (preferences);
 			PlayerApp.SetSettingsStore (platform);
 			mainWindowController = new MainWindowController ();
+			mainWindowController.Window.MakeKeyAndOrderFront (this);
 			requests = new RequestsSource (mainWindowController, platform);
 			Core = new SubtitleManager (platform, requests);
 			Core.Filter = SubtitleLogger.CreateDefault ();
@@ -50,7 +51,6 @@ namespace Subtitles
 			ApplyPreferences ();
 			mainWindowController.DropView.FilesDropped = Core.AddPaths;
 			NSUserNotificationCenter.DefaultUserNotificationCenter.Delegate = new NotificationCenterDelegate (this);
-			mainWindowController.Window.MakeKeyAndOrderFront (this);
 		}
 
 		/// <summary>
