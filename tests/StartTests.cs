@@ -1,0 +1,54 @@
+using System.IO;
+using System.Linq;
+using AppKit;
+using App.Embedding;
+using Subtitles2;
+using Xunit;
+
+namespace Subtitles.Tests
+{
+	public class StartTests
+	{
+		readonly AppFixture app = AppFixture.Instance;
+
+		[Fact]
+		public void DroppedVideosAndFolderGetRowsAndSubtitles ()
+		{
+			var folder = AppFixture.NewFolder ("start");
+			var movie = Path.Combine (folder, "Known.Movie.2010.mp4");
+			File.Copy (Path.Combine (AppFixture.Catalogue, "Known.Movie.2010.mp4"), movie);
+			var inner = Path.Combine (folder, "inner");
+			var renamed = Path.Combine (inner, "Known.Movie.2010.mp4");
+			Directory.CreateDirectory (inner);
+			File.Copy (movie, renamed);
+			var unreadable = Path.Combine (folder, "Gone.mp4");
+			File.CreateSymbolicLink (unreadable, "/nonexistent/Gone.mp4");
+
+			var window = AppFixture.OnMain (() => app.Delegate.MainWindowController.Window);
+			Assert.True (AppFixture.OnMain (() => window.IsVisible));
+			var table = AppFixture.OnMain (() => app.Delegate.MainWindowController.RequestsView);
+			var rowsBefore = AppFixture.OnMain (() => (int) table.RowCount);
+
+			AppFixture.OnMain (() => {
+				var board = new NSPasteboard ();
+				board.SetPropertyListForType (Foundation.NSArray.FromStrings (new [] { movie, inner }), "NSFilenamesPboardType");
+				app.Delegate.MainWindowController.DropView.DropAsUser (new NSDraggingInfo (board, null));
+			});
+			AppFixture.OnMain (() => app.Core.AddPaths (new [] { unreadable }));
+
+			var done = app.Finished (movie);
+			Assert.Equal (Mode.Auto, AppFixture.OnMain (() => done.LoadState ()));
+			done = app.Finished (renamed);
+			Assert.Equal (Mode.Auto, AppFixture.OnMain (() => done.LoadState ()));
+			var failed = app.Finished (unreadable);
+			Assert.Equal (Mode.Forced, AppFixture.OnMain (() => failed.LoadState ()));
+			Assert.Equal ("Could not read video file", AppFixture.OnMain (() => failed.GetErrorMessage ()));
+			Assert.Equal (rowsBefore + 3, AppFixture.OnMain (() => (int) table.RowCount));
+			var cell = AppFixture.OnMain (() => (RequestCellView) table.GetView (0, rowsBefore, true));
+			Assert.Equal ("Known.Movie.2010.mp4", AppFixture.OnMain (() => cell.TextField.StringValue));
+
+			Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (folder, "Known.Movie.2010.en.srt")));
+			Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (inner, "Known.Movie.2010.en.srt")));
+		}
+	}
+}
