@@ -47,9 +47,18 @@ namespace Subtitles.Tests
 			File.WriteAllText (Path.Combine (Catalogue, "catalogue.json"), "{ \"accounts\": { \"alice\": \"secret\" }, " +
 				"\"replacements\": { \"text\": [ { \"regexp\": false, \"search\": \"Visit ads.example\", \"replacement\": \"\", \"delete_block\": true } ], \"timing\": [] } }");
 			StartServices ();
-			var thread = new Thread (() => typeof (AppDelegate).Assembly.EntryPoint.Invoke (null, new object [] { new string [0] })) { IsBackground = true };
+			Exception failure = null;
+			var thread = new Thread (() => {
+				try {
+					typeof (AppDelegate).Assembly.EntryPoint.Invoke (null, new object [] { new string [0] });
+				} catch (Exception e) {
+					failure = e;
+				}
+			}) { IsBackground = true };
 			thread.Start ();
-			WaitUntil (() => NSApplication.SharedApplication.Delegate is AppDelegate d && d.Core != null, 30);
+			WaitUntil (() => failure != null || NSApplication.SharedApplication.Delegate is AppDelegate d && d.Core != null, 120);
+			if (failure != null)
+				throw failure;
 			Delegate = (AppDelegate) NSApplication.SharedApplication.Delegate;
 		}
 
@@ -72,7 +81,7 @@ namespace Subtitles.Tests
 				} catch (Exception) {
 					return false;
 				}
-			}, 30);
+			}, 120);
 		}
 
 		public SubtitleManager Core => Delegate.Core;

@@ -38,7 +38,7 @@ namespace Subtitles
 
 		public override void DidFinishLaunching (NSNotification notification)
 		{
-			preferences = new Preferences (() => Core.Api);
+			preferences = new Preferences (() => Core.CreateApiSession ());
 			platform = new Platform (preferences);
 			PlayerApp.SetSettingsStore (platform);
 			mainWindowController = new MainWindowController ();
