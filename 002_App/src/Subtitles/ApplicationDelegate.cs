@@ -61,7 +61,7 @@ namespace Subtitles
 			Core.LanguageNameMode = preferences.GetChannel ();
 			Core.TextEncoding = preferences.GetDisplay ();
 			Core.SortOrder = preferences.GetPolicy ();
-			Core.OverwriteExisting = preferences.GetCheckOnLaunch ();
+			Core.OverwriteExisting = preferences.GetCheckOnLaunch () && preferences.GetChannel () != Frequency.Never;
 			string user, password;
 			if (!preferences.TryGetVersion (out user, out password)) {
 				user = null;

@@ -68,6 +68,7 @@ namespace Subtitles2
             item.SetLoadState(Mode.On);
             item.SetParseResult(Level.Level0);
             item.SetLoadError(null);
+            item.SetTags(this.Languages);
 
             this.NotifyChanged(item);
 
