@@ -47,7 +47,7 @@ namespace AppKit
 		public NSApplication () { }
 		public NSApplication (IntPtr handle) : base (handle) { }
 
-		public static NSApplication SharedApplication => shared ??= new NSApplication ();
+		public static NSApplication SharedApplication => System.Threading.LazyInitializer.EnsureInitialized (ref shared, () => new NSApplication ());
 
 		public static void Init () => _ = SharedApplication;
 

@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using AppKit;
+using App.Embedding;
+using Subtitles2;
+using Xunit;
+
+namespace Subtitles.Tests
+{
+	/// <summary>Job 2: find, download, clean and save subtitles, and the rules it rests on.</summary>
+	public class SearchTests
+	{
+		readonly AppFixture app = AppFixture.Instance;
+		const string Block1 = "1\r\n00:00:01,000 --> 00:00:02,000\r\n";
+		const string Block2 = "2\r\n00:00:03,000 --> 00:00:04,000\r\n";
+
+		static void ClickMenu (string menu, string item) => AppFixture.OnMain (() =>
+			NSApplication.SharedApplication.MainMenu.ItemWithTitle (menu).Submenu.ItemWithTitle (item).ClickAsUser ());
+
+		/// <summary>Opens Preferences… from the menu, changes the app's preferences object and closes the window, which applies them.</summary>
+		static void ChangePreferences (Action<IPreferences> change)
+		{
+			ClickMenu ("Subtitles", "Preferences…");
+			AppFixture.OnMain (() => {
+				var window = NSApplication.SharedApplication.KeyWindow;
+				change (((SettingsWindowController) window.WindowController).Interface);
+				window.PerformClose (null);
+			});
+		}
+
+		string Saved (string video, string lang) => File.ReadAllText (Path.ChangeExtension (video, lang + ".srt"));
+
+		[Fact]
+		public void OpenedFolderFindsByTagSeriesAndSubtitlesIoAndCleansBlocks ()
+		{
+			var cat = AppFixture.Catalogue;
+			AppFixture.Video (cat, "Harbor.Lights.2012.mp4", 201);
+			File.WriteAllText (Path.Combine (cat, "Harbor.Lights.2012.en.srt"), Block1 + "Welcome to the harbor\r\n\r\n" + Block2 + "Visit ads.example today\r\n\r\n");
+			AppFixture.Video (cat, "Quiet.Street.S01E02.mkv", 211);
+			AppFixture.Srt (cat, "Quiet.Street.S01E02.en.srt", "Episode two");
+			var sio = AppFixture.Video (cat, "sio/Lantern.Valley.2015.mp4", 221);
+			AppFixture.Srt (cat, "sio/Lantern.Valley.2015.en.srt", "Only on subtitles.io");
+
+			var folder = AppFixture.NewFolder ("search");
+			var tagged = AppFixture.Video (folder, "Harbor.Lights.2012.mp4", 202);          // other bytes: no hash match
+			var episode = AppFixture.Video (folder, "Quiet.Street.S01E02.720p.mkv", 212);   // other bytes and name
+			var lantern = Path.Combine (folder, "lantern-valley.mp4");
+			File.Copy (sio, lantern);
+			var unknown = AppFixture.Video (folder, "Nobody.Knows.1999.mp4", 231);
+
+			NSOpenPanel.QueueAnswer (folder);
+			ClickMenu ("File", "Open…");
+
+			foreach (var video in new [] { tagged, episode, lantern }) {
+				var row = app.Finished (video);
+				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
+			}
+			var failed = app.Finished (unknown);
+			Assert.Equal ("No subtitles found", AppFixture.OnMain (() => failed.GetErrorMessage ()));
+			Assert.False (File.Exists (Path.ChangeExtension (unknown, "en.srt")));
+
+			Assert.Equal (Block1 + "Welcome to the harbor\r\n\r\n" + Block2 + new string (' ', "Visit ads.example today".Length) + "\r\n\r\n", Saved (tagged, "en"));
+			Assert.Contains ("Episode two", Saved (episode, "en"));
+			Assert.Contains ("Only on subtitles.io", Saved (lantern, "en"));
+		}
+
+		[Fact]
+		public void AllLanguagesAndTargetEncodingFollowThePreferences ()
+		{
+			var cat = AppFixture.Catalogue;
+			var known = AppFixture.Video (cat, "Two.Tongues.2014.mp4", 241);
+			AppFixture.Srt (cat, "Two.Tongues.2014.en.srt", "Hello");
+			File.WriteAllBytes (Path.Combine (cat, "Two.Tongues.2014.fr.srt"), Encoding.Latin1.GetBytes (Block1 + "Caf\u00e9 cr\u00e8me\r\n\r\n"));
+			var video = Path.Combine (AppFixture.NewFolder ("languages"), "Two.Tongues.2014.mp4");
+			File.Copy (known, video);
+
+			string[] languages = null;
+			bool all = false;
+			var encoding = ReceiptStatus.Valid;
+			ChangePreferences (p => {
+				languages = p.GetUrls ();
+				all = p.GetCheckOnLaunch ();
+				encoding = p.GetDisplay ();
+				p.SetUrls (new [] { "en", "fr" });
+				p.SetCheckOnLaunch (true);
+				p.SetDisplay (ReceiptStatus.Expired);
+			});
+			try {
+				AppFixture.OnMain (() => app.Core.AddPaths (new [] { video }));
+				var row = app.Finished (video);
+				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
+			} finally {
+				ChangePreferences (p => {
+					p.SetUrls (languages);
+					p.SetCheckOnLaunch (all);
+					p.SetDisplay (encoding);
+				});
+			}
+			byte[] Bom (string text) => new byte [] { 0xef, 0xbb, 0xbf }.Concat (Encoding.UTF8.GetBytes (text)).ToArray ();
+			Assert.Equal (Bom (Block1 + "Hello\r\n\r\n"), File.ReadAllBytes (Path.ChangeExtension (video, "en.srt")));
+			Assert.Equal (Bom (Block1 + "Caf\u00e9 cr\u00e8me\r\n\r\n"), File.ReadAllBytes (Path.ChangeExtension (video, "fr.srt")));
+		}
+
+		[Fact]
+		public void ServersDownFailTheRowAsNoConnection ()
+		{
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			var closed = "http://127.0.0.1:" + ((IPEndPoint) listener.LocalEndpoint).Port + "/";
+			listener.Stop ();
+			var names = new [] { "SUBTITLES_API_URL", "OPENSUBTITLES_URL", "SUBTITLESIO_URL" };
+			var saved = names.Select (Environment.GetEnvironmentVariable).ToArray ();
+			var video = Path.Combine (AppFixture.NewFolder ("down"), "Known.Movie.2010.mp4");
+			File.Copy (Path.Combine (AppFixture.Catalogue, "Known.Movie.2010.mp4"), video);
+			try {
+				Environment.SetEnvironmentVariable (names [0], closed + "api/");
+				Environment.SetEnvironmentVariable (names [1], closed + "xml-rpc");
+				Environment.SetEnvironmentVariable (names [2], closed + "sio/api/v2");
+				var core = AppFixture.OnMain (() => new SubtitleManager (new Platform (new Preferences (null))));
+				AppFixture.OnMain (() => core.AddPaths (new [] { video }));
+				SourceFile row = null;
+				AppFixture.WaitUntil (() => AppFixture.OnMain (() => (row = core.GetItems ().Single ()).HasFailed ()));
+				Assert.Equal (Mode.Forced, AppFixture.OnMain (() => row.LoadState ()));
+				Assert.StartsWith ("Could not connect to", AppFixture.OnMain (() => row.GetErrorMessage ()));
+			} finally {
+				for (var i = 0; i < names.Length; i++)
+					Environment.SetEnvironmentVariable (names [i], saved [i]);
+			}
+			Assert.False (File.Exists (Path.ChangeExtension (video, "en.srt")));
+		}
+
+		[Fact]
+		public void OpenSubtitlesHashIsSizePlusHeadAndTailSums ()
+		{
+			var folder = AppFixture.NewFolder ("hash");
+			foreach (var size in new [] { 300001, 1000 }) {   // longer than 128 KiB (odd tail), shorter than one chunk
+				var path = AppFixture.Video (folder, size + ".mp4", size, size);
+				var bytes = File.ReadAllBytes (path);
+				ulong expected = (ulong) size;
+				foreach (var start in new [] { 0, Math.Max (0, size - 65536) }) {
+					var chunk = new byte [65536];
+					Array.Copy (bytes, start, chunk, 0, Math.Min (65536, size - start));
+					for (var i = 0; i < chunk.Length; i += 8)
+						expected = unchecked (expected + BitConverter.ToUInt64 (chunk, i));
+				}
+				using (var stream = File.OpenRead (path)) {
+					var hash = OpenSubtitlesClient.ComputeStreamHashAsync (stream).Result;
+					Assert.Equal (expected.ToString ("x16"), hash.Item1);
+					Assert.Equal (size, hash.Item2);
+					Assert.Equal (0, stream.Position);
+				}
+			}
+		}
+
+		[Fact]
+		public void EpisodeTagReadsSeasonAndEpisodeAndMatchesReleases ()
+		{
+			var tag = new EpisodeTag ("The.Office.S02E03-E04.720p");
+			Assert.Equal (("The Office", 2, 3), (tag.SeriesName, tag.Season, tag.Episode));
+			Assert.True (tag.Matches ("The Office S02E03 HDTV", "the.office.s02e03.srt"));
+			Assert.False (tag.Matches ("The.Office.S02E05", "The.Office.S02E05.en.srt"));
+			Assert.False (tag.Matches ("Other.Show.S02E03", "Other.Show.S02E03.en.srt"));
+
+			var cross = new EpisodeTag ("Show [1x02] Pilot");
+			Assert.Equal (("Show", 1, 2), (cross.SeriesName, cross.Season, cross.Episode));
+			Assert.Equal (0, new EpisodeTag ("Show.1x02").Season);
+
+			var movie = new EpisodeTag ("Known.Movie.2010");
+			Assert.Null (movie.SeriesName);
+			Assert.True (movie.Matches ("Any Release", "any.srt"));
+			Assert.Equal (0, movie.GetDistance ("Known Movie 2010.srt"));
+			Assert.True (movie.GetDistance ("Known.Movie.2010.srt") < movie.GetDistance ("Other.Movie.2010.srt"));
+		}
+
+		[Fact]
+		public void SubtitleNamesAndCandidateVideos ()
+		{
+			Assert.Equal ("pt-BR", SubtitleManager.FormatLanguage ("pt_BR", Frequency.Daily));
+			Assert.Equal ("Portuguese_Brazil", SubtitleManager.FormatLanguage ("pt_BR", Frequency.Weekly));
+			Assert.Equal ("French", SubtitleManager.FormatLanguage ("fr", Frequency.Weekly));
+			Assert.Equal ("", SubtitleManager.FormatLanguage ("fr", Frequency.Never));
+			Assert.Equal ("", SubtitleManager.FormatLanguage (null, Frequency.Daily));
+
+			var core = app.Core;
+			Assert.True (core.HasSubtitleFor ("/v/Movie.mp4", new [] { "/v/Movie.mp4", "/v/Movie.en.srt" }));
+			Assert.True (core.HasSubtitleFor ("/v/Movie.mp4", new [] { "/v/MOVIE.srt" }));
+			Assert.True (core.HasSubtitleFor ("/v/Movie.mp4", new [] { "/v/Movie.en-1.srt" }));
+			Assert.False (core.HasSubtitleFor ("/v/Movie.mp4", new [] { "/v/Movie 2.en.srt", "/v/Movie.en.sub", "/v/Movie.mkv" }));
+
+			Assert.True (core.IsCandidate ("/v/Movie.mkv", false));
+			foreach (var name in new [] { "/v/Movie-sample.mkv", "/v/Sample.mkv", "/v/sample-movie.mkv", "/v/RARBG.com.mp4", "" })
+				Assert.False (core.IsCandidate (name, false), name);
+			Assert.True (core.IsCandidate ("/v/Movie-sample.mkv", true));
+		}
+
+		[Fact]
+		public void EncoderConvertsWindows1252ToUtf8 ()
+		{
+			var cp1252 = new byte [] { (byte) 'C', (byte) 'a', (byte) 'f', 0xe9, (byte) ' ', 0x96, (byte) ' ', 0x80 };
+			var encoder = new App.Logging.SubtitleEncoder ();
+			Assert.Equal ("Caf\u00e9 \u2013 \u20ac", Encoding.UTF8.GetString (encoder.Sign (cp1252, ReceiptStatus.Disputed, ReceiptStatus.Invalid)));
+			Assert.Equal (cp1252, encoder.Sign (Encoding.UTF8.GetBytes ("Caf\u00e9 \u2013 \u20ac"), ReceiptStatus.Invalid, ReceiptStatus.Disputed));
+		}
+	}
+}
