@@ -14,9 +14,6 @@ namespace CoreServices
 	public enum FSEventStreamCreateFlags : uint
 	{
 		None = 0,
-		UseCFTypes = 0x01,
-		NoDefer = 0x02,
-		WatchRoot = 0x04,
 		IgnoreSelf = 0x08,
 		FileEvents = 0x10,
 	}

@@ -47,11 +47,6 @@ namespace Foundation
 			return items [(int) idx]?.Handle ?? IntPtr.Zero;
 		}
 
-		public T GetItem<T> (nuint index) where T : NSObject
-		{
-			return items [(int) index] as T;
-		}
-
 		public IEnumerator<NSObject> GetEnumerator () => items.GetEnumerator ();
 
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
@@ -75,13 +70,9 @@ namespace Foundation
 	}
 
 	[Register ("NSIndexSet", true)]
-	public partial class NSIndexSet : NSObject, IEnumerable<nuint>
+	public partial class NSIndexSet : NSObject
 	{
 		readonly SortedSet<nuint> indexes = new SortedSet<nuint> ();
-
-		public NSIndexSet ()
-		{
-		}
 
 		// nint is IntPtr here, so this (not a handle) is the (IntPtr) constructor.
 		public NSIndexSet (nint value)
@@ -96,24 +87,6 @@ namespace Foundation
 		public static NSIndexSet FromIndex (nint idx) => new NSIndexSet (idx);
 		public static NSIndexSet FromIndex (long idx) => new NSIndexSet ((nint) idx);
 
-		public static NSIndexSet FromArray (int [] items)
-		{
-			var set = new NSIndexSet ();
-			foreach (var i in items)
-				set.indexes.Add ((nuint) i);
-			return set;
-		}
-
-		public nuint Count => (nuint) indexes.Count;
-
-		public nuint FirstIndex => indexes.Count == 0 ? nuint.MaxValue : indexes.Min;
-
-		public bool Contains (nuint index) => indexes.Contains (index);
-
 		public nuint [] ToArray () => indexes.ToArray ();
-
-		public IEnumerator<nuint> GetEnumerator () => indexes.GetEnumerator ();
-
-		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
 	}
 }

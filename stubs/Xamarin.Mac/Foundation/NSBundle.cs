@@ -10,6 +10,7 @@ namespace Foundation
 	public partial class NSBundle : NSObject
 	{
 		static NSBundle mainBundle;
+		readonly NSDictionary info;
 
 		public NSBundle (IntPtr handle) : base (handle)
 		{
@@ -20,7 +21,7 @@ namespace Foundation
 			ContentsPath = contentsPath;
 			BundlePath = bundlePath;
 			var plist = Path.Combine (contentsPath, "Info.plist");
-			InfoDictionary = (File.Exists (plist) ? PropertyList.Read (plist) as NSDictionary : null) ?? new NSDictionary ();
+			info = (File.Exists (plist) ? PropertyList.Read (plist) as NSDictionary : null) ?? new NSDictionary ();
 		}
 
 		/// <summary>Outside a bundle (a test host) the assembly folder serves as Contents and bundle.</summary>
@@ -37,7 +38,7 @@ namespace Foundation
 			}
 		}
 
-		internal string ContentsPath { get; }
+		string ContentsPath { get; }
 
 		public string BundlePath { get; }
 
@@ -45,15 +46,11 @@ namespace Foundation
 
 		public string ResourcePath => System.IO.Path.Combine (ContentsPath, "Resources");
 
-		public string PrivateFrameworksPath => System.IO.Path.Combine (ContentsPath, "Frameworks");
-
-		public NSDictionary InfoDictionary { get; }
-
 		public string BundleIdentifier => ObjectForInfoDictionary ("CFBundleIdentifier")?.ToString ();
 
 		public NSObject ObjectForInfoDictionary (string key)
 		{
-			return InfoDictionary [key];
+			return info [key];
 		}
 
 		/// <summary>There are no .strings tables: the value if given, else the key.</summary>
@@ -61,35 +58,18 @@ namespace Foundation
 		{
 			return string.IsNullOrEmpty (value) ? key : value;
 		}
-
-		public string PathForResource (string name, string ofType)
-		{
-			var file = System.IO.Path.Combine (ResourcePath, string.IsNullOrEmpty (ofType) ? name : name + "." + ofType);
-			return File.Exists (file) || Directory.Exists (file) ? file : null;
-		}
 	}
 
 	public enum NSSearchPathDirectory : ulong
 	{
-		ApplicationDirectory = 1,
-		LibraryDirectory = 5,
-		DocumentDirectory = 9,
-		DesktopDirectory = 12,
 		CachesDirectory = 13,
 		ApplicationSupportDirectory = 14,
-		DownloadsDirectory = 15,
-		MoviesDirectory = 17,
 	}
 
 	[Flags]
 	public enum NSSearchPathDomain : ulong
 	{
-		None = 0,
 		User = 1,
-		Local = 2,
-		Network = 4,
-		System = 8,
-		All = 0x0ffff,
 	}
 
 	public static class NSSearchPath
@@ -98,14 +78,8 @@ namespace Foundation
 		{
 			string sub;
 			switch (directory) {
-			case NSSearchPathDirectory.ApplicationDirectory: sub = "Applications"; break;
-			case NSSearchPathDirectory.LibraryDirectory: sub = "Library"; break;
-			case NSSearchPathDirectory.DocumentDirectory: sub = "Documents"; break;
-			case NSSearchPathDirectory.DesktopDirectory: sub = "Desktop"; break;
 			case NSSearchPathDirectory.CachesDirectory: sub = "Library/Caches"; break;
 			case NSSearchPathDirectory.ApplicationSupportDirectory: sub = "Library/Application Support"; break;
-			case NSSearchPathDirectory.DownloadsDirectory: sub = "Downloads"; break;
-			case NSSearchPathDirectory.MoviesDirectory: sub = "Movies"; break;
 			default: return new string [0];
 			}
 			// Only the user domain exists here.

@@ -30,14 +30,6 @@ namespace Foundation
 			return d;
 		}
 
-		public nuint Count => (nuint) entries.Count;
-
-		public NSObject [] Keys => entries.Keys.ToArray ();
-
-		public NSObject [] Values => entries.Values.ToArray ();
-
-		public bool ContainsKey (NSObject key) => entries.ContainsKey (key);
-
 		public NSObject ObjectForKey (NSObject key)
 		{
 			return key != null && entries.TryGetValue (key, out var v) ? v : null;
@@ -48,14 +40,6 @@ namespace Foundation
 		public NSObject this [NSString key] => ObjectForKey (key);
 
 		public NSObject this [string key] => ObjectForKey (new NSString (key));
-
-		public override NSObject Copy ()
-		{
-			var d = new NSDictionary ();
-			foreach (var e in entries)
-				d.entries [e.Key] = e.Value;
-			return d;
-		}
 
 		public override NSObject MutableCopy ()
 		{
@@ -103,8 +87,6 @@ namespace Foundation
 			set => entries [new NSString (key)] = value;
 		}
 
-		public bool Remove (NSObject key) => entries.Remove (key);
-
 		public override void SetValueForKey (NSObject value, NSString key)
 		{
 			if (value == null)
@@ -112,8 +94,6 @@ namespace Foundation
 			else
 				entries [key] = value;
 		}
-
-		public override NSObject ValueForKey (NSString key) => ObjectForKey (key);
 	}
 
 	/// <summary>XML property lists (plist version 1.0) to and from Foundation objects.</summary>
@@ -134,8 +114,6 @@ namespace Foundation
 			case "real": return new NSNumber (double.Parse (e.Value, CultureInfo.InvariantCulture));
 			case "true": return new NSNumber (true);
 			case "false": return new NSNumber (false);
-			case "date": return (NSDate) DateTime.Parse (e.Value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
-			case "data": return NSData.FromArray (Convert.FromBase64String (e.Value));
 			case "array": return NSArray.FromNSObjects (e.Elements ().Select (FromElement).ToArray ());
 			case "dict":
 				var d = new NSMutableDictionary ();
@@ -162,8 +140,6 @@ namespace Foundation
 			case NSNumber n when n.IsBoolean: return new XElement (n.BoolValue ? "true" : "false");
 			case NSNumber n when n.IsInteger: return new XElement ("integer", n.StringValue);
 			case NSNumber n: return new XElement ("real", n.DoubleValue.ToString ("R", CultureInfo.InvariantCulture));
-			case NSDate d: return new XElement ("date", ((DateTime) d).ToString ("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
-			case NSData data: return new XElement ("data", Convert.ToBase64String (data.ToArray ()));
 			case NSArray a: return new XElement ("array", a.Select (ToElement));
 			case NSDictionary d:
 				return new XElement ("dict", d.SelectMany (e => new [] { new XElement ("key", e.Key.ToString ()), ToElement (e.Value) }));

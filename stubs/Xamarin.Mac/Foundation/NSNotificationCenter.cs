@@ -1,5 +1,5 @@
 // Stand-in for Foundation.NSNotification and NSNotificationCenter of Xamarin.Mac (headless):
-// observers by name (and optional sender), called synchronously on the posting thread.
+// observers by name, called synchronously on the posting thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,23 +13,20 @@ namespace Foundation
 		{
 		}
 
-		NSNotification (string name, NSObject obj, NSDictionary userInfo)
+		NSNotification (string name, NSObject obj)
 		{
 			Name = name;
 			Object = obj;
-			UserInfo = userInfo;
 		}
 
-		public static NSNotification FromName (string name, NSObject obj = null, NSDictionary userInfo = null)
+		public static NSNotification FromName (string name, NSObject obj = null)
 		{
-			return new NSNotification (name, obj, userInfo);
+			return new NSNotification (name, obj);
 		}
 
 		public string Name { get; }
 
 		public NSObject Object { get; }
-
-		public NSDictionary UserInfo { get; }
 	}
 
 	[Register ("NSNotificationCenter", true)]
@@ -40,7 +37,6 @@ namespace Foundation
 		sealed class Observer : NSObject
 		{
 			public string Name;
-			public NSObject Sender;
 			public Action<NSNotification> Notify;
 		}
 
@@ -58,9 +54,9 @@ namespace Foundation
 
 		/// <summary>Calls notify for each notification of that name (any name when null); the result
 		/// is the token that RemoveObserver takes.</summary>
-		public NSObject AddObserver (NSString aName, Action<NSNotification> notify, NSObject fromObject = null)
+		public NSObject AddObserver (NSString aName, Action<NSNotification> notify)
 		{
-			var o = new Observer { Name = aName?.ToString (), Sender = fromObject, Notify = notify };
+			var o = new Observer { Name = aName?.ToString (), Notify = notify };
 			lock (observers)
 				observers.Add (o);
 			return o;
@@ -72,18 +68,14 @@ namespace Foundation
 				observers.RemoveAll (o => ReferenceEquals (o, observer));
 		}
 
-		public void PostNotification (NSNotification notification)
+		public void PostNotificationName (string aName, NSObject anObject)
 		{
+			var notification = NSNotification.FromName (aName, anObject);
 			Observer [] matching;
 			lock (observers)
-				matching = observers.Where (o => (o.Name == null || o.Name == notification.Name) && (o.Sender == null || o.Sender == notification.Object)).ToArray ();
+				matching = observers.Where (o => o.Name == null || o.Name == aName).ToArray ();
 			foreach (var o in matching)
 				o.Notify (notification);
-		}
-
-		public void PostNotificationName (string aName, NSObject anObject, NSDictionary aUserInfo = null)
-		{
-			PostNotification (NSNotification.FromName (aName, anObject, aUserInfo));
 		}
 	}
 }

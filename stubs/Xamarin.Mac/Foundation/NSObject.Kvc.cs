@@ -1,5 +1,5 @@
 // Stand-in for key-value coding and copying on Foundation.NSObject of Xamarin.Mac (headless):
-// values set by key are kept per object; a copy is a member-wise clone with its own handle.
+// values set by key are kept per object; a mutable copy is a member-wise clone with its own handle.
 using System;
 using System.Collections.Generic;
 using ObjCRuntime;
@@ -24,18 +24,13 @@ namespace Foundation
 				return keyedValues != null && keyedValues.TryGetValue (key.ToString (), out var v) ? v : null;
 		}
 
-		public virtual NSObject Copy ()
+		public virtual NSObject MutableCopy ()
 		{
 			var copy = (NSObject) MemberwiseClone ();
 			copy.keyedValues = keyedValues == null ? null : new Dictionary<string, NSObject> (keyedValues);
 			copy.handle = Runtime.NewHandle ();
 			Runtime.Bind (copy.handle, copy);
 			return copy;
-		}
-
-		public virtual NSObject MutableCopy ()
-		{
-			return Copy ();
 		}
 	}
 }

@@ -52,11 +52,6 @@ namespace Foundation
 		}
 
 		public override string Description => AbsoluteString;
-
-		public override string ToString ()
-		{
-			return AbsoluteString;
-		}
 	}
 
 	[Register ("NSError", true)]
@@ -84,7 +79,5 @@ namespace Foundation
 		public string LocalizedDescription =>
 			UserInfo?.ObjectForKey (LocalizedDescriptionKey)?.ToString ()
 			?? string.Format ("The operation couldn’t be completed. ({0} error {1}.)", Domain, Code);
-
-		public override string Description => LocalizedDescription;
 	}
 }

@@ -50,7 +50,7 @@ namespace Foundation
 			set => SetValueForKey (value, new NSString (key));
 		}
 
-		public NSObject ObjectForKey (string defaultName)
+		NSObject ObjectForKey (string defaultName)
 		{
 			lock (values)
 				return values [defaultName];
@@ -81,8 +81,6 @@ namespace Foundation
 				values.SetValueForKey (value, key);
 			Synchronize ();
 		}
-
-		public override NSObject ValueForKey (NSString key) => ObjectForKey (key.ToString ());
 
 		public bool Synchronize ()
 		{

@@ -16,31 +16,19 @@ namespace Foundation
 		}
 
 		public NSNumber (bool value) { this.value = value; }
-		public NSNumber (int value) { this.value = (long) value; }
 		public NSNumber (long value) { this.value = value; }
 		public NSNumber (double value) { this.value = value; }
 
 		public static NSNumber FromBoolean (bool value) => new NSNumber (value);
 
 		public bool BoolValue => Convert.ToBoolean (value);
-		public int Int32Value => Convert.ToInt32 (value);
-		public long Int64Value => Convert.ToInt64 (value);
-		public double DoubleValue => Convert.ToDouble (value);
+		internal long Int64Value => Convert.ToInt64 (value);
+		internal double DoubleValue => Convert.ToDouble (value);
 
 		internal bool IsBoolean => value is bool;
 		internal bool IsInteger => value is long;
 
-		public string StringValue => value is bool b ? (b ? "1" : "0") : Convert.ToString (value, CultureInfo.InvariantCulture);
-
-		public override bool Equals (NSObject other)
-		{
-			return other is NSNumber n && n.DoubleValue == DoubleValue;
-		}
-
-		public override int GetHashCode ()
-		{
-			return DoubleValue.GetHashCode ();
-		}
+		internal string StringValue => value is bool b ? (b ? "1" : "0") : Convert.ToString (value, CultureInfo.InvariantCulture);
 
 		public override string Description => StringValue;
 	}
@@ -48,32 +36,9 @@ namespace Foundation
 	[Register ("NSDate", true)]
 	public partial class NSDate : NSObject
 	{
-		static readonly DateTime referenceDate = new DateTime (2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 		public NSDate (IntPtr handle) : base (handle)
 		{
 		}
-
-		NSDate (double seconds)
-		{
-			SecondsSinceReferenceDate = seconds;
-		}
-
-		public double SecondsSinceReferenceDate { get; }
-
-		public static NSDate Now => (NSDate) DateTime.UtcNow;
-
-		public static explicit operator DateTime (NSDate d)
-		{
-			return referenceDate.AddSeconds (d.SecondsSinceReferenceDate);
-		}
-
-		public static explicit operator NSDate (DateTime dt)
-		{
-			return new NSDate ((dt.ToUniversalTime () - referenceDate).TotalSeconds);
-		}
-
-		public override string Description => ((DateTime) this).ToString ("yyyy-MM-dd HH:mm:ss +0000", CultureInfo.InvariantCulture);
 	}
 
 	public struct NSRange

@@ -74,16 +74,17 @@ namespace ObjCRuntime
 		public static Type TypeForName (string name)
 		{
 			lock (typesByName) {
-				if (typesByName.Count == 0) {
-					foreach (var asm in AppDomain.CurrentDomain.GetAssemblies ())
+				// Assemblies loaded since the last call are read here, not from an AssemblyLoad
+				// handler: reading types inside that event can deadlock with another thread's load.
+				foreach (var asm in AppDomain.CurrentDomain.GetAssemblies ())
+					if (scanned.Add (asm))
 						AddTypes (asm);
-					AppDomain.CurrentDomain.AssemblyLoad += (s, e) => { lock (typesByName) AddTypes (e.LoadedAssembly); };
-				}
 				return typesByName.TryGetValue (name, out var t) ? t : null;
 			}
 		}
 
 		static readonly Dictionary<string, Type> typesByName = new Dictionary<string, Type> ();
+		static readonly HashSet<Assembly> scanned = new HashSet<Assembly> ();
 
 		static void AddTypes (Assembly asm)
 		{
