@@ -22,10 +22,6 @@ namespace Subtitles
 		RequestsSource requests;
 		SettingsWindowController settingsWindowController;
 
-		public AppDelegate ()
-		{
-		}
-
 		public AppDelegate (IntPtr handle) : base (handle)
 		{
 		}

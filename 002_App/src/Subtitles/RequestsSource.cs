@@ -36,11 +36,6 @@ namespace Subtitles
 			return items.Count;
 		}
 
-		public override nfloat GetRowHeight (NSTableView tableView, nint row)
-		{
-			return MainWindow.DefaultRowHeight;
-		}
-
 		public override NSTableRowView GetRowView (NSTableView tableView, nint row)
 		{
 			return new RequestRowView ();
