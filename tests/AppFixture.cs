@@ -101,6 +101,13 @@ namespace Subtitles.Tests
 			}
 		}
 
+		/// <summary>Drags the paths over the main window and drops them, as the user does; true when it took them.</summary>
+		public bool Drop (params string [] paths) => OnMain (() => {
+			var board = new NSPasteboard ();
+			board.SetPropertyListForType (NSArray.FromStrings (paths), "NSFilenamesPboardType");
+			return Delegate.MainWindowController.DropView.DropAsUser (new NSDraggingInfo (board, null));
+		});
+
 		/// <summary>Waits until the program's row for the video has finished, done or failed.</summary>
 		public SourceFile Finished (string video, double seconds = 20)
 		{

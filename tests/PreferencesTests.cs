@@ -171,43 +171,6 @@ namespace Subtitles.Tests
 		}
 
 		[Fact]
-		public void AWatchedFolderAddedIsScannedAndOnceRemovedIsNoLongerWatched ()
-		{
-			var folder = NewFolder ("watched");
-			var movie = Path.Combine (folder, "Known.Movie.2010.mp4");
-			File.Copy (Path.Combine (Catalogue, "Known.Movie.2010.mp4"), movie);
-			var c = Open ();
-			var page = Page (c, "Watched Directories");
-			var table = OnMain (() => Find<NSTableView> (page));
-			var segments = OnMain (() => Find<NSSegmentedControl> (page));
-			NSOpenPanel.QueueAnswer (folder);
-			OnMain (() => segments.ClickSegmentAsUser (0));
-			var row = OnMain (() => Array.IndexOf (c.Interface.GetSkippedVersions (), folder));
-			Assert.True (row >= 0);
-			Assert.Equal (folder, Text (table, row));
-			Close (c);
-			app.Finished (movie);
-			Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (folder, "Known.Movie.2010.en.srt")));
-
-			c = Open ();
-			page = Page (c, "Watched Directories");
-			table = OnMain (() => Find<NSTableView> (page));
-			segments = OnMain (() => Find<NSSegmentedControl> (page));
-			OnMain (() => {
-				table.SelectRow (row, false);
-				segments.ClickSegmentAsUser (1);
-			});
-			Assert.DoesNotContain (folder, OnMain (() => c.Interface.GetSkippedVersions ()));
-			Assert.DoesNotContain (folder, Enumerable.Range (0, OnMain (() => (int) table.RowCount)).Select (i => Text (table, i)));
-			Close (c);
-			var copy = Path.Combine (folder, "Copy.mp4");
-			File.Copy (movie, copy);
-			System.Threading.Thread.Sleep (6000);
-			Assert.DoesNotContain (copy, OnMain (() => app.Core.GetItems ().Select (i => i.SourcePath ()).ToArray ()));
-			Assert.False (File.Exists (Path.Combine (folder, "Copy.en.srt")));
-		}
-
-		[Fact]
 		public void FileNameStyleChangesTheHintTurnsAllLanguagesOffForNoneAndTheNextDownloadFollows ()
 		{
 			var c = Open ();

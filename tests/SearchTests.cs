@@ -52,8 +52,7 @@ namespace Subtitles.Tests
 			File.Copy (sio, lantern);
 			var unknown = AppFixture.Video (folder, "Nobody.Knows.1999.mp4", 231);
 
-			NSOpenPanel.QueueAnswer (folder);
-			ClickMenu ("File", "Open…");
+			Assert.True (app.Drop (folder));
 
 			foreach (var video in new [] { tagged, episode, lantern }) {
 				var row = app.Finished (video);

@@ -29,11 +29,7 @@ namespace Subtitles.Tests
 			var table = AppFixture.OnMain (() => app.Delegate.MainWindowController.RequestsView);
 			var rowsBefore = AppFixture.OnMain (() => (int) table.RowCount);
 
-			AppFixture.OnMain (() => {
-				var board = new NSPasteboard ();
-				board.SetPropertyListForType (Foundation.NSArray.FromStrings (new [] { movie, inner }), "NSFilenamesPboardType");
-				app.Delegate.MainWindowController.DropView.DropAsUser (new NSDraggingInfo (board, null));
-			});
+			Assert.True (app.Drop (movie, inner));
 			AppFixture.OnMain (() => app.Core.AddPaths (new [] { unreadable }));
 
 			var done = app.Finished (movie);

@@ -22,13 +22,7 @@ namespace Subtitles.Tests
 			File.Copy (Known, existing);
 			var before = AppFixture.OnMain (() => preferences.GetSkippedVersions ());
 			try {
-				var window = AppFixture.OnMain (() => {
-					var item = NSApplication.SharedApplication.MainMenu.ItemWithTitle ("Subtitles").Submenu.ItemWithTitle ("Preferences…");
-					item.ClickAsUser ();
-					var w = NSApplication.SharedApplication.Windows.OfType<SettingsWindow> ().Last ();
-					w.Toolbar.Items.First (i => i.Identifier == "NSFolder").ClickAsUser ();
-					return w;
-				});
+				var window = OpenWatchedFolders ();
 				AppFixture.OnMain (() => {
 					NSOpenPanel.QueueAnswer (folder);
 					Find<NSSegmentedControl> (window.ContentView).ClickSegmentAsUser (0);
@@ -49,6 +43,21 @@ namespace Subtitles.Tests
 				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
 				Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (folder, "Later.en.srt")));
 				Assert.True (Notified ("New video found", "Later.mp4"));
+
+				// Once removed in Preferences, the folder is no longer watched.
+				window = OpenWatchedFolders ();
+				AppFixture.OnMain (() => {
+					var table = Find<NSTableView> (window.ContentView);
+					table.SelectRow (Array.IndexOf (preferences.GetSkippedVersions (), folder), false);
+					Find<NSSegmentedControl> (window.ContentView).ClickSegmentAsUser (1);
+				});
+				Assert.DoesNotContain (folder, AppFixture.OnMain (() => preferences.GetSkippedVersions ()));
+				AppFixture.OnMain (() => window.PerformClose (null));
+				var copy = Path.Combine (folder, "Copy.mp4");
+				File.Copy (Known, copy);
+				System.Threading.Thread.Sleep (6000);
+				Assert.DoesNotContain (copy, AppFixture.OnMain (() => app.Core.GetItems ().Select (i => i.SourcePath ()).ToArray ()));
+				Assert.False (File.Exists (Path.Combine (folder, "Copy.en.srt")));
 			} finally {
 				Watch (before);
 			}
@@ -101,6 +110,14 @@ namespace Subtitles.Tests
 				Watch (before);
 			}
 		}
+
+		/// <summary>Opens Preferences from the menu on its Watched Directories page, as the user does.</summary>
+		static SettingsWindow OpenWatchedFolders () => AppFixture.OnMain (() => {
+			NSApplication.SharedApplication.MainMenu.ItemWithTitle ("Subtitles").Submenu.ItemWithTitle ("Preferences…").ClickAsUser ();
+			var w = NSApplication.SharedApplication.Windows.OfType<SettingsWindow> ().Last ();
+			w.Toolbar.Items.First (i => i.Identifier == "NSFolder").ClickAsUser ();
+			return w;
+		});
 
 		/// <summary>Stores the watched folders and applies them, as closing the preferences does.</summary>
 		void Watch (string [] folders)

@@ -26,8 +26,7 @@
 //                 "token2": "<subtitles.io public key>", "token3": "<subtitles.io private key>" },
 //       "replacements": { "text": [ { "regexp": false, "search": "…", "replacement": "", "delete_block": true } ],
 //                         "timing": [] },
-//       "apps": { "apps": [ { "name": "VLC", "icon_url": "…", "download_url": "…" } ] },
-//       "coupon": { "code": "…", "percent": 20 } }
+//       "apps": { "apps": [ { "name": "VLC", "icon_url": "…", "download_url": "…" } ] } }
 //   ffmpeg: the executable given by --ffmpeg, else $FFMPEG, else `ffmpeg` on PATH.
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -95,7 +94,6 @@ void Handle(HttpListenerContext ctx)
             "auth.json" => catalogue["auth"] ?? JsonNode.Parse("""{"expires-in":3600,"providers":["os","sio"],"token":"services-stand-in","token2":"sio-public","token3":"sio-private"}"""),
             "replacements.json" => catalogue["replacements"] ?? JsonNode.Parse("""{"text":[],"timing":[]}"""),
             "apps.json" => catalogue["apps"] ?? JsonNode.Parse("""{"apps":[{"name":"VLC","icon_url":"https://www.videolan.org/images/favicon.png","download_url":"https://www.videolan.org/vlc/"},{"name":"IINA","icon_url":"https://iina.io/images/iina-icon-60.png","download_url":"https://iina.io/"}]}"""),
-            "coupon.json" => catalogue["coupon"],
             "ffmpeg.json" when ffmpegPath != null => new JsonObject { ["url"] = baseUrl + "download/ffmpeg.gz", ["sha1"] = ffmpeg.Value.Sha1 },
             _ => null
         };

@@ -79,22 +79,6 @@ namespace Subtitles
 			preferences.Save ();
 		}
 
-		[Action ("openDocument:")]
-		void OpenDocument (NSObject sender)
-		{
-			var panel = NSOpenPanel.OpenPanel;
-			panel.CanChooseFiles = true;
-			panel.CanChooseDirectories = true;
-			panel.AllowsMultipleSelection = true;
-			if (panel.RunModal () == 1) {
-				var paths = new List<string> ();
-				foreach (var url in panel.Urls) {
-					paths.Add (url.Path);
-				}
-				Core.AddPaths (paths.ToArray ());
-			}
-		}
-
 		[Action ("showPreferences:")]
 		void ShowPreferences (NSObject sender)
 		{
