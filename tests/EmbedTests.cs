@@ -2,10 +2,14 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using AppKit;
 using App.Embedding;
 using Foundation;
@@ -42,8 +46,29 @@ namespace Subtitles.Tests
 			ChooseSubtitle (c, srt);
 			Assert.Equal ("clip.en.srt", AppFixture.OnMain (() => Outlet<NSTextField> (c, "SubtitlesLabel").StringValue));
 
+			// Over a slow link the time remaining shown counts down as the bytes arrive.
+			var url = typeof (Subtitles2.SubtitleManager).GetField ("ffmpegUrl", BindingFlags.NonPublic | BindingFlags.Instance);
+			var real = AppFixture.OnMain (() => app.Core.GetFfmpegPathsAsync ()).Result.Item1;
+			var label = Outlet<NSTextField> (c, "ProgressLabel");
+			var remaining = new System.Collections.Generic.List<int> ();
 			var mark = Tee.Length;
-			Embed (c, first, false);
+			try {
+				AppFixture.OnMain (() => url.SetValue (app.Core, SlowCopy (real)));
+				Embed (c, first, false);
+				AppFixture.WaitUntil (() => {
+					var text = AppFixture.OnMain (() => label.StringValue);
+					var m = Regex.Match (text, @"^Downloading files\.\.\. .+ — (\d+) sec remaining$");
+					if (m.Success)
+						remaining.Add (int.Parse (m.Groups [1].Value));
+					return text.StartsWith ("Encoding") || Notification (first) != null;
+				}, 60);
+			} finally {
+				AppFixture.OnMain (() => url.SetValue (app.Core, real));
+			}
+			Assert.True (remaining.Count >= 3);
+			Assert.Equal (remaining.OrderByDescending (s => s), remaining);
+			Assert.InRange (remaining.First (), 2, 10);
+			Assert.InRange (remaining.Last (), 0, 1);
 			var notification = WaitForNotification (first, 60);
 			Assert.Single (Regex.Matches (Tee.Since (mark), "GET /download/ffmpeg.gz -> 200"));
 			var executable = Path.Combine (InstallFolder, "ffmpeg");
@@ -60,6 +85,11 @@ namespace Subtitles.Tests
 			Assert.DoesNotContain ("/download/ffmpeg.gz", Tee.Since (mark));
 			Assert.Equal (installed, File.GetLastWriteTimeUtc (executable));
 			Assert.Equal (new [] { "h264,video,und", "aac,audio,und" }, Probe (second));
+			// The burnt-in line, light on the black picture, is of readable height.
+			var frame = Path.ChangeExtension (second, "gray");
+			Assert.NotNull (Run ("ffmpeg", "-v", "error", "-ss", "1.5", "-i", second, "-frames:v", "1", "-f", "rawvideo", "-pix_fmt", "gray", frame));
+			var pixels = File.ReadAllBytes (frame);
+			Assert.InRange (Enumerable.Range (0, 240).Count (y => Enumerable.Range (0, 320).Any (x => pixels [y * 320 + x] > 100)), 7, 40);
 
 			// A click on the finished notification brings the window back in front of the main window.
 			AppFixture.OnMain (() => {
@@ -203,13 +233,35 @@ namespace Subtitles.Tests
 				}
 			});
 
-		/// <summary>A short test picture, or noise that takes ffmpeg long to encode.</summary>
+		/// <summary>A short black picture, or noise that takes ffmpeg long to encode.</summary>
 		static string MakeVideo (string folder, string name, int seconds, bool noise = false)
 		{
 			var path = Path.Combine (folder, name);
-			var picture = noise ? "color=c=gray:s=320x240:d=" + seconds + ",noise=alls=60:allf=t" : "testsrc=duration=" + seconds + ":size=64x64";
+			var picture = noise ? "color=c=gray:s=320x240:d=" + seconds + ",noise=alls=60:allf=t" : "color=c=black:s=320x240:d=" + seconds;
 			Assert.NotNull (Run ("ffmpeg", "-v", "error", "-y", "-f", "lavfi", "-i", picture, "-f", "lavfi", "-i", "sine=duration=" + seconds, "-shortest", "-c:v", "mpeg4", path));
 			return path;
+		}
+
+		/// <summary>Serves the bytes at the url once, in eight parts 0.4 s apart as over a slow link; answers its own url.</summary>
+		static string SlowCopy (string url)
+		{
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			new Thread (() => {
+				using (var client = listener.AcceptTcpClient ())
+				using (var stream = client.GetStream ()) {
+					var reader = new StreamReader (stream);
+					while (!string.IsNullOrEmpty (reader.ReadLine ())) { }
+					var bytes = new HttpClient ().GetByteArrayAsync (url).Result;
+					stream.Write (Encoding.ASCII.GetBytes ("HTTP/1.1 200 OK\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n"));
+					for (int i = 0; i < 8; i++) {
+						Thread.Sleep (400);
+						stream.Write (bytes, i * bytes.Length / 8, (i + 1) * bytes.Length / 8 - i * bytes.Length / 8);
+					}
+				}
+				listener.Stop ();
+			}) { IsBackground = true }.Start ();
+			return "http://127.0.0.1:" + ((IPEndPoint) listener.LocalEndpoint).Port + "/ffmpeg.gz";
 		}
 
 		/// <summary>The streams ffprobe finds in a video, null when it is no playable video.</summary>

@@ -275,7 +275,7 @@ namespace App.Embedding {
 					}
 					ProgressText = string.Concat(
 						progress.FormatProgress( downloadingText, preparingText ),
-						TimeRemainingString( progress.ElapsedSeconds() )
+						TimeRemainingString( (progress.TotalBytes() - progress.BytesReceived()) / progress.BytesPerSecond() )
 					);
 				});
 				if( !await prepareToEncode.DownloadAsync() ){
