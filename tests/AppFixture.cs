@@ -23,6 +23,8 @@ namespace Subtitles.Tests
 		public static readonly string Root = Path.Combine (Path.GetTempPath (), "subtitles-tests-" + Environment.ProcessId);
 		public static readonly string Home = Path.Combine (Root, "home");
 		public static readonly string Catalogue = Path.Combine (Root, "catalogue");
+		/// <summary>A video the program is opened with at launch, as Finder's Open With does.</summary>
+		public static readonly string OpenedAtLaunch = Path.Combine (Root, "launch", "Known.Movie.2010.mp4");
 		public static int Port { get; private set; }
 
 		static AppFixture instance;
@@ -46,11 +48,13 @@ namespace Subtitles.Tests
 			Srt (Catalogue, "Known.Movie.2010.fr.srt", "Film connu");
 			File.WriteAllText (Path.Combine (Catalogue, "catalogue.json"), "{ \"accounts\": { \"alice\": \"secret\" }, " +
 				"\"replacements\": { \"text\": [ { \"regexp\": false, \"search\": \"Visit ads.example\", \"replacement\": \"\", \"delete_block\": true } ], \"timing\": [] } }");
+			Directory.CreateDirectory (Path.GetDirectoryName (OpenedAtLaunch));
+			File.Copy (Path.Combine (Catalogue, "Known.Movie.2010.mp4"), OpenedAtLaunch);
 			StartServices ();
 			Exception failure = null;
 			var thread = new Thread (() => {
 				try {
-					typeof (AppDelegate).Assembly.EntryPoint.Invoke (null, new object [] { new string [0] });
+					typeof (AppDelegate).Assembly.EntryPoint.Invoke (null, new object [] { new [] { OpenedAtLaunch } });
 				} catch (Exception e) {
 					failure = e;
 				}

@@ -29,6 +29,10 @@ namespace Subtitles.Tests
 			var table = AppFixture.OnMain (() => app.Delegate.MainWindowController.RequestsView);
 			var rowsBefore = AppFixture.OnMain (() => (int) table.RowCount);
 
+			// The drop zone refuses what is neither a video nor a folder, and takes the rest.
+			var notes = Path.Combine (folder, "notes.txt");
+			File.WriteAllText (notes, "notes");
+			Assert.False (app.Drop (notes));
 			Assert.True (app.Drop (movie, inner));
 			AppFixture.OnMain (() => app.Core.AddPaths (new [] { unreadable }));
 
@@ -45,6 +49,8 @@ namespace Subtitles.Tests
 
 			Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (folder, "Known.Movie.2010.en.srt")));
 			Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (inner, "Known.Movie.2010.en.srt")));
+			// The video the program was opened with at launch got its subtitles too.
+			AppFixture.WaitUntil (() => File.Exists (Path.ChangeExtension (AppFixture.OpenedAtLaunch, "en.srt")));
 		}
 	}
 }

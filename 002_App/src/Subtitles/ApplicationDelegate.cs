@@ -32,7 +32,11 @@ namespace Subtitles
 			get { return mainWindowController; }
 		}
 
-		public override void DidFinishLaunching (NSNotification notification)
+		/// <summary>
+		/// Builds the program's objects before launching ends, since the files it was opened with
+		/// reach OpenFiles before DidFinishLaunching.
+		/// </summary>
+		public override void WillFinishLaunching (NSNotification notification)
 		{
 			preferences = new Preferences (() => Core.CreateApiSession ());
 			platform = new Platform (preferences);
@@ -46,6 +50,7 @@ namespace Subtitles
 			requests.Manager = Core;
 			ApplyPreferences ();
 			mainWindowController.DropView.FilesDropped = Core.AddPaths;
+			mainWindowController.DropView.CanDropFiles = Core.AnyHasSubtitles;
 			NSUserNotificationCenter.DefaultUserNotificationCenter.Delegate = new NotificationCenterDelegate (this);
 		}
 

@@ -32,23 +32,36 @@ namespace Subtitles
 
 		public Action<string[]> FilesDropped { get; set; }
 
+		/// <summary>Whether the dragged paths are worth taking; a drag it refuses is not taken.</summary>
+		public Func<string[], bool> CanDropFiles { get; set; }
+
 		public override NSDragOperation DraggingEntered (NSDraggingInfo sender)
 		{
-			return NSDragOperation.Copy;
+			var paths = DraggedPaths (sender);
+			return paths != null && CanDropFiles != null && CanDropFiles (paths) ? NSDragOperation.Copy : NSDragOperation.None;
 		}
 
 		public override bool PerformDragOperation (NSDraggingInfo sender)
 		{
-			var list = sender.DraggingPasteboard.GetPropertyListForType (FilenamesType) as NSArray;
-			if (list == null || FilesDropped == null) {
+			var paths = DraggedPaths (sender);
+			if (paths == null || FilesDropped == null) {
 				return false;
+			}
+			FilesDropped (paths);
+			return true;
+		}
+
+		static string[] DraggedPaths (NSDraggingInfo sender)
+		{
+			var list = sender.DraggingPasteboard.GetPropertyListForType (FilenamesType) as NSArray;
+			if (list == null) {
+				return null;
 			}
 			var paths = new List<string> ();
 			for (nuint i = 0; i < list.Count; i++) {
 				paths.Add (Runtime.GetNSObject (list.ValueAt (i)).ToString ());
 			}
-			FilesDropped (paths.ToArray ());
-			return true;
+			return paths.ToArray ();
 		}
 	}
 }

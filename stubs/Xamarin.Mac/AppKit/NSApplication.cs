@@ -1,6 +1,7 @@
 // Stand-in for NSApplication and NSApplicationDelegate of Xamarin.Mac (headless): Main loads the
 // main nib named in Info.plist (which creates the delegate), sends the launch notifications, hands
-// command-line paths to OpenFiles and runs the main-thread queue until Terminate or Ctrl-C.
+// command-line paths to OpenFiles between them as macOS does, and runs the main-thread queue until
+// Terminate or Ctrl-C.
 // Sheets are written to standard output.
 using System;
 using System.Collections.Generic;
@@ -79,10 +80,10 @@ namespace AppKit
 				if (d == null)
 					return;
 				d.WillFinishLaunching (NSNotification.FromName ("NSApplicationWillFinishLaunchingNotification", app));
-				d.DidFinishLaunching (NSNotification.FromName ("NSApplicationDidFinishLaunchingNotification", app));
 				var paths = (args ?? new string[0]).Where (a => File.Exists (a) || Directory.Exists (a)).Select (Path.GetFullPath).ToArray ();
 				if (paths.Length > 0)
 					d.OpenFiles (app, paths);
+				d.DidFinishLaunching (NSNotification.FromName ("NSApplicationDidFinishLaunchingNotification", app));
 			});
 			try {
 				MainLoop.Run ();
