@@ -65,7 +65,7 @@ namespace Subtitles.Tests
 		static string Text (NSTableView table, int row) => OnMain (() => ((NSTableCellView) table.GetView (0, row, true)).TextField.StringValue);
 
 		[Fact]
-		public void GeneralSwitchesAreStoredSurviveARestartAndOpenAtLoginIsALoginItem ()
+		public void GeneralSwitchesAreStoredSurviveARestartOpenAtLoginIsALoginItemAndTheIconShows ()
 		{
 			var titles = new [] { "Overwrite existing subtitles", "Open at login", "Show icon in the menu bar" };
 			foreach (var on in new [] { true, false }) {
@@ -82,6 +82,15 @@ namespace Subtitles.Tests
 				Assert.Equal (on, restarted.GetAutomatic ());
 				Assert.Equal (on, OnMain (() => LoginItems.IsRegisteredAsLoginItem ()));
 				Assert.Equal (on, InLoginItems ());
+				// The menu-bar icon shows while the switch is on, and a click brings the main window back.
+				var items = OnMain (() => NSStatusBar.SystemStatusBar.Items);
+				Assert.Equal (on ? 1 : 0, items.Length);
+				if (on) {
+					var main = app.Delegate.MainWindowController.Window;
+					OnMain (() => main.OrderOut (null));
+					OnMain (() => items [0].Button.PerformClick (null));
+					Assert.True (OnMain (() => main.IsVisible && main.IsKeyWindow));
+				}
 			}
 		}
 

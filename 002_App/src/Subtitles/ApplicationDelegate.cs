@@ -21,6 +21,7 @@ namespace Subtitles
 		Platform platform;
 		RequestsSource requests;
 		SettingsWindowController settingsWindowController;
+		NSStatusItem statusItem;
 
 		public AppDelegate (IntPtr handle) : base (handle)
 		{
@@ -55,7 +56,8 @@ namespace Subtitles
 		}
 
 		/// <summary>
-		/// Passes the saved preferences on to the running manager.
+		/// Passes the saved preferences on to the running manager, and shows or removes the
+		/// status-bar icon.
 		/// </summary>
 		void ApplyPreferences ()
 		{
@@ -72,6 +74,17 @@ namespace Subtitles
 			Core.Api.Password = password;
 			Core.Api.ClearToken ();
 			Core.SyncWithPlatform ();
+			if (preferences.GetAutomatic () && statusItem == null) {
+				statusItem = NSStatusBar.SystemStatusBar.CreateStatusItem (NSStatusItemLength.Square);
+				statusItem.Button.Image = IconFactory.CreateLargeRingIcon (NSColor.Black);
+				statusItem.Button.Activated += delegate {
+					NSApplication.SharedApplication.ActivateIgnoringOtherApps (true);
+					mainWindowController.Window.MakeKeyAndOrderFront (this);
+				};
+			} else if (!preferences.GetAutomatic () && statusItem != null) {
+				NSStatusBar.SystemStatusBar.RemoveStatusItem (statusItem);
+				statusItem = null;
+			}
 		}
 
 		public override void OpenFiles (NSApplication sender, string[] filenames)
