@@ -105,7 +105,7 @@ namespace Subtitles.Tests
 		}
 
 		[Fact]
-		public void ServersDownFailTheRowAsNoConnection ()
+		public void ServersDownFailTheRowAsNoConnectionAndAReplyThatIsNotXmlAsNotFound ()
 		{
 			var listener = new TcpListener (IPAddress.Loopback, 0);
 			listener.Start ();
@@ -113,23 +113,33 @@ namespace Subtitles.Tests
 			listener.Stop ();
 			var names = new [] { "SUBTITLES_API_URL", "OPENSUBTITLES_URL", "SUBTITLESIO_URL" };
 			var saved = names.Select (Environment.GetEnvironmentVariable).ToArray ();
-			var video = Path.Combine (AppFixture.NewFolder ("down"), "Known.Movie.2010.mp4");
-			File.Copy (Path.Combine (AppFixture.Catalogue, "Known.Movie.2010.mp4"), video);
-			try {
-				Environment.SetEnvironmentVariable (names [0], closed + "api/");
-				Environment.SetEnvironmentVariable (names [1], closed + "xml-rpc");
-				Environment.SetEnvironmentVariable (names [2], closed + "sio/api/v2");
+			SourceFile Fail (params string[] urls)
+			{
+				var video = Path.Combine (AppFixture.NewFolder ("down"), "Known.Movie.2010.mp4");
+				File.Copy (Path.Combine (AppFixture.Catalogue, "Known.Movie.2010.mp4"), video);
+				for (var i = 0; i < names.Length; i++)
+					Environment.SetEnvironmentVariable (names [i], urls [i]);
 				var core = AppFixture.OnMain (() => new SubtitleManager (new Platform (new Preferences (null))));
 				AppFixture.OnMain (() => core.AddPaths (new [] { video }));
 				SourceFile row = null;
 				AppFixture.WaitUntil (() => AppFixture.OnMain (() => (row = core.GetItems ().Single ()).HasFailed ()));
 				Assert.Equal (Mode.Forced, AppFixture.OnMain (() => row.LoadState ()));
-				Assert.StartsWith ("Could not connect to", AppFixture.OnMain (() => row.GetErrorMessage ()));
+				// Ignoring the failed video takes its row off a manager that has no listener.
+				AppFixture.OnMain (() => { new Platform (new Preferences (null)).AddTag (video); core.SyncWithPlatform (); });
+				Assert.Empty (AppFixture.OnMain (() => core.GetItems ()));
+				Assert.False (File.Exists (Path.ChangeExtension (video, "en.srt")));
+				return row;
+			}
+			try {
+				var down = Fail (closed + "api/", closed + "xml-rpc", closed + "sio/api/v2");
+				Assert.StartsWith ("Could not connect to", AppFixture.OnMain (() => down.GetErrorMessage ()));
+				// The backend's root answers "ok", which is not XML.
+				var notXml = Fail (saved [0], saved [0], saved [2]);
+				Assert.Equal ("No subtitles found", AppFixture.OnMain (() => notXml.GetErrorMessage ()));
 			} finally {
 				for (var i = 0; i < names.Length; i++)
 					Environment.SetEnvironmentVariable (names [i], saved [i]);
 			}
-			Assert.False (File.Exists (Path.ChangeExtension (video, "en.srt")));
 		}
 
 		[Fact]
@@ -167,6 +177,8 @@ namespace Subtitles.Tests
 			var cross = new EpisodeTag ("Show [1x02] Pilot");
 			Assert.Equal (("Show", 1, 2), (cross.SeriesName, cross.Season, cross.Episode));
 			Assert.Equal (0, new EpisodeTag ("Show.1x02").Season);
+			var special = new EpisodeTag ("Show.S00E05.HDTV");
+			Assert.Equal (("Show", 0, 5), (special.SeriesName, special.Season, special.Episode));
 
 			var movie = new EpisodeTag ("Known.Movie.2010");
 			Assert.Null (movie.SeriesName);

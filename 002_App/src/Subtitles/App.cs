@@ -115,10 +115,6 @@ namespace App.Logging
 
 			// if it didn't work use /usr/bin/file -b --mime-encoding as fallback
 			var pipe = NSPipe.Create();
-			pipe.WriteHandle.WriteData(NSData.FromArray(data));
-			// The write end is closed before launch so the command sees end of input rather than
-			// waiting for more data.
-			pipe.WriteHandle.CloseFile();
 			var file = new NSTask();
 			file.LaunchPath = "/usr/bin/file";
 			file.Arguments = new[] { "-b", "--mime-encoding", "-" };
@@ -126,6 +122,10 @@ namespace App.Logging
 			var outputPipe = NSPipe.Create();
 			file.StandardOutput = outputPipe;
 			file.Launch();
+			// Written after launch, so data larger than the pipe's buffer is read while it is
+			// written; the write end is closed so the command sees end of input.
+			pipe.WriteHandle.WriteData(NSData.FromArray(data));
+			pipe.WriteHandle.CloseFile();
 			file.WaitUntilExit();
 			var outputData = outputPipe.ReadHandle.ReadDataToEndOfFile();
 			outputPipe.Dispose();

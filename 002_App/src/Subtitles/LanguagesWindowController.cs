@@ -226,7 +226,7 @@ namespace Subtitles
 				} else {
 					NSStringAttributes ah = new NSStringAttributes ();
 					ah.Font = ad.TextField.Font;
-					ah.StrokeColor = ad.TextField.TextColor;
+					ah.ForegroundColor = ad.TextField.TextColor;
 					NSMutableAttributedString ai = new NSMutableAttributedString (af, ah.Dictionary);
 					ai.Append (new NSAttributedString (" — "));
 					NSStringAttributes aj = new NSStringAttributes ();
@@ -363,7 +363,7 @@ namespace Subtitles
 			ad.MoveTo (new CoreGraphics.CGPoint (0, 0));
 			ad.LineTo (new CoreGraphics.CGPoint (0, ae - ag));
 			ad.AppendPathWithArc (new CoreGraphics.CGPoint (0, ae), new CoreGraphics.CGPoint (ag, ae), ag);
-			ad.LineTo (new CoreGraphics.CGPoint (af - 3, ae));
+			ad.LineTo (new CoreGraphics.CGPoint (af - ag, ae));
 			ad.AppendPathWithArc (new CoreGraphics.CGPoint (af, ae), new CoreGraphics.CGPoint (af, ae - ag), ag);
 			ad.LineTo (new CoreGraphics.CGPoint (af, 0));
 			ad.ClosePath ();

@@ -31,7 +31,9 @@ namespace Subtitles2 {
         /// Returns a snapshot copy; safe to call while the scan still adds paths.
         /// </summary>
         public string[] GetFoundApps() {
-            return foundPaths.ToArray();
+            lock (foundPaths) {
+                return foundPaths.ToArray();
+            }
         }
 
         private readonly SubtitleManager manager;

@@ -16,10 +16,10 @@ namespace Subtitles2
 		private static readonly Regex SEASON_EPISODE_RE = new Regex (@"S\d+E\d+(\-?E\d+)*", RegexOptions.IgnoreCase);
 		private static readonly Regex SEASON_EPISODE_PARSE_RE = new Regex (@"S(\d+)E(\d+)", RegexOptions.IgnoreCase);
 		/// <summary>
-		/// "1x02" form must be bounded by space, bracket or parenthesis on both sides, so
-		/// "Show.1x02.mkv" does not match.
+		/// "1x02" form must follow the start, a space, bracket or parenthesis and be followed by one
+		/// of the latter, so "Show.1x02.mkv" does not match.
 		/// </summary>
-		private static readonly Regex SEASON_EPISODE_CROSS_RE = new Regex (@"[\s\[\(^](\d+)x(\d+)[\s\]\)]", RegexOptions.IgnoreCase);
+		private static readonly Regex SEASON_EPISODE_CROSS_RE = new Regex (@"(?:^|[\s\[\(])(\d+)x(\d+)[\s\]\)]", RegexOptions.IgnoreCase);
 		/// <summary>
 		/// Last resort: a digit run like ".102." is read as season 1, episode 02, so any dotted
 		/// three-digit number such as a year part can be misread.
@@ -163,12 +163,11 @@ namespace Subtitles2
 			//Have our matches, let's process them
 			int m_s;
 			int m_e;
-			// Zeros are trimmed before parsing; "00" trims to empty, which int.TryParse rejects,
-			// so season 0 is never recognised.
-			if (!string.IsNullOrEmpty (s) && int.TryParse (s.TrimStart('0'), out m_s)) {
+			// Leading zeros parse as they stand, so "00" is season 0, as used for specials.
+			if (!string.IsNullOrEmpty (s) && int.TryParse (s, out m_s)) {
 				season = m_s;
 				
-				if (!string.IsNullOrEmpty (e) && int.TryParse (e.TrimStart('0'), out m_e)) {
+				if (!string.IsNullOrEmpty (e) && int.TryParse (e, out m_e)) {
 					episode = m_e;
 					
 					if (!string.IsNullOrEmpty (p)) {

@@ -374,7 +374,8 @@ namespace Subtitles2
                 return null;
             }
 
-            var items = data["data"] as IEnumerable<object>;
+            object dataValue;
+            var items = data.TryGetValue("data", out dataValue) ? dataValue as IEnumerable<object> : null;
 
             if (items == null) {
                 return null;
@@ -531,11 +532,12 @@ namespace Subtitles2
         /// <summary>
         /// Returns true while another search could still add something: a requested language has no
         /// results yet, or, with the given flags, lacks a hearing-impaired entry (Verbose) or a
-        /// regular entry (Debug). Languages must be non-null here, since it is iterated directly.
+        /// regular entry (Debug). Without Languages, English is checked, as the query then asks
+        /// for it.
         /// </summary>
         bool ShouldSearch(IDictionary<string, List<SubtitleMatch>> results, LogFlags types)
         {
-            foreach (var lang in Languages) {
+            foreach (var lang in Languages ?? new string[] { "en" }) {
 
                 List<SubtitleMatch> list;
                 if (!results.TryGetValue(lang, out list) || list.Count == 0) {

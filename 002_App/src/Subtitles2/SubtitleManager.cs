@@ -188,7 +188,10 @@ namespace Subtitles2
                     {
                         this.items.Remove(existing);
 
-                        this.Listener.SetItems(new List<SourceFile> { existing });
+                        if (this.Listener != null)
+                        {
+                            this.Listener.SetItems(new List<SourceFile> { existing });
+                        }
                     }
 
                     excluded.Add(tag);
@@ -577,6 +580,7 @@ namespace Subtitles2
 
             if (item.ParseResult() != Level.Level0)
             {
+                stream?.Dispose();
                 return;
             }
 

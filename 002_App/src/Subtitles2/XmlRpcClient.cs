@@ -137,7 +137,7 @@ namespace Subtitles2 {
 			XDocument xml;
 			try {
 				xml = XDocument.Parse(xmlResponse);
-			} catch (SubtitleException e) {
+			} catch (XmlException e) {
 				LogError ("Exception parsing response {0}: {1}", xmlResponse, e);
 				return null;
 			}

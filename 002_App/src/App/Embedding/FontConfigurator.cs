@@ -80,7 +80,7 @@ namespace App.Embedding
 		{
 			if (System.Environment.OSVersion.Platform.IsUnixLike())
 			{
-				return "/Library/Fonts";
+				return System.OperatingSystem.IsLinux() ? "/usr/share/fonts" : "/Library/Fonts";
 			}
 			else
 			{

@@ -102,7 +102,7 @@ namespace App.Embedding
 		/// Mode.Off shows neither.
 		/// </summary>
 		void UpdateView () {
-			switch (request.LoadState ()) {
+			switch (request?.LoadState () ?? Mode.Off) {
 				case Mode.Off:
 					progressView.RemoveFromSuperview();
 					RemoveButton ();

@@ -10,6 +10,6 @@ namespace App.Embedding {
 		// -(void)formatVersion:(NSString * _Nonnull * _Nonnull)inOutVersion andVersion:(NSString * _Nonnull * _Nonnull)inOutBuildVersion;
 		[Export ("formatVersion:andVersion:")]
 		[Preserve (Conditional=true)]
-		void FormatVersion (out string inOutVersion, out string inOutBuildVersion);
+		void FormatVersion (ref string inOutVersion, ref string inOutBuildVersion);
 	}
 }
