@@ -119,13 +119,14 @@ namespace Subtitles.Tests
 				File.Copy (Path.Combine (AppFixture.Catalogue, "Known.Movie.2010.mp4"), video);
 				for (var i = 0; i < names.Length; i++)
 					Environment.SetEnvironmentVariable (names [i], urls [i]);
-				var core = AppFixture.OnMain (() => new SubtitleManager (new Platform (new Preferences (null))));
+				var platform = AppFixture.OnMain (() => new Platform (new Preferences (null)));
+				var core = AppFixture.OnMain (() => new SubtitleManager (platform));
 				AppFixture.OnMain (() => core.AddPaths (new [] { video }));
 				SourceFile row = null;
 				AppFixture.WaitUntil (() => AppFixture.OnMain (() => (row = core.GetItems ().Single ()).HasFailed ()));
 				Assert.Equal (Mode.Forced, AppFixture.OnMain (() => row.LoadState ()));
 				// Ignoring the failed video takes its row off a manager that has no listener.
-				AppFixture.OnMain (() => { new Platform (new Preferences (null)).AddTag (video); core.SyncWithPlatform (); });
+				AppFixture.OnMain (() => { platform.AddTag (video); core.SyncWithPlatform (); });
 				Assert.Empty (AppFixture.OnMain (() => core.GetItems ()));
 				Assert.False (File.Exists (Path.ChangeExtension (video, "en.srt")));
 				return row;
