@@ -11,7 +11,7 @@ port="${SERVICES_PORT:-8787}"
 while (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do port=$((port + 1)); done
 
 dotnet build "$root/stubs/Services/Services.csproj" -nologo -v q -clp:NoSummary >&2
-dotnet build "$root/002_App/Subtitles.csproj" -nologo -v q -clp:NoSummary >&2
+dotnet build "$root/Subtitles/Subtitles.csproj" -nologo -v q -clp:NoSummary >&2
 log="$(mktemp)"
 dotnet "$root/stubs/Services/bin/Debug/net10.0/Services.dll" "$port" "$catalogue" >"$log" 2>&1 &
 services=$!
@@ -27,4 +27,4 @@ tail -n +1 -f --pid=$services "$log" | sed -u 's/^/[services] /' >&2 &
 export SUBTITLES_API_URL="http://127.0.0.1:$port/api/"
 export OPENSUBTITLES_URL="http://127.0.0.1:$port/xml-rpc"
 export SUBTITLESIO_URL="http://127.0.0.1:$port/sio/api/v2"
-dotnet "$root/002_App/bin/Debug/Subtitles.app/Contents/MonoBundle/Subtitles.dll" "$@"
+dotnet "$root/Subtitles/bin/Debug/Subtitles.app/Contents/MonoBundle/Subtitles.dll" "$@"
