@@ -1,261 +1,159 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using AppKit;
-using CoreGraphics;
 using Foundation;
+using App.Embedding;
+using Subtitles2;
 
 namespace Subtitles
 {
-    /// <summary>
-    /// Shows a hovered button's tooltip in a status label and restores the default text when the
-    /// pointer leaves.
-    /// </summary>
-    [Register("EmbedWindowView")]
-    public class EmbedWindowView : NSView
-    {
-        public EmbedWindowView(IntPtr ptr)
-            : base(ptr)
-        {
-            Initialize();
-        }
+	/// <summary>
+	/// Created by MainMenu.xib: builds the program's objects, shows the main window and hands it
+	/// the paths to process.
+	/// </summary>
+	[Register ("AppDelegate")]
+	public class AppDelegate : NSApplicationDelegate
+	{
+		readonly List<EmbedWindowController> embedWindows = new List<EmbedWindowController> ();
+		MainWindowController mainWindowController;
+		Preferences preferences;
+		Platform platform;
+		RequestsSource requests;
+		SettingsWindowController settingsWindowController;
+		NSStatusItem statusItem;
 
-        [Export("initWithCoder:")]
-        public EmbedWindowView(NSCoder coder)
-            : base(coder)
-        {
-            Initialize();
-        }
+		public AppDelegate (IntPtr handle) : base (handle)
+		{
+		}
 
-        void Initialize()
-        { }
+		public SubtitleManager Core { get; private set; }
 
-        NSTextField primaryLabel;
-        NSTextField secondaryLabel;
-        NSButton primaryButton;
-        NSButton secondaryButton;
-        NSButton tertiaryButton;
+		public MainWindowController MainWindowController {
+			get { return mainWindowController; }
+		}
 
-        public NSTextField GetPrimaryLabel()
-        {
-            return primaryLabel;
-        }
+		/// <summary>
+		/// Builds the program's objects before launching ends, since the files it was opened with
+		/// reach OpenFiles before DidFinishLaunching.
+		/// </summary>
+		public override void WillFinishLaunching (NSNotification notification)
+		{
+			preferences = new Preferences (() => Core.CreateApiSession ());
+			platform = new Platform (preferences);
+			PlayerApp.SetSettingsStore (platform);
+			mainWindowController = new MainWindowController ();
+			mainWindowController.Window.MakeKeyAndOrderFront (this);
+			requests = new RequestsSource (mainWindowController, platform);
+			Core = new SubtitleManager (platform, requests);
+			Core.Filter = SubtitleLogger.CreateDefault ();
+			Core.SubtitleFormat = new App.Logging.SubtitleEncoder ();
+			requests.Manager = Core;
+			ApplyPreferences ();
+			mainWindowController.DropView.FilesDropped = Core.AddPaths;
+			mainWindowController.DropView.CanDropFiles = Core.AnyHasSubtitles;
+			NSUserNotificationCenter.DefaultUserNotificationCenter.Delegate = new NotificationCenterDelegate (this);
+		}
 
-        public void SetPrimaryLabel(NSTextField value)
-        {
-            primaryLabel = value;
-        }
+		/// <summary>
+		/// Passes the saved preferences on to the running manager, and shows or removes the
+		/// status-bar icon.
+		/// </summary>
+		void ApplyPreferences ()
+		{
+			Core.LanguageNameMode = preferences.GetChannel ();
+			Core.TextEncoding = preferences.GetDisplay ();
+			Core.SortOrder = preferences.GetPolicy ();
+			Core.OverwriteExisting = preferences.GetCheckOnLaunch () && preferences.GetChannel () != Frequency.Never;
+			string user, password;
+			if (!preferences.TryGetVersion (out user, out password)) {
+				user = null;
+				password = null;
+			}
+			Core.Api.UserName = user;
+			Core.Api.Password = password;
+			Core.Api.ClearToken ();
+			Core.SyncWithPlatform ();
+			if (preferences.GetAutomatic () && statusItem == null) {
+				statusItem = NSStatusBar.SystemStatusBar.CreateStatusItem (NSStatusItemLength.Square);
+				statusItem.Button.Image = IconFactory.CreateLargeRingIcon (NSColor.Black);
+				statusItem.Button.Activated += delegate {
+					NSApplication.SharedApplication.ActivateIgnoringOtherApps (true);
+					mainWindowController.Window.MakeKeyAndOrderFront (this);
+				};
+			} else if (!preferences.GetAutomatic () && statusItem != null) {
+				NSStatusBar.SystemStatusBar.RemoveStatusItem (statusItem);
+				statusItem = null;
+			}
+		}
 
-        public NSTextField GetSecondaryLabel()
-        {
-            return secondaryLabel;
-        }
+		public override void OpenFiles (NSApplication sender, string[] filenames)
+		{
+			Core.AddPaths (filenames);
+		}
 
-        public void SetSecondaryLabel(NSTextField value)
-        {
-            secondaryLabel = value;
-        }
+		public override void WillTerminate (NSNotification notification)
+		{
+			preferences.Save ();
+		}
 
-        public NSButton GetPrimaryButton()
-        {
-            return primaryButton;
-        }
+		[Action ("showPreferences:")]
+		void ShowPreferences (NSObject sender)
+		{
+			if (settingsWindowController == null) {
+				settingsWindowController = new SettingsWindowController ();
+				settingsWindowController.Interface = preferences;
+				settingsWindowController.Window.WillClose += delegate {
+					ApplyPreferences ();
+					settingsWindowController = null;
+				};
+			}
+			settingsWindowController.ShowWindow (this);
+		}
 
-        public void SetPrimaryButton(NSButton value)
-        {
-            primaryButton = value;
-        }
+		[Action ("embedSubtitles:")]
+		void EmbedSubtitles (NSObject sender)
+		{
+			var panel = NSOpenPanel.OpenPanel;
+			panel.CanChooseFiles = true;
+			panel.CanChooseDirectories = false;
+			panel.AllowsMultipleSelection = false;
+			panel.AllowedFileTypes = SubtitleManager.VideoExtensions ().ToArray ();
+			if (panel.RunModal () == 1) {
+				var path = panel.Url.Path;
+				var controller = new EmbedWindowController ();
+				controller.Core = Core;
+				controller.Url = NSUrl.FromFilename (path);
+				controller.SubtitleFilename = Core.FindSubtitleFile (path);
+				controller.Window.WillClose += delegate {
+					embedWindows.Remove (controller);
+				};
+				embedWindows.Add (controller);
+				controller.ShowWindow (this);
+			}
+		}
 
-        public NSButton GetSecondaryButton()
-        {
-            return secondaryButton;
-        }
+		/// <summary>
+		/// A click on a finished-encoding notification brings its window back.
+		/// </summary>
+		class NotificationCenterDelegate : NSUserNotificationCenterDelegate
+		{
+			readonly AppDelegate owner;
 
-        public void SetSecondaryButton(NSButton value)
-        {
-            secondaryButton = value;
-        }
+			public NotificationCenterDelegate (AppDelegate owner)
+			{
+				this.owner = owner;
+			}
 
-        public NSButton GetTertiaryButton()
-        {
-            return tertiaryButton;
-        }
+			public override void DidActivateNotification (NSUserNotificationCenter center, NSUserNotification notification)
+			{
+				Notifications.ActivateJobWindow (notification, owner.embedWindows);
+			}
 
-        public void SetTertiaryButton(NSButton value)
-        {
-            tertiaryButton = value;
-        }
-
-        string defaultText;
-
-        public string GetDefaultText()
-        {
-            return defaultText;
-        }
-
-        public void SetDefaultText(string value)
-        {
-            defaultText = value;
-            // While the primary button is hovered, the label keeps showing its tooltip; the new
-            // text is stored and shown again on exit.
-            if (GetPrimaryLabel() != null && !suppressStatusUpdate)
-            {
-                GetPrimaryLabel().StringValue = defaultText ?? string.Empty;
-            }
-        }
-
-        /// <summary>
-        /// True between mouse-enter and mouse-exit of the primary button.
-        /// </summary>
-        bool suppressStatusUpdate;
-
-        public override void UpdateTrackingAreas()
-        {
-            base.UpdateTrackingAreas();
-
-            // remove existing tracking areas
-            foreach (var trackingArea in new List<NSTrackingArea>(TrackingAreas()))
-            {
-                RemoveTrackingArea(trackingArea);
-            }
-
-            // add new tracking areas
-            foreach (var ctl in new[] { GetPrimaryButton(), GetSecondaryButton(), GetTertiaryButton() })
-            {
-                if (ctl == null)
-                    continue;
-                // The button is stored in the area's user info so the enter and exit handlers can
-                // tell which control was hovered.
-                var dictionary = NSDictionary.FromObjectAndKey(ctl, new NSString("button")); // info
-                // Tracking rectangles are in this view's coordinates, while a button's frame is
-                // relative to its superview.
-                var r = ctl.Superview.ConvertRectToView(ctl.Frame, this);
-                // ActiveAlways keeps tooltips working even when the window is not key.
-                var trackingArea = new NSTrackingArea(r, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways, this, dictionary);
-                AddTrackingArea(trackingArea);
-            }
-        }
-
-        public override void MouseEntered(NSEvent theEvent)
-        {
-            var button = theEvent.TrackingArea.UserInfo["button"] as NSButton;
-            if (button != null)
-            {
-                var tooltip = button.ToolTip ?? string.Empty;
-                // The primary button writes to the primary label; every other button uses the
-                // secondary label.
-                if (button == GetPrimaryButton())
-                {
-                    suppressStatusUpdate = true;
-                    if (GetPrimaryLabel() != null)
-                    {
-                        GetPrimaryLabel().StringValue = tooltip;
-                    }
-                }
-                else
-                {
-                    if (GetSecondaryLabel() != null)
-                    {
-                        GetSecondaryLabel().StringValue = tooltip;
-                    }
-                }
-            }
-
-            base.MouseEntered(theEvent);
-        }
-
-        public override void MouseExited(NSEvent theEvent)
-        {
-            var button = theEvent.TrackingArea.UserInfo["button"] as NSButton;
-            if (button != null)
-            {
-                if (button == GetPrimaryButton())
-                {
-                    suppressStatusUpdate = false;
-                    // Re-applies the stored text now that the primary label is no longer
-                    // suppressed.
-                    SetDefaultText(GetDefaultText());
-                }
-                else
-                {
-                    if (GetSecondaryLabel() != null)
-                    {
-                        GetSecondaryLabel().StringValue = string.Empty;
-                    }
-                }
-            }
-
-            base.MouseExited(theEvent);
-        }
-    }
-
-    public static class ControlLayoutExtensions
-    {
-        /// <summary>
-        /// Widens the control to fit its cell content and shifts or shrinks the siblings; returns
-        /// true only when the frame actually grew.
-        /// </summary>
-        public static bool ResizeToFit(this NSControl control,
-            params NSView[] siblings /* needs to move horizontally */)
-        {
-            return control.ResizeToFit(OptionFlags.None, siblings);
-        }
-
-        public static bool ResizeToFit(this NSControl control,
-            OptionFlags resizingOptions, params NSView[] siblings /* needs to move horizontally */)
-        {
-            var extraWidthMargin = 3; // NSButton has a 3px extra width margin around
-            if (control is NSTextField) extraWidthMargin = 0; // NSTextField no extra margin
-            // Example: a button whose cell is 80 wide gets 86 (3 on each side); a text field stays
-            // at 80.
-            var width = control.Cell.CellSize.Width + (extraWidthMargin * 2);
-            // Controls are only widened, never narrowed.
-            if (control.Frame.Width < width)
-            {
-                var newFrame = control.Frame;
-                var diff = width - control.Frame.Width;
-                newFrame.Width = width;
-                // A flexible left margin marks the control as anchored to the right, so it grows
-                // leftward and keeps its right edge.
-                var rightAligned = (control.AutoresizingMask & NSViewResizingMask.MinXMargin) != 0;
-                if (rightAligned)
-                {
-                    newFrame.X -= diff;
-                }
-                control.Frame = newFrame;
-
-                if (siblings != null)
-                {
-                    foreach (var sibling in siblings)
-                    {
-                        var frame = sibling.Frame;
-                        var siblingRightAligned = (sibling.AutoresizingMask & NSViewResizingMask.MinXMargin) != 0;
-                        // Right-anchored growth only pushes right-anchored siblings on the left;
-                        // left-anchored growth pushes siblings on the right further right.
-                        if (frame.Left < newFrame.Left && rightAligned)
-                        {
-                            if (siblingRightAligned)
-                            {
-                                frame.X -= diff;
-                            }
-                        }
-                        else if (frame.Left > newFrame.Left && !rightAligned)
-                        {
-                            frame.X += diff;
-                        }
-                        // With this option, each sibling also shrinks by the same amount, so the
-                        // total width is kept.
-                        if (resizingOptions.HasFlag(OptionFlags.Enabled))
-                        {
-                            frame.Width -= diff;
-                        }
-                        sibling.Frame = frame;
-                    }
-                }
-
-                return true;
-            }
-
-            return false;
-        }
-    }
+			public override bool ShouldPresentNotification (NSUserNotificationCenter center, NSUserNotification notification)
+			{
+				return true;
+			}
+		}
+	}
 }

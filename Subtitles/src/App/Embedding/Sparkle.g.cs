@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
 using App.Embedding;
@@ -41,21 +40,6 @@ namespace App.Embedding {
 				throw new Exception ("could not load shared library " + library);
 		}
 	}
-
-	internal static partial class BlockInterop {
-		internal static partial class BlockCallbackCache {
-			/// <summary>
-			/// The block handle is a GCHandle of the managed handler it was made from.
-			/// </summary>
-			[Preserve (Conditional = true)]
-			static void Invoke (IntPtr block, IntPtr message, nint result, IntPtr error)
-			{
-				var handler = (MessagePresentedHandler) GCHandle.FromIntPtr (block).Target;
-				if (handler != null)
-					handler (Runtime.GetNSObject<MessagePresenter> (message), (PresentationResult) (long) result, Runtime.GetNSObject<NSError> (error));
-			}
-		}
-	}
 }
 
 namespace App.Logging {
@@ -67,43 +51,6 @@ namespace App.Logging {
 		[EditorBrowsable (EditorBrowsableState.Advanced)]
 		protected internal UpdaterDelegate (IntPtr handle) : base (handle)
 		{
-		}
-	}
-
-	// @protocol PaddleDelegate <NSObject>
-	[Protocol]
-	[Register ("PaddleDelegate", false)]
-	[Model]
-	public class PaddleDelegate : NSObject {
-		[EditorBrowsable (EditorBrowsableState.Advanced)]
-		protected internal PaddleDelegate (IntPtr handle) : base (handle)
-		{
-		}
-	}
-
-	internal sealed class ReceiptVerificationObserver : BaseWrapper, IReceiptVerificationDelegate {
-		static readonly IntPtr selVerificationSuccess_Handle = Selector.GetHandle ("verificationSuccess:");
-		static readonly IntPtr selVerificationFail_Handle = Selector.GetHandle ("verificationFail:");
-
-		public ReceiptVerificationObserver (IntPtr handle) : base (handle, false)
-		{
-		}
-
-		[Preserve (Conditional = true)]
-		public ReceiptVerificationObserver (IntPtr handle, bool owns) : base (handle, owns)
-		{
-		}
-
-		[Export ("verificationSuccess:")]
-		public void OnVerificationSuccess (NSObject p0)
-		{
-			global::ApiDefinitions.NativeBindings.void_objc_msgSend_IntPtr (this.Handle, selVerificationSuccess_Handle, p0 == null ? IntPtr.Zero : p0.Handle);
-		}
-
-		[Export ("verificationFail:")]
-		public void OnVerificationFail (NSObject p0)
-		{
-			global::ApiDefinitions.NativeBindings.void_objc_msgSend_IntPtr (this.Handle, selVerificationFail_Handle, p0 == null ? IntPtr.Zero : p0.Handle);
 		}
 	}
 
@@ -136,23 +83,6 @@ namespace App.Logging {
 			if (p1 == null)
 				throw new ArgumentNullException ("p1");
 			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selAppcastFailedToLoadWithError_Handle, p0.Handle, p1.Handle);
-		}
-	}
-
-	sealed partial class NativeObjectWrapper {
-		static readonly IntPtr selFormatVersion_AndVersion_Handle = Selector.GetHandle ("formatVersion:andVersion:");
-
-		[Export ("formatVersion:andVersion:")]
-		public unsafe void FormatVersion (ref string inOutVersion, ref string inOutBuildVersion)
-		{
-			IntPtr version = NSString.CreateNative (inOutVersion);
-			IntPtr build = NSString.CreateNative (inOutBuildVersion);
-			IntPtr versionIn = version, buildIn = build;
-			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selFormatVersion_AndVersion_Handle, (IntPtr) (&version), (IntPtr) (&build));
-			inOutVersion = NSString.FromHandle (version);
-			inOutBuildVersion = NSString.FromHandle (build);
-			NSString.ReleaseNative (versionIn);
-			NSString.ReleaseNative (buildIn);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Foundation;
 using ObjCRuntime;
 using AppKit;
+using App.Embedding;
 
 namespace App.Logging {
 	// @protocol PSKReceiptDelegate <NSObject>
@@ -55,6 +56,32 @@ namespace App.Logging {
 		protected internal ReceiptDelegate (IntPtr handle) : base (handle)
 		{
 			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.NativeBindings.this_assembly;
+		}
+	}
+
+	internal sealed class ReceiptVerificationObserver : BaseWrapper, IReceiptVerificationDelegate {
+		static readonly IntPtr selVerificationSuccess_Handle = Selector.GetHandle ("verificationSuccess:");
+		static readonly IntPtr selVerificationFail_Handle = Selector.GetHandle ("verificationFail:");
+
+		public ReceiptVerificationObserver (IntPtr handle) : base (handle, false)
+		{
+		}
+
+		[Preserve (Conditional = true)]
+		public ReceiptVerificationObserver (IntPtr handle, bool owns) : base (handle, owns)
+		{
+		}
+
+		[Export ("verificationSuccess:")]
+		public void OnVerificationSuccess (NSObject p0)
+		{
+			global::ApiDefinitions.NativeBindings.void_objc_msgSend_IntPtr (this.Handle, selVerificationSuccess_Handle, p0 == null ? IntPtr.Zero : p0.Handle);
+		}
+
+		[Export ("verificationFail:")]
+		public void OnVerificationFail (NSObject p0)
+		{
+			global::ApiDefinitions.NativeBindings.void_objc_msgSend_IntPtr (this.Handle, selVerificationFail_Handle, p0 == null ? IntPtr.Zero : p0.Handle);
 		}
 	}
 }

@@ -63,6 +63,17 @@ namespace App.Logging {
 			throw new Foundation.You_Should_Not_Call_base_In_This_Method();
 		}
 	}
+
+	// @protocol PaddleDelegate <NSObject>
+	[Protocol]
+	[Register ("PaddleDelegate", false)]
+	[Model]
+	public class PaddleDelegate : NSObject {
+		[EditorBrowsable (EditorBrowsableState.Advanced)]
+		protected internal PaddleDelegate (IntPtr handle) : base (handle)
+		{
+		}
+	}
 }
 
 namespace App.Embedding {

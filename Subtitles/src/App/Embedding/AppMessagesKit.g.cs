@@ -178,6 +178,17 @@ namespace App.Embedding {
 
 		internal static partial class BlockCallbackCache {
 			internal static readonly BlockInvoker Callback = Invoke;
+
+			/// <summary>
+			/// The block handle is a GCHandle of the managed handler it was made from.
+			/// </summary>
+			[Preserve (Conditional = true)]
+			static void Invoke (IntPtr block, IntPtr message, nint result, IntPtr error)
+			{
+				var handler = (MessagePresentedHandler) GCHandle.FromIntPtr (block).Target;
+				if (handler != null)
+					handler (Runtime.GetNSObject<MessagePresenter> (message), (PresentationResult) (long) result, Runtime.GetNSObject<NSError> (error));
+			}
 		}
 
 		internal class BlockCompletionHandler {

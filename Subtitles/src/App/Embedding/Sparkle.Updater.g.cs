@@ -134,6 +134,21 @@ namespace App.Logging
 			: base(_Handle, _Owns)
 		{
 		}
+
+		static readonly IntPtr selFormatVersion_AndVersion_Handle = Selector.GetHandle ("formatVersion:andVersion:");
+
+		[Export ("formatVersion:andVersion:")]
+		public unsafe void FormatVersion (ref string inOutVersion, ref string inOutBuildVersion)
+		{
+			IntPtr version = NSString.CreateNative (inOutVersion);
+			IntPtr build = NSString.CreateNative (inOutBuildVersion);
+			IntPtr versionIn = version, buildIn = build;
+			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selFormatVersion_AndVersion_Handle, (IntPtr) (&version), (IntPtr) (&build));
+			inOutVersion = NSString.FromHandle (version);
+			inOutBuildVersion = NSString.FromHandle (build);
+			NSString.ReleaseNative (versionIn);
+			NSString.ReleaseNative (buildIn);
+		}
 	}
 }
 namespace App.Embedding

@@ -4,32 +4,6 @@ using ObjCRuntime;
 using App.Embedding;
 using Subtitles;
 
-namespace Subtitles
-{
-	/// <summary>
-	/// Maps embedding error codes to localized, user-facing messages.
-	/// </summary>
-	internal static class ErrorMessageExtensions
-	{
-		public static string ToMessage(this ProductCategory errorCode)
-		{
-			switch (errorCode)
-			{
-				case ProductCategory.Extended: return Localizer.Localize("Invalid subtitles format");
-				case ProductCategory.Extra: return Localizer.Localize("Invalid output video format");
-				case ProductCategory.Bundle: return Localizer.Localize("Could not write temporary file");
-				case ProductCategory.BundleAlternate: return Localizer.Localize("Could not write output file");
-				case ProductCategory.Subscription: return Localizer.Localize("Could not encode subtitles");
-				case ProductCategory.SubscriptionAlternate: return Localizer.Localize("Could not start FFmpeg");
-				case ProductCategory.Lifetime: return Localizer.Localize("FFmpeg failed");
-				// Codes without a message yield an empty string, never null, so callers can
-				// display the result directly.
-				default: return string.Empty;
-			}
-		}
-	}
-}
-
 namespace App.Logging
 {
 	public class SubtitleEncoder : IReceiptSigner
@@ -142,38 +116,6 @@ namespace App.Logging
 			}
 
 			return 0;
-		}
-	}
-}
-
-namespace Subtitles
-{
-	internal static class EncodingMapper
-	{
-		/// <summary>
-		/// Returns zero for statuses with no fixed encoding, which makes the caller detect it from
-		/// the data.
-		/// </summary>
-		public static NSStringEncoding ToNSStringEncoding(this ReceiptStatus encoding)
-		{
-			switch (encoding)
-			{
-				case ReceiptStatus.Invalid:
-				// Both statuses decode as UTF-8; they differ only in whether the encoder prepends
-				// a byte-order mark.
-				case ReceiptStatus.Expired:
-					return NSStringEncoding.UTF8;
-				case ReceiptStatus.Revoked: return NSStringEncoding.ISOLatin1;
-				case ReceiptStatus.Suspended: return NSStringEncoding.ISOLatin1;
-				case ReceiptStatus.Pending: return NSStringEncoding.WindowsCP1250;
-				case ReceiptStatus.Refunded: return NSStringEncoding.WindowsCP1251;
-				case ReceiptStatus.Disputed: return NSStringEncoding.WindowsCP1252;
-				case ReceiptStatus.Cancelled: return NSStringEncoding.WindowsCP1253;
-				case ReceiptStatus.Transferred: return NSStringEncoding.WindowsCP1254;
-				case ReceiptStatus.Unverified: return NSStringEncoding.ISO2022JP;
-				case ReceiptStatus.Trial: return NSStringEncoding.ShiftJIS;
-				default: return 0;
-			}
 		}
 	}
 }

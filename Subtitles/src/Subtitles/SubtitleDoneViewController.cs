@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Foundation;
+using AppKit;
+using CoreGraphics;
+using Subtitles2;
+
+namespace Subtitles
+{
+	[Register ("SubtitleDoneView")]
+	public class SubtitleDoneView : NSView
+	{
+		NSTextField textLabel;
+		string K;
+
+		public SubtitleDoneView (IntPtr aa) : base (aa)
+		{
+			Initialize ();
+		}
+
+		[Export ("initWithCoder:")]
+		public SubtitleDoneView (NSCoder aa) : base (aa)
+		{
+			Initialize ();
+		}
+
+		public NSTextField GetTextLabel ()
+		{
+			return textLabel;
+		}
+
+		public void SetTextLabel (NSTextField aa)
+		{
+			textLabel = aa;
+		}
+
+		void Initialize ()
+		{
+		}
+
+		/// <summary>
+		/// One tracking area is rebuilt per button that has a tooltip, so hovering over it can show
+		/// the tooltip in the text label.
+		/// </summary>
+		public override void UpdateTrackingAreas ()
+		{
+			base.UpdateTrackingAreas ();
+			foreach (var v in TrackingAreas ()) {
+				RemoveTrackingArea (v);
+			}
+			foreach (var aa in Subviews) {
+				if (aa is NSButton && !string.IsNullOrEmpty (aa.ToolTip)) {
+					var ab = NSDictionary.FromObjectAndKey (aa, new NSString ("button"));
+					NSTrackingArea ac = new NSTrackingArea (aa.Frame,
+						global::AppKit.NSTrackingAreaOptions.ActiveAlways | global::AppKit.NSTrackingAreaOptions.MouseEnteredAndExited, this, ab);
+					AddTrackingArea (ac);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Saves the label text so MouseExited can restore it; an empty string is used if nothing
+		/// was saved.
+		/// </summary>
+		public override void MouseEntered (NSEvent aa)
+		{
+			NSButton ab = (NSButton)aa.TrackingArea.UserInfo ["button"];
+			K = GetTextLabel ().StringValue;
+			GetTextLabel ().StringValue = ab.ToolTip;
+			base.MouseEntered (aa);
+		}
+
+		public override void MouseExited (NSEvent aa)
+		{
+			GetTextLabel ().StringValue = K ?? string.Empty;
+			base.MouseExited (aa);
+		}
+	}
+
+	#region Subtitle Info
+
+	[Register ("SubtitleDoneViewController")]
+	public class SubtitleDoneViewController : NSViewController
+	{
+		#region Constructors
+
+		// Called when created from unmanaged code
+		public SubtitleDoneViewController(IntPtr handle) : base (handle)
+		{
+			Initialize ();
+		}
+		
+		// Called when created directly from a XIB file
+		[Export ("initWithCoder:")]
+		public SubtitleDoneViewController (NSCoder coder) : base (coder)
+		{
+			Initialize ();
+		}
+
+		// Call to load from the XIB/NIB file
+		public SubtitleDoneViewController () : base ("SubtitleDoneView", NSBundle.MainBundle)
+		{
+			Initialize ();
+		}
+		
+		// Shared initialization code
+		void Initialize ()
+		{
+		}
+
+		#endregion
+
+		//strongly typed view accessor
+		public new SubtitleDoneView View {
+			get {
+				return (SubtitleDoneView)base.View;
+			}
+		}
+
+		public IStatusListener Listener {
+			get;
+			set;
+		}
+
+		public SourceFile Request {
+			get;
+			set;
+		}
+
+		public override void AwakeFromNib ()
+		{
+			base.AwakeFromNib ();
+
+			View.SetTextLabel (LanguageLabel);
+
+			PlayButton.Image = IconFactory.CreateSmallStatusIcon (IconFactory.DarkGrayColor (), IconFactory.WhiteColor ());
+			PlayButton.AlternateImage = IconFactory.CreateSmallStatusIcon (IconFactory.MidGrayColor (), IconFactory.LightGrayColor ());
+			RevealButton.Activated += HandleRevealFile;
+			ResultsButton.Activated += HandleMoreResults;
+			PlayButton.Activated += HandlePlay;
+
+			// Without a request, the handlers are still attached but the labels keep their nib
+			// contents.
+			if (Request == null) {
+				return;
+			}
+
+			FilenameLabel.StringValue = Path.GetFileNameWithoutExtension (Request.FirstValue ());
+			LanguageLabel.StringValue = LanguagesStringValue ();
+
+			int results = Request.ReferenceCount ();
+			// The "more results" button appears only when there is more than one result to go back
+			// to.
+			if (results > 1) {
+				ResultsButton.Title = string.Format (Localizer.Localize ("{0} results"), results);
+			} else {
+				ResultsButton.Hidden = true;
+			}
+
+			ImageView.Image = NSWorkspace.SharedWorkspace.IconForFile (Request.FirstValue ());
+		}
+
+		string LanguagesStringValue ()
+		{
+			// The language names are joined in key order, for example "English / French". Codes
+			// with no known name are skipped.
+			if (Request != null && Request.Items ().Count > 0) {
+				List<String> names = new List<string> ();
+				string[] codes = Request.Keys ();
+				if (codes != null) {
+					foreach (string code in codes) {
+						AppSettingsModel file;
+						if (Request.Items ().TryGetValue (code, out file)) {
+							string name = FileRevealer.LanguageNameForCode (file.GetVersion ());
+							if (!string.IsNullOrEmpty (name)) {
+								names.Add (name);
+							}
+						}
+					}
+				}
+				return string.Join (" / ", names);
+			}
+			return string.Empty;
+		}
+
+		private void NotifyListener ()
+		{
+			if (Listener != null) {
+				Listener.OnStatus (this);
+			}
+		}
+
+		[Outlet]
+		NSTextField FilenameLabel { get; set; }
+
+		[Outlet]
+		NSImageView ImageView { get; set; }
+
+		[Outlet]
+		NSTextField LanguageLabel { get; set; }
+
+		[Outlet]
+		NSButton PlayButton { get; set; }
+
+		[Outlet]
+		NSButton ResultsButton { get; set; }
+
+		[Outlet]
+		NSButton RevealButton { get; set; }
+
+		private void CleanupOutlets ()
+		{
+			if (FilenameLabel != null) {
+				FilenameLabel.Dispose ();
+				FilenameLabel = null;
+			}
+			if (ImageView != null) {
+				ImageView.Dispose ();
+				ImageView = null;
+			}
+			if (LanguageLabel != null) {
+				LanguageLabel.Dispose ();
+				LanguageLabel = null;
+			}
+			if (ResultsButton != null) {
+				ResultsButton.Dispose ();
+				ResultsButton = null;
+			}
+			if (RevealButton != null) {
+				RevealButton.Dispose ();
+				RevealButton = null;
+			}
+			if (PlayButton != null) {
+				PlayButton.Dispose ();
+				PlayButton = null;
+			}
+		}
+
+		void HandleRevealFile (object sender, EventArgs e)
+		{
+			// Files are revealed only for a non-empty path, since SelectFile needs a real
+			// location.
+			if (Request != null && !String.IsNullOrEmpty (Request.FirstValue ())) {
+				string directory = Path.GetDirectoryName (Request.FirstValue ());
+				NSWorkspace.SharedWorkspace.SelectFile (Request.FirstValue (), directory);
+			}
+		}
+
+		void HandleMoreResults (object sender, EventArgs e)
+		{
+			NotifyListener ();
+		}
+
+		void HandlePlay (object sender, EventArgs e)
+		{
+			if (Request != null) {
+				string[] apps = NativeMethods.GetApplications (Request.SourcePath (), NativeMethods.RoleMask.Movie);
+				if (apps != null) {
+					List<string> matchingApps = new List<string> ();
+					foreach (string app in apps) {
+						if (PlayerApp.IsKnownApp (app)) {
+							matchingApps.Add (app);
+						}
+					}
+					// With no supported player, the user is offered a download of the default
+					// player. With exactly one, the video opens in it directly. With several, the
+					// user picks from a sheet.
+					switch (matchingApps.Count) {
+					case 0:
+						var player = PlayerApp.GetDefaultApp ();
+						NSAlert appology = new NSAlert ();
+						appology.MessageText = string.Format ((Localizer.Localize ("Could not find any video players supported by {0}")), Localizer.Localize ("Subtitles"));
+						appology.InformativeText = string.Format ((Localizer.Localize ("Would you like to download {0}?")), player.Name);
+						appology.AlertStyle = NSAlertStyle.Informational;
+						var downloadButton = (NSButton)appology.AddButton (Localizer.Localize ("Download"));
+						appology.AddButton (Localizer.Localize ("No, thanks"));
+						appology.BeginSheetForResponse (NSApplication.SharedApplication.KeyWindow, (nint nResponse) => {
+							// The response is compared with the Tag that AddButton gave the
+							// Download button.
+							if (nResponse == downloadButton.Tag) {
+								NSWorkspace.SharedWorkspace.OpenUrl (new NSUrl (player.DownloadUrl));
+							}
+						});
+						break;
+					case 1:
+						// The app is passed to OpenFile by its bundle file name, not by its full
+						// path.
+						NSWorkspace.SharedWorkspace.OpenFile (Request.SourcePath (), Path.GetFileName (matchingApps [0]));
+						break;
+					default:
+						var panel = new PlayerWindowController ();
+						panel.Filename = Request.SourcePath ();
+						panel.Apps = matchingApps.ToArray ();
+						NSApplication.SharedApplication.BeginSheet (panel.Window, NSApplication.SharedApplication.KeyWindow);
+						break;
+					}
+				}
+			}
+		}
+	}
+
+	#endregion
+}
