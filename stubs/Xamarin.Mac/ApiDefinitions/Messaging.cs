@@ -1,5 +1,5 @@
 // Stand-in for the native frameworks' message sends (objc_msgSend) that the generated bindings make
-// through ApiDefinitions.Messaging (also reached as sd, NativeBindings and NativeBridge). There is
+// through ApiDefinitions.Messaging (also reached as NativeBindings in the Paddle files). There is
 // no Objective-C runtime and no framework here, so each bound object is a plain store: "setFoo:"
 // keeps its argument under "foo" and "foo" (or "isFoo") answers it, "init…" answers the receiver,
 // a class's "shared…"/"default…" answers one instance per class, and every other message does
@@ -97,10 +97,6 @@ namespace ApiDefinitions
 		public static void void_objc_msgSendSuper_nuint (IntPtr receiver, IntPtr selector, nuint arg1) => Send (receiver, selector, arg1);
 	}
 
-	// The generated files name the same messaging class in these three ways too.
-	public class sd : Messaging { }
-
+	// The Paddle binding files name the same messaging class this way too.
 	public class NativeBindings : Messaging { }
-
-	public class NativeBridge : Messaging { }
 }

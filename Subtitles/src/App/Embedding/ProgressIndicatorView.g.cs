@@ -45,36 +45,36 @@ namespace App.Embedding
 		[Export ("init")]
 		public ProgressIndicatorView () : base (NSObjectFlag.Empty)
 		{
-			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.NativeBridge.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.Messaging.this_assembly;
 			if (IsDirectBinding) {
-				InitializeHandle (global::ApiDefinitions.NativeBridge.IntPtr_objc_msgSend (this.Handle, ObjCRuntime.Selector.GetHandle ("init")), "init");
+				InitializeHandle (global::ApiDefinitions.Messaging.IntPtr_objc_msgSend (this.Handle, ObjCRuntime.Selector.GetHandle ("init")), "init");
 			} else {
-				InitializeHandle (global::ApiDefinitions.NativeBridge.IntPtr_objc_msgSendSuper (this.SuperHandle, ObjCRuntime.Selector.GetHandle ("init")), "init");
+				InitializeHandle (global::ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper (this.SuperHandle, ObjCRuntime.Selector.GetHandle ("init")), "init");
 			}
 		}
 
 		[EditorBrowsable (EditorBrowsableState.Advanced)]
 		[Export ("initWithCoder:")]
-		public ProgressIndicatorView (NSCoder c) : base (NSObjectFlag.Empty)
+		public ProgressIndicatorView (NSCoder coder) : base (NSObjectFlag.Empty)
 		{
-			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.NativeBridge.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.Messaging.this_assembly;
 			if (IsDirectBinding) {
-				InitializeHandle (global::ApiDefinitions.NativeBridge.IntPtr_objc_msgSend_IntPtr (this.Handle, ObjCRuntime.Selector.GetHandle ("initWithCoder:"), c.Handle), "initWithCoder:");
+				InitializeHandle (global::ApiDefinitions.Messaging.IntPtr_objc_msgSend_IntPtr (this.Handle, ObjCRuntime.Selector.GetHandle ("initWithCoder:"), coder.Handle), "initWithCoder:");
 			} else {
-				InitializeHandle (global::ApiDefinitions.NativeBridge.IntPtr_objc_msgSendSuper_IntPtr (this.SuperHandle, ObjCRuntime.Selector.GetHandle ("initWithCoder:"), c.Handle), "initWithCoder:");
+				InitializeHandle (global::ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper_IntPtr (this.SuperHandle, ObjCRuntime.Selector.GetHandle ("initWithCoder:"), coder.Handle), "initWithCoder:");
 			}
 		}
 
 		[EditorBrowsable (EditorBrowsableState.Advanced)]
-		protected ProgressIndicatorView (NSObjectFlag c) : base (c)
+		protected ProgressIndicatorView (NSObjectFlag t) : base (t)
 		{
-			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.NativeBridge.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.Messaging.this_assembly;
 		}
 
 		[EditorBrowsable (EditorBrowsableState.Advanced)]
-		protected internal ProgressIndicatorView (IntPtr c) : base (c)
+		protected internal ProgressIndicatorView (IntPtr handle) : base (handle)
 		{
-			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.NativeBridge.this_assembly;
+			IsDirectBinding = GetType ().Assembly == global::ApiDefinitions.Messaging.this_assembly;
 		}
 		#endregion
 		public override IntPtr ClassHandle {
@@ -86,18 +86,18 @@ namespace App.Embedding
 			[return: MarshalAs (UnmanagedType.I1)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSend (this.Handle, selAnimates);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSend (this.Handle, selAnimates);
 				} else {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSendSuper (this.SuperHandle, selAnimates);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSendSuper (this.SuperHandle, selAnimates);
 				}
 			}
 
 			[Export ("setAnimates:")]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_bool (this.Handle, selSetAnimates_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_bool (this.Handle, selSetAnimates_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_bool (this.SuperHandle, selSetAnimates_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_bool (this.SuperHandle, selSetAnimates_, value);
 				}
 			}
 		}
@@ -106,18 +106,18 @@ namespace App.Embedding
 			[Export ("animationDuration", ArgumentSemantic.Assign)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSend (this.Handle, selAnimationDuration);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSend (this.Handle, selAnimationDuration);
 				} else {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSendSuper (this.SuperHandle, selAnimationDuration);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSendSuper (this.SuperHandle, selAnimationDuration);
 				}
 			}
 
 			[Export ("setAnimationDuration:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_nfloat (this.Handle, selSetAnimationDuration_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_nfloat (this.Handle, selSetAnimationDuration_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetAnimationDuration_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetAnimationDuration_, value);
 				}
 			}
 		}
@@ -127,9 +127,9 @@ namespace App.Embedding
 			get {
 				NSColor retval;
 				if (IsDirectBinding) {
-					retval = Runtime.GetNSObject<NSColor> (global::ApiDefinitions.NativeBridge.IntPtr_objc_msgSend (this.Handle, selColor));
+					retval = Runtime.GetNSObject<NSColor> (global::ApiDefinitions.Messaging.IntPtr_objc_msgSend (this.Handle, selColor));
 				} else {
-					retval =  Runtime.GetNSObject<NSColor> (global::ApiDefinitions.NativeBridge.IntPtr_objc_msgSendSuper (this.SuperHandle, selColor));
+					retval =  Runtime.GetNSObject<NSColor> (global::ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper (this.SuperHandle, selColor));
 				}
 				if (!NSObject.IsNewRefcountEnabled ()) {
 					__mt_Color_var = retval;
@@ -141,9 +141,9 @@ namespace App.Embedding
 				if (value == null)
 					throw new ArgumentNullException ("value");
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_IntPtr (this.Handle, selSetColor_, value.Handle);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr (this.Handle, selSetColor_, value.Handle);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_IntPtr (this.SuperHandle, selSetColor_, value.Handle);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_IntPtr (this.SuperHandle, selSetColor_, value.Handle);
 				}
 				if (!NSObject.IsNewRefcountEnabled ()) {
 					__mt_Color_var = value;
@@ -156,18 +156,18 @@ namespace App.Embedding
 			[return: MarshalAs (UnmanagedType.I1)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSend (this.Handle, selHideWhenStopped);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSend (this.Handle, selHideWhenStopped);
 				} else {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSendSuper (this.SuperHandle, selHideWhenStopped);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSendSuper (this.SuperHandle, selHideWhenStopped);
 				}
 			}
 
 			[Export ("setHideWhenStopped:")]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_bool (this.Handle, selSetHideWhenStopped_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_bool (this.Handle, selSetHideWhenStopped_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_bool (this.SuperHandle, selSetHideWhenStopped_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_bool (this.SuperHandle, selSetHideWhenStopped_, value);
 				}
 			}
 		}
@@ -176,18 +176,18 @@ namespace App.Embedding
 			[Export ("innerMargin", ArgumentSemantic.Assign)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSend (this.Handle, selInnerMargin);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSend (this.Handle, selInnerMargin);
 				} else {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSendSuper (this.SuperHandle, selInnerMargin);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSendSuper (this.SuperHandle, selInnerMargin);
 				}
 			}
 
 			[Export ("setInnerMargin:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_nfloat (this.Handle, selSetInnerMargin_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_nfloat (this.Handle, selSetInnerMargin_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetInnerMargin_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetInnerMargin_, value);
 				}
 			}
 		}
@@ -197,18 +197,18 @@ namespace App.Embedding
 			[return: MarshalAs (UnmanagedType.I1)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSend (this.Handle, selIsIndeterminate);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSend (this.Handle, selIsIndeterminate);
 				} else {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSendSuper (this.SuperHandle, selIsIndeterminate);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSendSuper (this.SuperHandle, selIsIndeterminate);
 				}
 			}
 
 			[Export ("setIndeterminate:")]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_bool (this.Handle, selSetIndeterminate_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_bool (this.Handle, selSetIndeterminate_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_bool (this.SuperHandle, selSetIndeterminate_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_bool (this.SuperHandle, selSetIndeterminate_, value);
 				}
 			}
 		}
@@ -217,18 +217,18 @@ namespace App.Embedding
 			[Export ("lengthOfLine", ArgumentSemantic.Assign)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSend (this.Handle, selLengthOfLine);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSend (this.Handle, selLengthOfLine);
 				} else {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSendSuper (this.SuperHandle, selLengthOfLine);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSendSuper (this.SuperHandle, selLengthOfLine);
 				}
 			}
 
 			[Export ("setLengthOfLine:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_nfloat (this.Handle, selSetLengthOfLine_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_nfloat (this.Handle, selSetLengthOfLine_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetLengthOfLine_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetLengthOfLine_, value);
 				}
 			}
 		}
@@ -237,18 +237,18 @@ namespace App.Embedding
 			[Export ("numberOfLines", ArgumentSemantic.Assign)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.nuint_objc_msgSend (this.Handle, selNumberOfLines);
+					return global::ApiDefinitions.Messaging.nuint_objc_msgSend (this.Handle, selNumberOfLines);
 				} else {
-					return global::ApiDefinitions.NativeBridge.nuint_objc_msgSendSuper (this.SuperHandle, selNumberOfLines);
+					return global::ApiDefinitions.Messaging.nuint_objc_msgSendSuper (this.SuperHandle, selNumberOfLines);
 				}
 			}
 
 			[Export ("setNumberOfLines:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_nuint (this.Handle, selSetNumberOfLines_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_nuint (this.Handle, selSetNumberOfLines_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_nuint (this.SuperHandle, selSetNumberOfLines_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_nuint (this.SuperHandle, selSetNumberOfLines_, value);
 				}
 			}
 		}
@@ -257,18 +257,18 @@ namespace App.Embedding
 			[Export ("progress", ArgumentSemantic.Assign)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSend (this.Handle, selProgress);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSend (this.Handle, selProgress);
 				} else {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSendSuper (this.SuperHandle, selProgress);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSendSuper (this.SuperHandle, selProgress);
 				}
 			}
 
 			[Export ("setProgress:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_nfloat (this.Handle, selSetProgress_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_nfloat (this.Handle, selSetProgress_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetProgress_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetProgress_, value);
 				}
 			}
 		}
@@ -278,18 +278,18 @@ namespace App.Embedding
 			[return: MarshalAs (UnmanagedType.I1)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSend (this.Handle, selSteppedAnimation);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSend (this.Handle, selSteppedAnimation);
 				} else {
-					return global::ApiDefinitions.NativeBridge.bool_objc_msgSendSuper (this.SuperHandle, selSteppedAnimation);
+					return global::ApiDefinitions.Messaging.bool_objc_msgSendSuper (this.SuperHandle, selSteppedAnimation);
 				}
 			}
 
 			[Export ("setSteppedAnimation:")]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_bool (this.Handle, selSetSteppedAnimation_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_bool (this.Handle, selSetSteppedAnimation_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_bool (this.SuperHandle, selSetSteppedAnimation_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_bool (this.SuperHandle, selSetSteppedAnimation_, value);
 				}
 			}
 		}
@@ -298,18 +298,18 @@ namespace App.Embedding
 			[Export ("widthOfLine", ArgumentSemantic.Assign)]
 			get {
 				if (IsDirectBinding) {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSend (this.Handle, selWidthOfLine);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSend (this.Handle, selWidthOfLine);
 				} else {
-					return global::ApiDefinitions.NativeBridge.nfloat_objc_msgSendSuper (this.SuperHandle, selWidthOfLine);
+					return global::ApiDefinitions.Messaging.nfloat_objc_msgSendSuper (this.SuperHandle, selWidthOfLine);
 				}
 			}
 
 			[Export ("setWidthOfLine:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSend_nfloat (this.Handle, selSetWidthOfLine_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSend_nfloat (this.Handle, selSetWidthOfLine_, value);
 				} else {
-					global::ApiDefinitions.NativeBridge.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetWidthOfLine_, value);
+					global::ApiDefinitions.Messaging.void_objc_msgSendSuper_nfloat (this.SuperHandle, selSetWidthOfLine_, value);
 				}
 			}
 		}

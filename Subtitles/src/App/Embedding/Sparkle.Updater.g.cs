@@ -31,24 +31,24 @@ namespace App.Embedding
 			// this assembly. A managed subclass defined elsewhere goes through objc_msgSendSuper
 			// instead, so the call reaches the native implementation rather than looping back into
 			// the subclass's exported override.
-			IsDirectBinding = GetType().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType().Assembly == ApiDefinitions.Messaging.this_assembly;
 			if (IsDirectBinding) {
-				InitializeHandle(ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, ObjCRuntime.Selector.GetHandle("init")), "init");
+				InitializeHandle(ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, ObjCRuntime.Selector.GetHandle("init")), "init");
 			} else {
-				InitializeHandle(ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, ObjCRuntime.Selector.GetHandle("init")), "init");
+				InitializeHandle(ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, ObjCRuntime.Selector.GetHandle("init")), "init");
 			}
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		protected VersionComparator(NSObjectFlag t) : base(t)
 		{
-			IsDirectBinding = GetType().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType().Assembly == ApiDefinitions.Messaging.this_assembly;
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		protected internal VersionComparator(IntPtr handle) : base(handle)
 		{
-			IsDirectBinding = GetType().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType().Assembly == ApiDefinitions.Messaging.this_assembly;
 		}
 
 		public override IntPtr ClassHandle {
@@ -82,15 +82,15 @@ namespace App.Embedding
 				// processes and 32-bit otherwise. The matching msgSend variant must be used, or
 				// the return value is read with the wrong width.
 				if (IntPtr.Size == 8) {
-					ret = (NSComparisonResult) ApiDefinitions.sd.Int64_objc_msgSend_IntPtr_IntPtr(this.Handle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
+					ret = (NSComparisonResult) ApiDefinitions.Messaging.Int64_objc_msgSend_IntPtr_IntPtr(this.Handle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
 				} else {
-					ret = (NSComparisonResult) ApiDefinitions.sd.int_objc_msgSend_IntPtr_IntPtr(this.Handle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
+					ret = (NSComparisonResult) ApiDefinitions.Messaging.int_objc_msgSend_IntPtr_IntPtr(this.Handle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
 				}
 			} else {
 				if (IntPtr.Size == 8) {
-					ret = (NSComparisonResult) ApiDefinitions.sd.Int64_objc_msgSendSuper_IntPtr_IntPtr(this.SuperHandle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
+					ret = (NSComparisonResult) ApiDefinitions.Messaging.Int64_objc_msgSendSuper_IntPtr_IntPtr(this.SuperHandle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
 				} else {
-					ret = (NSComparisonResult) ApiDefinitions.sd.int_objc_msgSendSuper_IntPtr_IntPtr(this.SuperHandle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
+					ret = (NSComparisonResult) ApiDefinitions.Messaging.int_objc_msgSendSuper_IntPtr_IntPtr(this.SuperHandle, selCompareVersion_ToVersion_, nsversionA, nsversionB);
 				}
 			}
 			NSString.ReleaseNative(nsversionA);
@@ -104,7 +104,7 @@ namespace App.Embedding
 		public static VersionComparator DefaultComparer {
 			[Export("defaultComparator")]
 			get {
-				var __ret = Runtime.GetNSObject<VersionComparator>(ApiDefinitions.sd.IntPtr_objc_msgSend(class_ptr, selDefaultComparator));
+				var __ret = Runtime.GetNSObject<VersionComparator>(ApiDefinitions.Messaging.IntPtr_objc_msgSend(class_ptr, selDefaultComparator));
 				// Without the newer refcount mode, the returned wrapper is cached in a static
 				// field so it stays reachable for as long as the process runs. With the newer mode
 				// the runtime tracks ownership itself, and the field is left alone.
@@ -143,7 +143,7 @@ namespace App.Logging
 			IntPtr version = NSString.CreateNative (inOutVersion);
 			IntPtr build = NSString.CreateNative (inOutBuildVersion);
 			IntPtr versionIn = version, buildIn = build;
-			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selFormatVersion_AndVersion_Handle, (IntPtr) (&version), (IntPtr) (&build));
+			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selFormatVersion_AndVersion_Handle, (IntPtr) (&version), (IntPtr) (&build));
 			inOutVersion = NSString.FromHandle (version);
 			inOutBuildVersion = NSString.FromHandle (build);
 			NSString.ReleaseNative (versionIn);
@@ -170,24 +170,24 @@ namespace App.Embedding
 		[EditorBrowsable(EditorBrowsableState.Advanced), Export("init")]
 		public Updater() : base(NSObjectFlag.Empty)
 		{
-			IsDirectBinding = GetType().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType().Assembly == ApiDefinitions.Messaging.this_assembly;
 			if (IsDirectBinding) {
-				InitializeHandle(ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, ObjCRuntime.Selector.GetHandle("init")), "init");
+				InitializeHandle(ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, ObjCRuntime.Selector.GetHandle("init")), "init");
 			} else {
-				InitializeHandle(ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, ObjCRuntime.Selector.GetHandle("init")), "init");
+				InitializeHandle(ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, ObjCRuntime.Selector.GetHandle("init")), "init");
 			}
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		protected Updater(NSObjectFlag t) : base(t)
 		{
-			IsDirectBinding = GetType().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType().Assembly == ApiDefinitions.Messaging.this_assembly;
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		protected internal Updater(IntPtr handle) : base(handle)
 		{
-			IsDirectBinding = GetType().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType().Assembly == ApiDefinitions.Messaging.this_assembly;
 		}
 
 		/// <summary>
@@ -270,12 +270,12 @@ namespace App.Embedding
 			if (bundle == null)
 				throw new ArgumentNullException ("bundle");
 
-			IsDirectBinding = GetType ().Assembly == ApiDefinitions.sd.this_assembly;
+			IsDirectBinding = GetType ().Assembly == ApiDefinitions.Messaging.this_assembly;
 
 			if (IsDirectBinding) {
-				InitializeHandle (ApiDefinitions.sd.IntPtr_objc_msgSend_IntPtr(this.Handle, selInitForBundle_, bundle.Handle), "initForBundle:");
+				InitializeHandle (ApiDefinitions.Messaging.IntPtr_objc_msgSend_IntPtr(this.Handle, selInitForBundle_, bundle.Handle), "initForBundle:");
 			} else {
-				InitializeHandle (ApiDefinitions.sd.IntPtr_objc_msgSendSuper_IntPtr(this.SuperHandle, selInitForBundle_, bundle.Handle), "initForBundle:");
+				InitializeHandle (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper_IntPtr(this.SuperHandle, selInitForBundle_, bundle.Handle), "initForBundle:");
 			}
 		}
 
@@ -287,9 +287,9 @@ namespace App.Embedding
 		public virtual void CheckForUpdateInformation ()
 		{
 			if (IsDirectBinding)
-				ApiDefinitions.sd.void_objc_msgSend(this.Handle, selCheckForUpdateInformation);
+				ApiDefinitions.Messaging.void_objc_msgSend(this.Handle, selCheckForUpdateInformation);
 			else
-				ApiDefinitions.sd.void_objc_msgSendSuper(this.SuperHandle, selCheckForUpdateInformation);
+				ApiDefinitions.Messaging.void_objc_msgSendSuper(this.SuperHandle, selCheckForUpdateInformation);
 		}
 
 		[Export("checkForUpdates:")]
@@ -300,27 +300,27 @@ namespace App.Embedding
 				throw new ArgumentNullException ("sender");
 
 			if (IsDirectBinding)
-				ApiDefinitions.sd.void_objc_msgSend_IntPtr(this.Handle, selCheckForUpdates_, sender.Handle);
+				ApiDefinitions.Messaging.void_objc_msgSend_IntPtr(this.Handle, selCheckForUpdates_, sender.Handle);
 			else
-				ApiDefinitions.sd.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selCheckForUpdates_, sender.Handle);
+				ApiDefinitions.Messaging.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selCheckForUpdates_, sender.Handle);
 		}
 
 		[Export("checkForUpdatesInBackground")]
 		public virtual void CheckForUpdatesInBackground ()
 		{
 			if (IsDirectBinding)
-				ApiDefinitions.sd.void_objc_msgSend(this.Handle, selCheckForUpdatesInBackground);
+				ApiDefinitions.Messaging.void_objc_msgSend(this.Handle, selCheckForUpdatesInBackground);
 			else
-				ApiDefinitions.sd.void_objc_msgSendSuper(this.SuperHandle, selCheckForUpdatesInBackground);
+				ApiDefinitions.Messaging.void_objc_msgSendSuper(this.SuperHandle, selCheckForUpdatesInBackground);
 		}
 
 		[Export("resetUpdateCycle")]
 		public virtual void ResetUpdateCycle ()
 		{
 			if (IsDirectBinding)
-				ApiDefinitions.sd.void_objc_msgSend(this.Handle, selResetUpdateCycle);
+				ApiDefinitions.Messaging.void_objc_msgSend(this.Handle, selResetUpdateCycle);
 			else
-				ApiDefinitions.sd.void_objc_msgSendSuper(this.SuperHandle, selResetUpdateCycle);
+				ApiDefinitions.Messaging.void_objc_msgSendSuper(this.SuperHandle, selResetUpdateCycle);
 		}
 
 		/// <summary>
@@ -333,24 +333,24 @@ namespace App.Embedding
 			if (bundle == null)
 				throw new ArgumentNullException ("bundle");
 
-			return Runtime.GetNSObject<Updater> (ApiDefinitions.sd.IntPtr_objc_msgSend_IntPtr(class_ptr, selUpdaterForBundle_, bundle.Handle));
+			return Runtime.GetNSObject<Updater> (ApiDefinitions.Messaging.IntPtr_objc_msgSend_IntPtr(class_ptr, selUpdaterForBundle_, bundle.Handle));
 		}
 
 		public virtual bool AutomaticallyChecksForUpdates {
 			[Export ("automaticallyChecksForUpdates")]
 			get {
 				if (IsDirectBinding) {
-					return ApiDefinitions.sd.bool_objc_msgSend(this.Handle, selAutomaticallyChecksForUpdates);
+					return ApiDefinitions.Messaging.bool_objc_msgSend(this.Handle, selAutomaticallyChecksForUpdates);
 				} else {
-					return ApiDefinitions.sd.bool_objc_msgSendSuper(this.SuperHandle, selAutomaticallyChecksForUpdates);
+					return ApiDefinitions.Messaging.bool_objc_msgSendSuper(this.SuperHandle, selAutomaticallyChecksForUpdates);
 				}
 			}
 			[Export ("setAutomaticallyChecksForUpdates:")]
 			set {
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_bool(this.Handle, selSetAutomaticallyChecksForUpdates_, value);
+					ApiDefinitions.Messaging.void_objc_msgSend_bool(this.Handle, selSetAutomaticallyChecksForUpdates_, value);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_bool(this.SuperHandle, selSetAutomaticallyChecksForUpdates_, value);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_bool(this.SuperHandle, selSetAutomaticallyChecksForUpdates_, value);
 				}
 			}
 		}
@@ -359,17 +359,17 @@ namespace App.Embedding
 			[Export ("automaticallyDownloadsUpdates")]
 			get {
 				if (IsDirectBinding) {
-					return ApiDefinitions.sd.bool_objc_msgSend(this.Handle, selAutomaticallyDownloadsUpdates);
+					return ApiDefinitions.Messaging.bool_objc_msgSend(this.Handle, selAutomaticallyDownloadsUpdates);
 				} else {
-					return ApiDefinitions.sd.bool_objc_msgSendSuper(this.SuperHandle, selAutomaticallyDownloadsUpdates);
+					return ApiDefinitions.Messaging.bool_objc_msgSendSuper(this.SuperHandle, selAutomaticallyDownloadsUpdates);
 				}
 			}
 			[Export ("setAutomaticallyDownloadsUpdates:")]
 			set {
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_bool(this.Handle, selSetAutomaticallyDownloadsUpdates_, value);
+					ApiDefinitions.Messaging.void_objc_msgSend_bool(this.Handle, selSetAutomaticallyDownloadsUpdates_, value);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_bool(this.SuperHandle, selSetAutomaticallyDownloadsUpdates_, value);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_bool(this.SuperHandle, selSetAutomaticallyDownloadsUpdates_, value);
 				}
 			}
 		}
@@ -388,9 +388,9 @@ namespace App.Embedding
 			get {
 				NSUrl __ret;
 				if (IsDirectBinding) {
-					__ret = Runtime.GetNSObject<NSUrl> (ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, selFeedURL));
+					__ret = Runtime.GetNSObject<NSUrl> (ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, selFeedURL));
 				} else {
-					__ret = Runtime.GetNSObject<NSUrl> (ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, selFeedURL));
+					__ret = Runtime.GetNSObject<NSUrl> (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, selFeedURL));
 				}
 				// Caches the wrapper for the property value, as with the other getters, only when
 				// the newer refcount mode is off.
@@ -404,9 +404,9 @@ namespace App.Embedding
 				if (value == null)
 					throw new ArgumentNullException ("value");
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_IntPtr(this.Handle, selSetFeedURL_, value.Handle);
+					ApiDefinitions.Messaging.void_objc_msgSend_IntPtr(this.Handle, selSetFeedURL_, value.Handle);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetFeedURL_, value.Handle);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetFeedURL_, value.Handle);
 				}
 				if (!NSObject.IsNewRefcountEnabled ())
 					__mt_FeedURL_var = value;
@@ -418,9 +418,9 @@ namespace App.Embedding
 			get {
 				NSBundle __ret;
 				if (IsDirectBinding) {
-					__ret = Runtime.GetNSObject<NSBundle> (ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, selHostBundle));
+					__ret = Runtime.GetNSObject<NSBundle> (ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, selHostBundle));
 				} else {
-					__ret = Runtime.GetNSObject<NSBundle> (ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, selHostBundle));
+					__ret = Runtime.GetNSObject<NSBundle> (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, selHostBundle));
 				}
 				if (!NSObject.IsNewRefcountEnabled ())
 					__mt_HostBundle_var = __ret;
@@ -433,9 +433,9 @@ namespace App.Embedding
 			get {
 				NSDictionary __ret;
 				if (IsDirectBinding) {
-					__ret = Runtime.GetNSObject<NSDictionary> (ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, selHttpHeaders));
+					__ret = Runtime.GetNSObject<NSDictionary> (ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, selHttpHeaders));
 				} else {
-					__ret = Runtime.GetNSObject<NSDictionary> (ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, selHttpHeaders));
+					__ret = Runtime.GetNSObject<NSDictionary> (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, selHttpHeaders));
 				}
 				if (!NSObject.IsNewRefcountEnabled ())
 					__mt_HttpHeaders_var = __ret;
@@ -447,9 +447,9 @@ namespace App.Embedding
 				if (value == null)
 					throw new ArgumentNullException ("value");
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_IntPtr(this.Handle, selSetHttpHeaders_, value.Handle);
+					ApiDefinitions.Messaging.void_objc_msgSend_IntPtr(this.Handle, selSetHttpHeaders_, value.Handle);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetHttpHeaders_, value.Handle);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetHttpHeaders_, value.Handle);
 				}
 				if (!NSObject.IsNewRefcountEnabled ())
 					__mt_HttpHeaders_var = value;
@@ -461,9 +461,9 @@ namespace App.Embedding
 			get {
 				NSDate __ret;
 				if (IsDirectBinding) {
-					__ret = Runtime.GetNSObject<NSDate> (ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, selLastUpdateCheckDate));
+					__ret = Runtime.GetNSObject<NSDate> (ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, selLastUpdateCheckDate));
 				} else {
-					__ret = Runtime.GetNSObject<NSDate> (ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, selLastUpdateCheckDate));
+					__ret = Runtime.GetNSObject<NSDate> (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, selLastUpdateCheckDate));
 				}
 				if (!NSObject.IsNewRefcountEnabled ())
 					__mt_LastUpdateCheckDate_var = __ret;
@@ -475,17 +475,17 @@ namespace App.Embedding
 			[Export ("sendsSystemProfile")]
 			get {
 				if (IsDirectBinding) {
-					return ApiDefinitions.sd.bool_objc_msgSend(this.Handle, selSendsSystemProfile);
+					return ApiDefinitions.Messaging.bool_objc_msgSend(this.Handle, selSendsSystemProfile);
 				} else {
-					return ApiDefinitions.sd.bool_objc_msgSendSuper(this.SuperHandle, selSendsSystemProfile);
+					return ApiDefinitions.Messaging.bool_objc_msgSendSuper(this.SuperHandle, selSendsSystemProfile);
 				}
 			}
 			[Export("setSendsSystemProfile:")]
 			set {
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_bool(this.Handle, selSetSendsSystemProfile_, value);
+					ApiDefinitions.Messaging.void_objc_msgSend_bool(this.Handle, selSetSendsSystemProfile_, value);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_bool(this.SuperHandle, selSetSendsSystemProfile_, value);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_bool(this.SuperHandle, selSetSendsSystemProfile_, value);
 				}
 			}
 		}
@@ -497,7 +497,7 @@ namespace App.Embedding
 		public static Updater SharedUpdater {
 			[Export("sharedUpdater")]
 			get {
-				var __ret = Runtime.GetNSObject<Updater> (ApiDefinitions.sd.IntPtr_objc_msgSend(class_ptr, selSharedUpdater));
+				var __ret = Runtime.GetNSObject<Updater> (ApiDefinitions.Messaging.IntPtr_objc_msgSend(class_ptr, selSharedUpdater));
 				if (!NSObject.IsNewRefcountEnabled ())
 					__mt_SharedUpdater_var = __ret;
 				return __ret;
@@ -512,17 +512,17 @@ namespace App.Embedding
 			[Export ("updateCheckInterval")]
 			get {
 				if (IsDirectBinding) {
-					return ApiDefinitions.sd.Double_objc_msgSend(this.Handle, selUpdateCheckInterval);
+					return ApiDefinitions.Messaging.Double_objc_msgSend(this.Handle, selUpdateCheckInterval);
 				} else {
-					return ApiDefinitions.sd.Double_objc_msgSendSuper(this.SuperHandle, selUpdateCheckInterval);
+					return ApiDefinitions.Messaging.Double_objc_msgSendSuper(this.SuperHandle, selUpdateCheckInterval);
 				}
 			}
 			[Export("setUpdateCheckInterval:")]
 			set {
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_Double(this.Handle, selSetUpdateCheckInterval_, value);
+					ApiDefinitions.Messaging.void_objc_msgSend_Double(this.Handle, selSetUpdateCheckInterval_, value);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_Double(this.SuperHandle, selSetUpdateCheckInterval_, value);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_Double(this.SuperHandle, selSetUpdateCheckInterval_, value);
 				}
 			}
 		}
@@ -531,9 +531,9 @@ namespace App.Embedding
 			[Export("updateInProgress")]
 			get {
 				if (IsDirectBinding) {
-					return ApiDefinitions.sd.bool_objc_msgSend(this.Handle, selUpdateInProgress);
+					return ApiDefinitions.Messaging.bool_objc_msgSend(this.Handle, selUpdateInProgress);
 				} else {
-					return ApiDefinitions.sd.bool_objc_msgSendSuper(this.SuperHandle, selUpdateInProgress);
+					return ApiDefinitions.Messaging.bool_objc_msgSendSuper(this.SuperHandle, selUpdateInProgress);
 				}
 			}
 		}
@@ -542,9 +542,9 @@ namespace App.Embedding
 			[Export("userAgentString")]
 			get {
 				if (IsDirectBinding) {
-					return NSString.FromHandle (ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, selUserAgentString));
+					return NSString.FromHandle (ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, selUserAgentString));
 				} else {
-					return NSString.FromHandle (ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, selUserAgentString));
+					return NSString.FromHandle (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, selUserAgentString));
 				}
 			}
 			[Export("setUserAgentString:")]
@@ -557,9 +557,9 @@ namespace App.Embedding
 				// retain.
 				var nsvalue = NSString.CreateNative(value);
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_IntPtr(this.Handle, selSetUserAgentString_, nsvalue);
+					ApiDefinitions.Messaging.void_objc_msgSend_IntPtr(this.Handle, selSetUserAgentString_, nsvalue);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetUserAgentString_, nsvalue);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetUserAgentString_, nsvalue);
 				}
 				NSString.ReleaseNative(nsvalue);
 			}
@@ -570,9 +570,9 @@ namespace App.Embedding
 			get {
 				NSObject __ret;
 				if (IsDirectBinding) {
-					__ret = Runtime.GetNSObject (ApiDefinitions.sd.IntPtr_objc_msgSend(this.Handle, selDelegate));
+					__ret = Runtime.GetNSObject (ApiDefinitions.Messaging.IntPtr_objc_msgSend(this.Handle, selDelegate));
 				} else {
-					__ret = Runtime.GetNSObject (ApiDefinitions.sd.IntPtr_objc_msgSendSuper(this.SuperHandle, selDelegate));
+					__ret = Runtime.GetNSObject (ApiDefinitions.Messaging.IntPtr_objc_msgSendSuper(this.SuperHandle, selDelegate));
 				}
 				// Flags this managed wrapper as holding extra state, then keeps a managed
 				// reference to the delegate. The native property is Assign, so it does not retain
@@ -585,9 +585,9 @@ namespace App.Embedding
 			[Export ("setDelegate:", ArgumentSemantic.Assign)]
 			set {
 				if (IsDirectBinding) {
-					ApiDefinitions.sd.void_objc_msgSend_IntPtr(this.Handle, selSetDelegate_, value == null ? IntPtr.Zero : value.Handle);
+					ApiDefinitions.Messaging.void_objc_msgSend_IntPtr(this.Handle, selSetDelegate_, value == null ? IntPtr.Zero : value.Handle);
 				} else {
-					ApiDefinitions.sd.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetDelegate_, value == null ? IntPtr.Zero : value.Handle);
+					ApiDefinitions.Messaging.void_objc_msgSendSuper_IntPtr(this.SuperHandle, selSetDelegate_, value == null ? IntPtr.Zero : value.Handle);
 				}
 				// Same reason as the getter: the native side only assigns, so the managed
 				// reference in __mt_WeakDelegate is what keeps the delegate alive. Passing null

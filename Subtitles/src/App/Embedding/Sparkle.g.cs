@@ -72,7 +72,7 @@ namespace App.Logging {
 		{
 			if (p0 == null)
 				throw new ArgumentNullException ("p0");
-			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr (this.Handle, selAppcastDidFinishLoading_Handle, p0.Handle);
+			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr (this.Handle, selAppcastDidFinishLoading_Handle, p0.Handle);
 		}
 
 		[Export ("appcast:failedToLoadWithError:")]
@@ -82,7 +82,7 @@ namespace App.Logging {
 				throw new ArgumentNullException ("p0");
 			if (p1 == null)
 				throw new ArgumentNullException ("p1");
-			global::ApiDefinitions.sd.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selAppcastFailedToLoadWithError_Handle, p0.Handle, p1.Handle);
+			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selAppcastFailedToLoadWithError_Handle, p0.Handle, p1.Handle);
 		}
 	}
 }
