@@ -9,10 +9,10 @@ namespace Subtitles
 		{
 			// The native libraries must load before NSApplication.Init so that no bound type is
 			// touched before its library is present.
-			global::App.Embedding.LibraryPreloader.Preload();
+			global::App.Embedding.SparkleFrameworkLoader.LoadFramework();
 			global::App.Embedding.PaddleFrameworkLoader.LoadFramework();
-			global::App.Embedding.FrameworkLoader.LoadLibrary();
-			global::App.Embedding.FrameworkLoader2.LoadFramework();
+			global::App.Embedding.ProgressIndicatorFrameworkLoader.LoadFramework();
+			global::App.Embedding.AppMessagesKitFrameworkLoader.LoadFramework();
 
 			NSApplication.Init();
 			NSApplication.Main(args);

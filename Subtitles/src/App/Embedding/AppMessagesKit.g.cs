@@ -187,7 +187,7 @@ namespace App.Embedding {
 			{
 				var handler = (MessagePresentedHandler) GCHandle.FromIntPtr (block).Target;
 				if (handler != null)
-					handler (Runtime.GetNSObject<MessagePresenter> (message), (PresentationResult) (long) result, Runtime.GetNSObject<NSError> (error));
+					handler (Runtime.GetNSObject<MessagePresenter> (message), (PresentationResult) result, Runtime.GetNSObject<NSError> (error));
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace App.Embedding {
 			{
 				invoker (block,
 					message != null ? message.Handle : IntPtr.Zero,
-					(nint) (long) result,
+					(nint) result,
 					error != null ? error.Handle : IntPtr.Zero);
 			}
 		}
@@ -215,7 +215,7 @@ namespace App.Embedding {
 		internal delegate void BlockInvoker (IntPtr block, IntPtr message, nint result, IntPtr error);
 	}
 
-	public static class FrameworkLoader2 {
+	public static class AppMessagesKitFrameworkLoader {
 		static IntPtr libraryHandle = IntPtr.Zero;
 
 		public static void LoadFramework ()
@@ -232,5 +232,5 @@ namespace App.Embedding {
 		}
 	}
 
-	public delegate void MessagePresentedHandler (MessagePresenter p0, PresentationResult p1, NSError p2);
+	public delegate void MessagePresentedHandler (MessagePresenter message, PresentationResult result, NSError error);
 }

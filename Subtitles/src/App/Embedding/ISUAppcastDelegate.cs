@@ -11,11 +11,11 @@ namespace App.Embedding
 		// -(void)appcastDidFinishLoading:(SUAppcast * _Nonnull)appcast;
 		[Export ("appcastDidFinishLoading:")]
 		[Preserve (Conditional=true)]
-		void OnAppcastLoaded (SUAppcast p0);
+		void OnAppcastLoaded (SUAppcast appcast);
 
 		// -(void)appcast:(SUAppcast * _Nonnull)appcast failedToLoadWithError:(NSError * _Nonnull)error;
 		[Export ("appcast:failedToLoadWithError:")]
 		[Preserve (Conditional=true)]
-		void OnAppcastFailed (SUAppcast p0, NSError p1);
+		void OnAppcastFailed (SUAppcast appcast, NSError error);
 	}
 }

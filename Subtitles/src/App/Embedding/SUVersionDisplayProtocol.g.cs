@@ -5,7 +5,7 @@ using App.Logging;
 
 namespace App.Embedding {
 	// @protocol SUVersionDisplay <NSObject>
-	[Protocol (Name = "SUVersionDisplay", WrapperType = typeof (NativeObjectWrapper))]
+	[Protocol (Name = "SUVersionDisplay", WrapperType = typeof (SUVersionDisplayWrapper))]
 	public interface ISUVersionDisplay : INativeObject, IDisposable {
 		// -(void)formatVersion:(NSString * _Nonnull * _Nonnull)inOutVersion andVersion:(NSString * _Nonnull * _Nonnull)inOutBuildVersion;
 		[Export ("formatVersion:andVersion:")]

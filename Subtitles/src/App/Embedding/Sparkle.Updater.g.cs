@@ -117,21 +117,21 @@ namespace App.Embedding
 }
 namespace App.Logging
 {
-	sealed partial class NativeObjectWrapper : ObjCRuntime.BaseWrapper, App.Embedding.ISUVersionDisplay
+	sealed class SUVersionDisplayWrapper : ObjCRuntime.BaseWrapper, App.Embedding.ISUVersionDisplay
 	{
 		/// <summary>
 		/// Wraps a native handle without taking ownership. The two-argument form lets the caller
 		/// state whether ownership is taken, and it is preserved for the runtime to use when
 		/// creating wrappers.
 		/// </summary>
-		public NativeObjectWrapper (IntPtr _Handle)
-			: base(_Handle, false)
+		public SUVersionDisplayWrapper (IntPtr handle)
+			: base(handle, false)
 		{
 		}
 
 		[global::Foundation.Preserve (Conditional=true)]
-		public NativeObjectWrapper (IntPtr _Handle, bool _Owns)
-			: base(_Handle, _Owns)
+		public SUVersionDisplayWrapper (IntPtr handle, bool owns)
+			: base(handle, owns)
 		{
 		}
 
@@ -380,7 +380,7 @@ namespace App.Embedding
 		/// </summary>
 		public App.Logging.UpdaterDelegate TypedDelegate {
 			get { return Delegate as App.Logging.UpdaterDelegate; }
-			set { Delegate = (NSObject) value; }
+			set { Delegate = value; }
 		}
 
 		public virtual NSUrl FeedUrl {

@@ -24,10 +24,10 @@ namespace App.Embedding {
 	/// <summary>
 	/// Loads Sparkle.framework from the app bundle once, the way the other framework loaders do.
 	/// </summary>
-	public static class LibraryPreloader {
+	public static class SparkleFrameworkLoader {
 		static IntPtr handle = IntPtr.Zero;
 
-		public static void Preload ()
+		public static void LoadFramework ()
 		{
 			if (handle != IntPtr.Zero)
 				return;
@@ -68,21 +68,21 @@ namespace App.Logging {
 		}
 
 		[Export ("appcastDidFinishLoading:")]
-		public void OnAppcastLoaded (SUAppcast p0)
+		public void OnAppcastLoaded (SUAppcast appcast)
 		{
-			if (p0 == null)
-				throw new ArgumentNullException ("p0");
-			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr (this.Handle, selAppcastDidFinishLoading_Handle, p0.Handle);
+			if (appcast == null)
+				throw new ArgumentNullException ("appcast");
+			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr (this.Handle, selAppcastDidFinishLoading_Handle, appcast.Handle);
 		}
 
 		[Export ("appcast:failedToLoadWithError:")]
-		public void OnAppcastFailed (SUAppcast p0, NSError p1)
+		public void OnAppcastFailed (SUAppcast appcast, NSError error)
 		{
-			if (p0 == null)
-				throw new ArgumentNullException ("p0");
-			if (p1 == null)
-				throw new ArgumentNullException ("p1");
-			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selAppcastFailedToLoadWithError_Handle, p0.Handle, p1.Handle);
+			if (appcast == null)
+				throw new ArgumentNullException ("appcast");
+			if (error == null)
+				throw new ArgumentNullException ("error");
+			global::ApiDefinitions.Messaging.void_objc_msgSend_IntPtr_IntPtr (this.Handle, selAppcastFailedToLoadWithError_Handle, appcast.Handle, error.Handle);
 		}
 	}
 }

@@ -3,9 +3,9 @@ using ObjCRuntime;
 using Foundation;
 using AppKit;
 namespace App.Embedding {
-	public static class FrameworkLoader
+	public static class ProgressIndicatorFrameworkLoader
 	{
-		public static void LoadLibrary() {
+		public static void LoadFramework() {
 			// Loads only once; later calls reuse the cached handle.
 			if(s_handle == IntPtr.Zero) {
 				string dir = System.Reflection.Assembly.GetExecutingAssembly().Location;
