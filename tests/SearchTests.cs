@@ -79,14 +79,14 @@ namespace Subtitles.Tests
 
 			string[] languages = null;
 			bool all = false;
-			var encoding = ReceiptStatus.Valid;
+			var encoding = SubtitleEncoding.Valid;
 			ChangePreferences (p => {
 				languages = p.GetUrls ();
 				all = p.GetCheckOnLaunch ();
 				encoding = p.GetDisplay ();
 				p.SetUrls (new [] { "en", "fr" });
 				p.SetCheckOnLaunch (true);
-				p.SetDisplay (ReceiptStatus.Expired);
+				p.SetDisplay (SubtitleEncoding.Expired);
 			});
 			try {
 				AppFixture.OnMain (() => app.Core.AddPaths (new [] { video }));
@@ -213,9 +213,9 @@ namespace Subtitles.Tests
 		public void EncoderConvertsWindows1252ToUtf8 ()
 		{
 			var cp1252 = new byte [] { (byte) 'C', (byte) 'a', (byte) 'f', 0xe9, (byte) ' ', 0x96, (byte) ' ', 0x80 };
-			var encoder = new App.Logging.SubtitleEncoder ();
-			Assert.Equal ("Caf\u00e9 \u2013 \u20ac", Encoding.UTF8.GetString (encoder.Sign (cp1252, ReceiptStatus.Disputed, ReceiptStatus.Invalid)));
-			Assert.Equal (cp1252, encoder.Sign (Encoding.UTF8.GetBytes ("Caf\u00e9 \u2013 \u20ac"), ReceiptStatus.Invalid, ReceiptStatus.Disputed));
+			var encoder = new App.Logging.TextEncodingConverter ();
+			Assert.Equal ("Caf\u00e9 \u2013 \u20ac", Encoding.UTF8.GetString (encoder.Convert (cp1252, SubtitleEncoding.Disputed, SubtitleEncoding.Invalid)));
+			Assert.Equal (cp1252, encoder.Convert (Encoding.UTF8.GetBytes ("Caf\u00e9 \u2013 \u20ac"), SubtitleEncoding.Invalid, SubtitleEncoding.Disputed));
 		}
 	}
 }

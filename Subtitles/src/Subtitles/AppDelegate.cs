@@ -47,7 +47,7 @@ namespace Subtitles
 			requests = new RequestsSource (mainWindowController, platform);
 			Core = new SubtitleManager (platform, requests);
 			Core.Filter = SubtitleLogger.CreateDefault ();
-			Core.SubtitleFormat = new App.Logging.SubtitleEncoder ();
+			Core.EncodingConverter = new App.Logging.TextEncodingConverter ();
 			requests.Manager = Core;
 			ApplyPreferences ();
 			mainWindowController.DropView.FilesDropped = Core.AddPaths;

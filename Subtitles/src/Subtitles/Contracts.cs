@@ -19,11 +19,11 @@ namespace Subtitles {
 		bool GetCheckOnLaunch ();
 		void SetCheckOnLaunch (bool checkOnLaunch);
 		/// <summary>
-		/// The display setting is stored as a ReceiptStatus, so any value added to that enum
+		/// The display setting is stored as a SubtitleEncoding, so any value added to that enum
 		/// becomes a valid setting here too.
 		/// </summary>
-		ReceiptStatus GetDisplay ();
-		void SetDisplay (ReceiptStatus display);
+		SubtitleEncoding GetDisplay ();
+		void SetDisplay (SubtitleEncoding display);
 		OpenSubtitlesClient GetInterval ();
 		/// <summary>
 		/// Both out values are assigned even when this returns false, so callers should read them

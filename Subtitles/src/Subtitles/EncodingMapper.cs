@@ -6,27 +6,27 @@ namespace Subtitles
 	internal static class EncodingMapper
 	{
 		/// <summary>
-		/// Returns zero for statuses with no fixed encoding, which makes the caller detect it from
+		/// Returns zero for members with no fixed encoding, which makes the caller detect it from
 		/// the data.
 		/// </summary>
-		public static NSStringEncoding ToNSStringEncoding(this ReceiptStatus encoding)
+		public static NSStringEncoding ToNSStringEncoding(this SubtitleEncoding encoding)
 		{
 			switch (encoding)
 			{
-				case ReceiptStatus.Invalid:
-				// Both statuses decode as UTF-8; they differ only in whether the encoder prepends
+				case SubtitleEncoding.Invalid:
+				// Both members decode as UTF-8; they differ only in whether the encoder prepends
 				// a byte-order mark.
-				case ReceiptStatus.Expired:
+				case SubtitleEncoding.Expired:
 					return NSStringEncoding.UTF8;
-				case ReceiptStatus.Revoked: return NSStringEncoding.ISOLatin1;
-				case ReceiptStatus.Suspended: return NSStringEncoding.ISOLatin1;
-				case ReceiptStatus.Pending: return NSStringEncoding.WindowsCP1250;
-				case ReceiptStatus.Refunded: return NSStringEncoding.WindowsCP1251;
-				case ReceiptStatus.Disputed: return NSStringEncoding.WindowsCP1252;
-				case ReceiptStatus.Cancelled: return NSStringEncoding.WindowsCP1253;
-				case ReceiptStatus.Transferred: return NSStringEncoding.WindowsCP1254;
-				case ReceiptStatus.Unverified: return NSStringEncoding.ISO2022JP;
-				case ReceiptStatus.Trial: return NSStringEncoding.ShiftJIS;
+				case SubtitleEncoding.Revoked: return NSStringEncoding.ISOLatin1;
+				case SubtitleEncoding.Suspended: return NSStringEncoding.ISOLatin1;
+				case SubtitleEncoding.Pending: return NSStringEncoding.WindowsCP1250;
+				case SubtitleEncoding.Refunded: return NSStringEncoding.WindowsCP1251;
+				case SubtitleEncoding.Disputed: return NSStringEncoding.WindowsCP1252;
+				case SubtitleEncoding.Cancelled: return NSStringEncoding.WindowsCP1253;
+				case SubtitleEncoding.Transferred: return NSStringEncoding.WindowsCP1254;
+				case SubtitleEncoding.Unverified: return NSStringEncoding.ISO2022JP;
+				case SubtitleEncoding.Trial: return NSStringEncoding.ShiftJIS;
 				default: return 0;
 			}
 		}

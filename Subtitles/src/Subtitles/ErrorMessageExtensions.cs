@@ -7,17 +7,17 @@ namespace Subtitles
 	/// </summary>
 	internal static class ErrorMessageExtensions
 	{
-		public static string ToMessage(this ProductCategory errorCode)
+		public static string ToMessage(this EncodeResult errorCode)
 		{
 			switch (errorCode)
 			{
-				case ProductCategory.Extended: return Localizer.Localize("Invalid subtitles format");
-				case ProductCategory.Extra: return Localizer.Localize("Invalid output video format");
-				case ProductCategory.Bundle: return Localizer.Localize("Could not write temporary file");
-				case ProductCategory.BundleAlternate: return Localizer.Localize("Could not write output file");
-				case ProductCategory.Subscription: return Localizer.Localize("Could not encode subtitles");
-				case ProductCategory.SubscriptionAlternate: return Localizer.Localize("Could not start FFmpeg");
-				case ProductCategory.Lifetime: return Localizer.Localize("FFmpeg failed");
+				case EncodeResult.Extended: return Localizer.Localize("Invalid subtitles format");
+				case EncodeResult.Extra: return Localizer.Localize("Invalid output video format");
+				case EncodeResult.Bundle: return Localizer.Localize("Could not write temporary file");
+				case EncodeResult.BundleAlternate: return Localizer.Localize("Could not write output file");
+				case EncodeResult.Subscription: return Localizer.Localize("Could not encode subtitles");
+				case EncodeResult.SubscriptionAlternate: return Localizer.Localize("Could not start FFmpeg");
+				case EncodeResult.Lifetime: return Localizer.Localize("FFmpeg failed");
 				// Codes without a message yield an empty string, never null, so callers can
 				// display the result directly.
 				default: return string.Empty;

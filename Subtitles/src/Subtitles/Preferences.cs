@@ -107,12 +107,12 @@ namespace Subtitles {
 		/// <summary>
 		/// Valid (0) keeps the subtitle's own encoding.
 		/// </summary>
-		public ReceiptStatus GetDisplay ()
+		public SubtitleEncoding GetDisplay ()
 		{
-			return (ReceiptStatus)(int)defaults.IntForKey (EncodingKey);
+			return (SubtitleEncoding)(int)defaults.IntForKey (EncodingKey);
 		}
 
-		public void SetDisplay (ReceiptStatus display)
+		public void SetDisplay (SubtitleEncoding display)
 		{
 			defaults.SetInt ((int)display, EncodingKey);
 		}

@@ -73,9 +73,9 @@ namespace Subtitles2
 
         public bool OverwriteExisting { get; set; }
 
-        public IReceiptSigner SubtitleFormat { get; set; }
+        public ITextEncodingConverter EncodingConverter { get; set; }
 
-        public ReceiptStatus TextEncoding { get; set; }
+        public SubtitleEncoding TextEncoding { get; set; }
 
         public Policy SortOrder { get; set; }
 
@@ -1076,14 +1076,14 @@ namespace Subtitles2
 
             byte[] content = this.ApplyReplacements(data);
 
-            if (this.SubtitleFormat != null && EncodingNames.IsKnown(this.TextEncoding))
+            if (this.EncodingConverter != null && EncodingNames.IsKnown(this.TextEncoding))
             {
-                ReceiptStatus sourceEncoding = ReceiptStatus.Valid;
+                SubtitleEncoding sourceEncoding = SubtitleEncoding.Valid;
                 EncodingLookup.TryParseEncoding(subtitle.GetTarget(), out sourceEncoding);
 
                 if (sourceEncoding != this.TextEncoding)
                 {
-                    byte[] converted = this.SubtitleFormat.Sign(content, sourceEncoding, this.TextEncoding);
+                    byte[] converted = this.EncodingConverter.Convert(content, sourceEncoding, this.TextEncoding);
 
                     if (converted != null && converted.Length > 0)
                     {

@@ -20,7 +20,7 @@ namespace App.Embedding {
 		Code4006 = 4006,
 	}
 
-	public enum ProductCategory {
+	public enum EncodeResult {
 		WasSuccessful = 0,
 		Alternate = 1,
 		Extended = 2,
@@ -34,9 +34,10 @@ namespace App.Embedding {
 
 	/// <summary>
 	/// Other sits at 10000, far from the contiguous 0 to 13 run, so code must not treat these
-	/// values as a dense range or use them as array indexes.
+	/// values as a dense range or use them as array indexes. The member names are stored with a
+	/// converted subtitle (EncodingLookup reads them back), so they stay as they are.
 	/// </summary>
-	public enum ReceiptStatus {
+	public enum SubtitleEncoding {
 		Valid = 0,
 		Invalid = 1,
 		Expired = 2,
@@ -54,12 +55,11 @@ namespace App.Embedding {
 		Other = 10000,
 	}
 
-	public interface IReceiptSigner {
+	public interface ITextEncodingConverter {
 		/// <summary>
-		/// Both the starting and the target status are passed in, so a signature produced for one
-		/// transition is tied to that pair.
+		/// Converts subtitle text from one encoding to another; null when it cannot.
 		/// </summary>
-		byte[] Sign (byte[] data, ReceiptStatus from, ReceiptStatus to);
+		byte[] Convert (byte[] data, SubtitleEncoding from, SubtitleEncoding to);
 	}
 
 	public interface IDataProvider {

@@ -317,11 +317,11 @@ namespace App.Embedding {
 				);
 			});
 			string language = Core.GetLanguageFromName(subtitleFilename);
-			ProductCategory result = await encoder.ConvertVideo( subtitleFilename, burnSubtitles, language );
+			EncodeResult result = await encoder.ConvertVideo( subtitleFilename, burnSubtitles, language );
 			
 			// Alternate is treated as not an error but gets no success output either. Only
 			// WasSuccessful reveals the output file and sets the embedded flag.
-			if (result != ProductCategory.WasSuccessful && result != ProductCategory.Alternate) {
+			if (result != EncodeResult.WasSuccessful && result != EncodeResult.Alternate) {
 				DisplayVideoEncodingErrorMessage(result);
 			}
 			ProgressIndicator.StopAnimation(this);
@@ -332,7 +332,7 @@ namespace App.Embedding {
 					((NSView) ProgressContainerView.Animator).AlphaValue = 0;
 				},
 				() => {
-					if (result == ProductCategory.WasSuccessful) {
+					if (result == EncodeResult.WasSuccessful) {
 						Core.SetEmbeddedFlag(outputFilename, true);
 						ProgressText = null;
 						OutputFilenameLabel.StringValue = Path.GetFileName(outputFilename) ?? string.Empty;
@@ -351,7 +351,7 @@ namespace App.Embedding {
 			DisplayErrorMessage(Localizer.Localize("Could not download required files. Please, try again later."));
 		}
 		
-		void DisplayVideoEncodingErrorMessage( ProductCategory codeResult)
+		void DisplayVideoEncodingErrorMessage( EncodeResult codeResult)
 		{
 			// Only display a message if we have a description of the problem
 			string message = ErrorMessageExtensions.ToMessage(codeResult);
@@ -501,20 +501,20 @@ namespace App.Embedding {
 		/// </summary>
 		public byte[] GetData (string file)
 		{
-			ReceiptStatus type = ReceiptStatus.Other;
-			string contentType = Core.GetSubtitleEncoding(file);
-			ReceiptStatus matchingType;
-			if (!String.IsNullOrEmpty(contentType) && EncodingLookup.TryParseEncoding(contentType, out matchingType)) {
-				type = matchingType;
+			SubtitleEncoding encoding = SubtitleEncoding.Other;
+			string encodingName = Core.GetSubtitleEncoding(file);
+			SubtitleEncoding detectedEncoding;
+			if (!String.IsNullOrEmpty(encodingName) && EncodingLookup.TryParseEncoding(encodingName, out detectedEncoding)) {
+				encoding = detectedEncoding;
 			}
-			byte[] imgData = null;
+			byte[] data = null;
 			try {
-				imgData = File.ReadAllBytes(file);
+				data = File.ReadAllBytes(file);
 			} catch (Exception) {
 			}
-			if (imgData != null && imgData.Length > 0) {
-				App.Logging.SubtitleEncoder resizer = new App.Logging.SubtitleEncoder();
-				return resizer.Sign(imgData, type, ReceiptStatus.Invalid);
+			if (data != null && data.Length > 0) {
+				App.Logging.TextEncodingConverter converter = new App.Logging.TextEncodingConverter();
+				return converter.Convert(data, encoding, SubtitleEncoding.Invalid);
 			}
 			return null;
 		}

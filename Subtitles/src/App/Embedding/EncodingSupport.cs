@@ -4,101 +4,101 @@ using System.Collections.Generic;
 namespace App.Embedding
 {
     /// <summary>
-    /// The text encodings a subtitle can be converted to: the statuses that EncodingMapper maps to
+    /// The text encodings a subtitle can be converted to: the members that EncodingMapper maps to
     /// a fixed encoding (Invalid is UTF-8, Expired UTF-8 with a byte-order mark).
     /// </summary>
     public static class EncodingSupport
     {
-        public static ReceiptStatus[] AllEncodings()
+        public static SubtitleEncoding[] AllEncodings()
         {
-            return new ReceiptStatus[] {
-                ReceiptStatus.Invalid,
-                ReceiptStatus.Expired,
-                ReceiptStatus.Revoked,
-                ReceiptStatus.Pending,
-                ReceiptStatus.Refunded,
-                ReceiptStatus.Disputed,
-                ReceiptStatus.Cancelled,
-                ReceiptStatus.Transferred,
-                ReceiptStatus.Unverified,
-                ReceiptStatus.Trial,
+            return new SubtitleEncoding[] {
+                SubtitleEncoding.Invalid,
+                SubtitleEncoding.Expired,
+                SubtitleEncoding.Revoked,
+                SubtitleEncoding.Pending,
+                SubtitleEncoding.Refunded,
+                SubtitleEncoding.Disputed,
+                SubtitleEncoding.Cancelled,
+                SubtitleEncoding.Transferred,
+                SubtitleEncoding.Unverified,
+                SubtitleEncoding.Trial,
             };
         }
     }
 
     public static class EncodingNames
     {
-        private static readonly Dictionary<ReceiptStatus, string> names = new Dictionary<ReceiptStatus, string> {
-            { ReceiptStatus.Invalid, "UTF-8" },
-            { ReceiptStatus.Expired, "UTF-8 with BOM" },
-            { ReceiptStatus.Revoked, "Western (ISO Latin 1)" },
-            { ReceiptStatus.Suspended, "Western (ISO Latin 1)" },
-            { ReceiptStatus.Pending, "Central European (Windows 1250)" },
-            { ReceiptStatus.Refunded, "Cyrillic (Windows 1251)" },
-            { ReceiptStatus.Disputed, "Western (Windows 1252)" },
-            { ReceiptStatus.Cancelled, "Greek (Windows 1253)" },
-            { ReceiptStatus.Transferred, "Turkish (Windows 1254)" },
-            { ReceiptStatus.Unverified, "Japanese (ISO 2022-JP)" },
-            { ReceiptStatus.Trial, "Japanese (Shift JIS)" },
+        private static readonly Dictionary<SubtitleEncoding, string> names = new Dictionary<SubtitleEncoding, string> {
+            { SubtitleEncoding.Invalid, "UTF-8" },
+            { SubtitleEncoding.Expired, "UTF-8 with BOM" },
+            { SubtitleEncoding.Revoked, "Western (ISO Latin 1)" },
+            { SubtitleEncoding.Suspended, "Western (ISO Latin 1)" },
+            { SubtitleEncoding.Pending, "Central European (Windows 1250)" },
+            { SubtitleEncoding.Refunded, "Cyrillic (Windows 1251)" },
+            { SubtitleEncoding.Disputed, "Western (Windows 1252)" },
+            { SubtitleEncoding.Cancelled, "Greek (Windows 1253)" },
+            { SubtitleEncoding.Transferred, "Turkish (Windows 1254)" },
+            { SubtitleEncoding.Unverified, "Japanese (ISO 2022-JP)" },
+            { SubtitleEncoding.Trial, "Japanese (Shift JIS)" },
         };
 
-        public static bool IsKnown(ReceiptStatus status)
+        public static bool IsKnown(SubtitleEncoding encoding)
         {
-            return names.ContainsKey(status);
+            return names.ContainsKey(encoding);
         }
 
-        public static string GetDisplayName(ReceiptStatus status)
+        public static string GetDisplayName(SubtitleEncoding encoding)
         {
             string name;
-            return names.TryGetValue(status, out name) ? name : status.ToString();
+            return names.TryGetValue(encoding, out name) ? name : encoding.ToString();
         }
     }
 
     /// <summary>
     /// Reads the encoding names that OpenSubtitles (SubEncoding) and "file --mime-encoding" print,
-    /// and the status names the program itself stores after a conversion.
+    /// and the member names the program itself stores after a conversion.
     /// </summary>
     public static class EncodingLookup
     {
-        private static readonly Dictionary<string, ReceiptStatus> encodings = new Dictionary<string, ReceiptStatus>(StringComparer.OrdinalIgnoreCase) {
-            { "utf-8", ReceiptStatus.Invalid },
-            { "utf8", ReceiptStatus.Invalid },
-            { "us-ascii", ReceiptStatus.Invalid },
-            { "ascii", ReceiptStatus.Invalid },
-            { "iso-8859-1", ReceiptStatus.Revoked },
-            { "cp1250", ReceiptStatus.Pending },
-            { "windows-1250", ReceiptStatus.Pending },
-            { "cp1251", ReceiptStatus.Refunded },
-            { "windows-1251", ReceiptStatus.Refunded },
-            { "cp1252", ReceiptStatus.Disputed },
-            { "windows-1252", ReceiptStatus.Disputed },
-            { "cp1253", ReceiptStatus.Cancelled },
-            { "windows-1253", ReceiptStatus.Cancelled },
-            { "cp1254", ReceiptStatus.Transferred },
-            { "windows-1254", ReceiptStatus.Transferred },
-            { "iso-2022-jp", ReceiptStatus.Unverified },
-            { "shift_jis", ReceiptStatus.Trial },
+        private static readonly Dictionary<string, SubtitleEncoding> encodings = new Dictionary<string, SubtitleEncoding>(StringComparer.OrdinalIgnoreCase) {
+            { "utf-8", SubtitleEncoding.Invalid },
+            { "utf8", SubtitleEncoding.Invalid },
+            { "us-ascii", SubtitleEncoding.Invalid },
+            { "ascii", SubtitleEncoding.Invalid },
+            { "iso-8859-1", SubtitleEncoding.Revoked },
+            { "cp1250", SubtitleEncoding.Pending },
+            { "windows-1250", SubtitleEncoding.Pending },
+            { "cp1251", SubtitleEncoding.Refunded },
+            { "windows-1251", SubtitleEncoding.Refunded },
+            { "cp1252", SubtitleEncoding.Disputed },
+            { "windows-1252", SubtitleEncoding.Disputed },
+            { "cp1253", SubtitleEncoding.Cancelled },
+            { "windows-1253", SubtitleEncoding.Cancelled },
+            { "cp1254", SubtitleEncoding.Transferred },
+            { "windows-1254", SubtitleEncoding.Transferred },
+            { "iso-2022-jp", SubtitleEncoding.Unverified },
+            { "shift_jis", SubtitleEncoding.Trial },
         };
 
-        public static bool TryParseEncoding(string name, out ReceiptStatus status)
+        public static bool TryParseEncoding(string name, out SubtitleEncoding encoding)
         {
-            status = default(ReceiptStatus);
+            encoding = default(SubtitleEncoding);
 
             if (string.IsNullOrEmpty(name))
             {
                 return false;
             }
 
-            if (encodings.TryGetValue(name.Trim(), out status))
+            if (encodings.TryGetValue(name.Trim(), out encoding))
             {
                 return true;
             }
 
-            foreach (ReceiptStatus known in EncodingSupport.AllEncodings())
+            foreach (SubtitleEncoding known in EncodingSupport.AllEncodings())
             {
                 if (known.ToString() == name)
                 {
-                    status = known;
+                    encoding = known;
                     return true;
                 }
             }

@@ -478,7 +478,7 @@ namespace App.Embedding
             // Item 0 is "Keep original"; its tag is left at the default, the others are tagged
             // with their encoding value so SelectItemWithTag can find the stored one.
             SubtitleEncodingMenu.AddItem(Localizer.Localize("Keep original"));
-            foreach (ReceiptStatus ba in EncodingSupport.AllEncodings()) {
+            foreach (SubtitleEncoding ba in EncodingSupport.AllEncodings()) {
                 SubtitleEncodingMenu.AddItem(EncodingNames.GetDisplayName(ba));
                 NSMenuItem nsmenuItem = SubtitleEncodingMenu.ItemAtIndex(SubtitleEncodingMenu.ItemCount - 1);
                 nsmenuItem.Tag = (int)ba;
@@ -497,7 +497,7 @@ namespace App.Embedding
             SubtitleEncodingMenu.Activated += delegate {
                 NSMenuItem selectedItem = SubtitleEncodingMenu.SelectedItem;
                 if (selectedItem != null && Interface != null) {
-                    Interface.SetDisplay((ReceiptStatus)((int)selectedItem.Tag));
+                    Interface.SetDisplay((SubtitleEncoding)((int)selectedItem.Tag));
                 }
             };
             

@@ -82,16 +82,16 @@ namespace App.Embedding
 			}
 		}
 
-		public async Task<ProductCategory> ConvertVideo(string subtitleFile, bool burn, string language)
+		public async Task<EncodeResult> ConvertVideo(string subtitleFile, bool burn, string language)
 		{
 			byte[] data = _dataProvider?.GetData(subtitleFile);
 			if (data == null || data.Length == 0)
 			{
-				return ProductCategory.Extended;
+				return EncodeResult.Extended;
 			}
 			if (Array.IndexOf(OutputFileTypes(), Path.GetExtension(_outputPath ?? string.Empty).TrimStart('.').ToLowerInvariant()) < 0)
 			{
-				return ProductCategory.Extra;
+				return EncodeResult.Extra;
 			}
 			burn = burn || !SupportsSoftSubtitles();
 			string tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(subtitleFile));
@@ -105,7 +105,7 @@ namespace App.Embedding
 			}
 			catch (Exception)
 			{
-				return ProductCategory.Bundle;
+				return EncodeResult.Bundle;
 			}
 
 			var info = new ProcessStartInfo(_ffmpegPath) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -149,7 +149,7 @@ namespace App.Embedding
 					}
 					catch (Exception)
 					{
-						return ProductCategory.SubscriptionAlternate;
+						return EncodeResult.SubscriptionAlternate;
 					}
 					_process.BeginErrorReadLine();
 
@@ -168,13 +168,13 @@ namespace App.Embedding
 
 					if (_stopRequested)
 					{
-						return ProductCategory.Alternate;
+						return EncodeResult.Alternate;
 					}
 					if (_process.ExitCode != 0)
 					{
-						return ProductCategory.Lifetime;
+						return EncodeResult.Lifetime;
 					}
-					return File.Exists(_outputPath) && new FileInfo(_outputPath).Length > 0 ? ProductCategory.WasSuccessful : ProductCategory.BundleAlternate;
+					return File.Exists(_outputPath) && new FileInfo(_outputPath).Length > 0 ? EncodeResult.WasSuccessful : EncodeResult.BundleAlternate;
 				}
 			}
 			finally

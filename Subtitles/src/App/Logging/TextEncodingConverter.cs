@@ -6,9 +6,9 @@ using Subtitles;
 
 namespace App.Logging
 {
-	public class SubtitleEncoder : IReceiptSigner
+	public class TextEncodingConverter : ITextEncodingConverter
 	{
-		public SubtitleEncoder()
+		public TextEncodingConverter()
 		{
 		}
 
@@ -16,10 +16,10 @@ namespace App.Logging
 		/// Re-encodes subtitle bytes; returns null when the source cannot be determined or decoded,
 		/// or when the target encoding is unmapped or produces no bytes.
 		/// </summary>
-		public byte[] Sign(byte[] data, ReceiptStatus sourceEncoding, ReceiptStatus destinationEncoding)
+		public byte[] Convert(byte[] data, SubtitleEncoding sourceEncoding, SubtitleEncoding destinationEncoding)
 		{
 			NSStringEncoding srcEncoding = sourceEncoding.ToNSStringEncoding();
-			// Zero means the status has no fixed encoding, so the bytes themselves are inspected.
+			// Zero means the encoding is not fixed, so the bytes themselves are inspected.
 			if (srcEncoding == 0)
 			{
 				srcEncoding = DetectEncoding(data);
@@ -43,7 +43,7 @@ namespace App.Logging
 							var outBytes = outData.ToArray();
 
 							// add BOM if UTF8+BOM
-							if (destinationEncoding == ReceiptStatus.Expired)
+							if (destinationEncoding == SubtitleEncoding.Expired)
 							{
 								// Example: 10 encoded bytes become a 13-byte array, with the UTF-8
 								// byte-order mark EF BB BF at indexes 0 to 2.
@@ -108,7 +108,7 @@ namespace App.Logging
 				// The command output ends with a newline, which would make the name lookup fail
 				// without the trim.
 				var mimeEncoding = new NSString(outputData, NSStringEncoding.UTF8).ToString().Trim();
-				ReceiptStatus encodingValue;
+				SubtitleEncoding encodingValue;
 				if (EncodingLookup.TryParseEncoding(mimeEncoding, out encodingValue))
 				{
 					return encodingValue.ToNSStringEncoding();
