@@ -43,7 +43,7 @@ namespace Subtitles.Tests
 		static void Restore (Action<IPreferences> restore)
 		{
 			var c = Open ();
-			OnMain (() => restore (c.Interface));
+			OnMain (() => restore (c.Preferences));
 			Close (c);
 		}
 
@@ -78,8 +78,8 @@ namespace Subtitles.Tests
 				}
 				Close (c);
 				var restarted = Restarted ();
-				Assert.Equal (on, restarted.GetEnabled ());
-				Assert.Equal (on, restarted.GetAutomatic ());
+				Assert.Equal (on, restarted.GetOverwriteExisting ());
+				Assert.Equal (on, restarted.GetStatusBarIcon ());
 				Assert.Equal (on, OnMain (() => LoginItems.IsRegisteredAsLoginItem ()));
 				Assert.Equal (on, InLoginItems ());
 				// The menu-bar icon shows while the switch is on, and a click brings the main window back.
@@ -98,9 +98,9 @@ namespace Subtitles.Tests
 		public void LanguagesSheetAddsFirstRemovalKeepsOneDragReordersAndMovesThePrimaryLabel ()
 		{
 			var c = Open ();
-			var original = OnMain (() => c.Interface.GetUrls ());
+			var original = OnMain (() => c.Preferences.GetLanguages ());
 			try {
-				OnMain (() => c.Interface.SetUrls (new [] { "en" }));
+				OnMain (() => c.Preferences.SetLanguages (new [] { "en" }));
 				var page = Page (c, "Languages");
 				var table = OnMain (() => Find<NSTableView> (page));
 				var segments = OnMain (() => Find<NSSegmentedControl> (page));
@@ -113,14 +113,14 @@ namespace Subtitles.Tests
 				var sheetTable = OnMain (() => Find<NSTableView> (sheet.ContentView));
 				OnMain (() => sheetTable.DoubleClickRowAsUser (Array.IndexOf (languages.Languages, "fr")));
 				Assert.Null (OnMain (() => c.Window.AttachedSheet));
-				Assert.Equal (new [] { "fr", "en" }, OnMain (() => c.Interface.GetUrls ()));
+				Assert.Equal (new [] { "fr", "en" }, OnMain (() => c.Preferences.GetLanguages ()));
 				Assert.Equal (2, OnMain (() => (int) table.RowCount));
 				Assert.Contains ("primary language", Text (table, 0));
 				Assert.StartsWith ("French", Text (table, 0));
 				Assert.DoesNotContain ("primary language", Text (table, 1));
 
 				Assert.True (OnMain (() => table.DragRowAsUser (1, 0)));
-				Assert.Equal (new [] { "en", "fr" }, OnMain (() => c.Interface.GetUrls ()));
+				Assert.Equal (new [] { "en", "fr" }, OnMain (() => c.Preferences.GetLanguages ()));
 				Assert.StartsWith ("English", Text (table, 0));
 				Assert.Contains ("primary language", Text (table, 0));
 				Assert.DoesNotContain ("primary language", Text (table, 1));
@@ -130,11 +130,11 @@ namespace Subtitles.Tests
 						table.SelectRow (0, false);
 						segments.ClickSegmentAsUser (1);
 					});
-				Assert.Equal (new [] { "fr" }, OnMain (() => c.Interface.GetUrls ()));
+				Assert.Equal (new [] { "fr" }, OnMain (() => c.Preferences.GetLanguages ()));
 				Assert.Equal (1, OnMain (() => (int) table.RowCount));
 				Assert.Contains ("primary language", Text (table, 0));
 			} finally {
-				OnMain (() => c.Interface.SetUrls (original));
+				OnMain (() => c.Preferences.SetLanguages (original));
 				Close (c);
 			}
 		}
@@ -159,7 +159,7 @@ namespace Subtitles.Tests
 						signIn.PerformClick (null);
 					});
 					WaitUntil (() => OnMain (() => signIn.Enabled));
-					var stored = OnMain (() => c.Interface.TryGetVersion (out var u, out var p) ? u + "/" + p : null);
+					var stored = OnMain (() => c.Preferences.TryGetAccount (out var u, out var p) ? u + "/" + p : null);
 					if (secret == "wrong") {
 						Assert.Contains ("Alert: Could not sign in", output.ToString ());
 						Assert.Null (stored);
@@ -174,7 +174,7 @@ namespace Subtitles.Tests
 			} finally {
 				Console.SetOut (console);
 				OnMain (() => signIn.PerformClick (null));
-				Assert.False (OnMain (() => c.Interface.TryGetVersion (out var u, out var p)));
+				Assert.False (OnMain (() => c.Preferences.TryGetAccount (out var u, out var p)));
 				Close (c);
 			}
 		}
@@ -183,11 +183,11 @@ namespace Subtitles.Tests
 		public void FileNameStyleChangesTheHintTurnsAllLanguagesOffForNoneAndTheNextDownloadFollows ()
 		{
 			var c = Open ();
-			var languages = OnMain (() => c.Interface.GetUrls ());
-			var style = OnMain (() => c.Interface.GetChannel ());
-			var all = OnMain (() => c.Interface.GetCheckOnLaunch ());
+			var languages = OnMain (() => c.Preferences.GetLanguages ());
+			var style = OnMain (() => c.Preferences.GetFilenameStyle ());
+			var all = OnMain (() => c.Preferences.GetDownloadAllLanguages ());
 			try {
-				OnMain (() => c.Interface.SetUrls (new [] { "en", "fr" }));
+				OnMain (() => c.Preferences.SetLanguages (new [] { "en", "fr" }));
 				var page = Page (c, "Advanced");
 				var names = OnMain (() => Find<NSPopUpButton> (page, p => p.ItemAtIndex (0)?.Title == "None"));
 				var hint = OnMain (() => Find<NSTextField> (page, f => f.StringValue.StartsWith ("video.mp4")));
@@ -198,7 +198,7 @@ namespace Subtitles.Tests
 				Assert.True (OnMain (() => allLanguages.Enabled));
 				if (OnMain (() => allLanguages.State) != NSCellStateValue.On)
 					OnMain (() => allLanguages.PerformClick (null));
-				Assert.True (OnMain (() => c.Interface.GetCheckOnLaunch ()));
+				Assert.True (OnMain (() => c.Preferences.GetDownloadAllLanguages ()));
 
 				OnMain (() => names.SelectItemAsUser (0));
 				Assert.Equal ("video.mp4 → video.srt", OnMain (() => hint.StringValue));
@@ -216,9 +216,9 @@ namespace Subtitles.Tests
 			} finally {
 				Close (c);
 				Restore (p => {
-					p.SetUrls (languages);
-					p.SetChannel (style);
-					p.SetCheckOnLaunch (all);
+					p.SetLanguages (languages);
+					p.SetFilenameStyle (style);
+					p.SetDownloadAllLanguages (all);
 				});
 			}
 		}

@@ -27,7 +27,7 @@ namespace Subtitles.Tests
 			ClickMenu ("Subtitles", "Preferences…");
 			AppFixture.OnMain (() => {
 				var window = NSApplication.SharedApplication.KeyWindow;
-				change (((SettingsWindowController) window.WindowController).Interface);
+				change (((SettingsWindowController) window.WindowController).Preferences);
 				window.PerformClose (null);
 			});
 		}
@@ -81,12 +81,12 @@ namespace Subtitles.Tests
 			bool all = false;
 			var encoding = SubtitleEncoding.Valid;
 			ChangePreferences (p => {
-				languages = p.GetUrls ();
-				all = p.GetCheckOnLaunch ();
-				encoding = p.GetDisplay ();
-				p.SetUrls (new [] { "en", "fr" });
-				p.SetCheckOnLaunch (true);
-				p.SetDisplay (SubtitleEncoding.Expired);
+				languages = p.GetLanguages ();
+				all = p.GetDownloadAllLanguages ();
+				encoding = p.GetSubtitleEncoding ();
+				p.SetLanguages (new [] { "en", "fr" });
+				p.SetDownloadAllLanguages (true);
+				p.SetSubtitleEncoding (SubtitleEncoding.Expired);
 			});
 			try {
 				AppFixture.OnMain (() => app.Core.AddPaths (new [] { video }));
@@ -94,9 +94,9 @@ namespace Subtitles.Tests
 				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
 			} finally {
 				ChangePreferences (p => {
-					p.SetUrls (languages);
-					p.SetCheckOnLaunch (all);
-					p.SetDisplay (encoding);
+					p.SetLanguages (languages);
+					p.SetDownloadAllLanguages (all);
+					p.SetSubtitleEncoding (encoding);
 				});
 			}
 			byte[] Bom (string text) => new byte [] { 0xef, 0xbb, 0xbf }.Concat (Encoding.UTF8.GetBytes (text)).ToArray ();

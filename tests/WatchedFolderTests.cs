@@ -20,14 +20,14 @@ namespace Subtitles.Tests
 			var folder = AppFixture.NewFolder ("watched");
 			var existing = Path.Combine (folder, "Known.Movie.2010.mp4");
 			File.Copy (Known, existing);
-			var before = AppFixture.OnMain (() => preferences.GetSkippedVersions ());
+			var before = AppFixture.OnMain (() => preferences.GetWatchedFolders ());
 			try {
 				var window = OpenWatchedFolders ();
 				AppFixture.OnMain (() => {
 					NSOpenPanel.QueueAnswer (folder);
 					Find<NSSegmentedControl> (window.ContentView).ClickSegmentAsUser (0);
 				});
-				Assert.Contains (folder, AppFixture.OnMain (() => preferences.GetSkippedVersions ()));
+				Assert.Contains (folder, AppFixture.OnMain (() => preferences.GetWatchedFolders ()));
 				AppFixture.OnMain (() => window.PerformClose (null));
 
 				// The folder's scan finds the video already there.
@@ -48,10 +48,10 @@ namespace Subtitles.Tests
 				window = OpenWatchedFolders ();
 				AppFixture.OnMain (() => {
 					var table = Find<NSTableView> (window.ContentView);
-					table.SelectRow (Array.IndexOf (preferences.GetSkippedVersions (), folder), false);
+					table.SelectRow (Array.IndexOf (preferences.GetWatchedFolders (), folder), false);
 					Find<NSSegmentedControl> (window.ContentView).ClickSegmentAsUser (1);
 				});
-				Assert.DoesNotContain (folder, AppFixture.OnMain (() => preferences.GetSkippedVersions ()));
+				Assert.DoesNotContain (folder, AppFixture.OnMain (() => preferences.GetWatchedFolders ()));
 				AppFixture.OnMain (() => window.PerformClose (null));
 				var copy = Path.Combine (folder, "Copy.mp4");
 				File.Copy (Known, copy);
@@ -68,7 +68,7 @@ namespace Subtitles.Tests
 		{
 			var folder = AppFixture.NewFolder ("rules");
 			var dropped = AppFixture.NewFolder ("dropped");
-			var before = AppFixture.OnMain (() => preferences.GetSkippedVersions ());
+			var before = AppFixture.OnMain (() => preferences.GetWatchedFolders ());
 			var ignoredBefore = AppFixture.OnMain (() => NSUserDefaults.StandardUserDefaults.StringArrayForKey ("IgnoredPaths")) ?? new string [0];
 			var platform = new Platform (preferences);
 			// Already there: one video to take, and what the scan must skip.
@@ -123,7 +123,7 @@ namespace Subtitles.Tests
 		void Watch (string [] folders)
 		{
 			AppFixture.OnMain (() => {
-				preferences.SetSkippedVersions (folders);
+				preferences.SetWatchedFolders (folders);
 				app.Core.SyncWithPlatform ();
 			});
 		}

@@ -61,12 +61,12 @@ namespace Subtitles
 		/// </summary>
 		void ApplyPreferences ()
 		{
-			Core.LanguageNameMode = preferences.GetChannel ();
-			Core.TextEncoding = preferences.GetDisplay ();
-			Core.SortOrder = preferences.GetPolicy ();
-			Core.OverwriteExisting = preferences.GetCheckOnLaunch () && preferences.GetChannel () != Frequency.Never;
+			Core.LanguageNameMode = preferences.GetFilenameStyle ();
+			Core.TextEncoding = preferences.GetSubtitleEncoding ();
+			Core.SortOrder = preferences.GetHearingImpaired ();
+			Core.OverwriteExisting = preferences.GetDownloadAllLanguages () && preferences.GetFilenameStyle () != Frequency.Never;
 			string user, password;
-			if (!preferences.TryGetVersion (out user, out password)) {
+			if (!preferences.TryGetAccount (out user, out password)) {
 				user = null;
 				password = null;
 			}
@@ -74,14 +74,14 @@ namespace Subtitles
 			Core.Api.Password = password;
 			Core.Api.ClearToken ();
 			Core.SyncWithPlatform ();
-			if (preferences.GetAutomatic () && statusItem == null) {
+			if (preferences.GetStatusBarIcon () && statusItem == null) {
 				statusItem = NSStatusBar.SystemStatusBar.CreateStatusItem (NSStatusItemLength.Square);
 				statusItem.Button.Image = IconFactory.CreateLargeRingIcon (NSColor.Black);
 				statusItem.Button.Activated += delegate {
 					NSApplication.SharedApplication.ActivateIgnoringOtherApps (true);
 					mainWindowController.Window.MakeKeyAndOrderFront (this);
 				};
-			} else if (!preferences.GetAutomatic () && statusItem != null) {
+			} else if (!preferences.GetStatusBarIcon () && statusItem != null) {
 				NSStatusBar.SystemStatusBar.RemoveStatusItem (statusItem);
 				statusItem = null;
 			}
@@ -102,7 +102,7 @@ namespace Subtitles
 		{
 			if (settingsWindowController == null) {
 				settingsWindowController = new SettingsWindowController ();
-				settingsWindowController.Interface = preferences;
+				settingsWindowController.Preferences = preferences;
 				settingsWindowController.Window.WillClose += delegate {
 					ApplyPreferences ();
 					settingsWindowController = null;

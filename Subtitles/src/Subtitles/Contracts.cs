@@ -5,34 +5,34 @@ using Subtitles2;
 
 namespace Subtitles {
 	public interface IPreferences {
-		string[] GetUrls ();
-		string[] GetExcludedUrls ();
-		void SetUrls (string[] urls);
-		bool GetEnabled ();
-		void SetEnabled (bool enabled);
-		bool GetAutomatic ();
-		void SetAutomatic (bool automatic);
-		Frequency GetChannel ();
-		void SetChannel (Frequency channel);
-		Policy GetPolicy ();
-		void SetPolicy (Policy policy);
-		bool GetCheckOnLaunch ();
-		void SetCheckOnLaunch (bool checkOnLaunch);
+		string[] GetLanguages ();
+		string[] GetOtherLanguages ();
+		void SetLanguages (string[] languages);
+		bool GetOverwriteExisting ();
+		void SetOverwriteExisting (bool overwrite);
+		bool GetStatusBarIcon ();
+		void SetStatusBarIcon (bool show);
+		Frequency GetFilenameStyle ();
+		void SetFilenameStyle (Frequency style);
+		Policy GetHearingImpaired ();
+		void SetHearingImpaired (Policy policy);
+		bool GetDownloadAllLanguages ();
+		void SetDownloadAllLanguages (bool downloadAll);
 		/// <summary>
-		/// The display setting is stored as a SubtitleEncoding, so any value added to that enum
+		/// The encoding setting is stored as a SubtitleEncoding, so any value added to that enum
 		/// becomes a valid setting here too.
 		/// </summary>
-		SubtitleEncoding GetDisplay ();
-		void SetDisplay (SubtitleEncoding display);
-		OpenSubtitlesClient GetInterval ();
+		SubtitleEncoding GetSubtitleEncoding ();
+		void SetSubtitleEncoding (SubtitleEncoding encoding);
+		OpenSubtitlesClient CreateOpenSubtitlesClient ();
 		/// <summary>
 		/// Both out values are assigned even when this returns false, so callers should read them
 		/// only after a true result.
 		/// </summary>
-		bool TryGetVersion (out string version, out string build);
-		void SetVersion (string version, string build);
-		string[] GetSkippedVersions ();
-		void SetSkippedVersions (string[] versions);
+		bool TryGetAccount (out string username, out string password);
+		void SetAccount (string username, string password);
+		string[] GetWatchedFolders ();
+		void SetWatchedFolders (string[] folders);
 		void Save ();
 	}
 

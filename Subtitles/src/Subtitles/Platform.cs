@@ -77,17 +77,17 @@ namespace Subtitles
 
 		public string[] GetKeys ()
 		{
-			return preferences.GetUrls ();
+			return preferences.GetLanguages ();
 		}
 
 		public bool HasValue ()
 		{
-			return preferences.GetEnabled ();
+			return preferences.GetOverwriteExisting ();
 		}
 
 		public string[] GetNames ()
 		{
-			return preferences.GetSkippedVersions ();
+			return preferences.GetWatchedFolders ();
 		}
 
 		public string[] GetTags ()

@@ -32,7 +32,7 @@ namespace Subtitles {
 		/// <summary>
 		/// Never empty: without a stored choice the system language is used, else English.
 		/// </summary>
-		public string[] GetUrls ()
+		public string[] GetLanguages ()
 		{
 			string[] languages = defaults.StringArrayForKey (LanguagesKey);
 			if (languages == null || languages.Length == 0) {
@@ -41,113 +41,113 @@ namespace Subtitles {
 			return languages.Length > 0 ? languages : new [] { "en" };
 		}
 
-		public string[] GetExcludedUrls ()
+		public string[] GetOtherLanguages ()
 		{
-			return Language.GetAll ().Select (l => l.Code).Except (GetUrls ()).ToArray ();
+			return Language.GetAll ().Select (l => l.Code).Except (GetLanguages ()).ToArray ();
 		}
 
-		public void SetUrls (string[] urls)
+		public void SetLanguages (string[] languages)
 		{
-			defaults[LanguagesKey] = NSArray.FromStrings (urls);
+			defaults[LanguagesKey] = NSArray.FromStrings (languages);
 		}
 
-		public bool GetEnabled ()
+		public bool GetOverwriteExisting ()
 		{
 			return defaults.BoolForKey (OverwriteKey);
 		}
 
-		public void SetEnabled (bool enabled)
+		public void SetOverwriteExisting (bool overwrite)
 		{
-			defaults.SetBool (enabled, OverwriteKey);
+			defaults.SetBool (overwrite, OverwriteKey);
 		}
 
-		public bool GetAutomatic ()
+		public bool GetStatusBarIcon ()
 		{
 			return defaults.BoolForKey (StatusBarIconKey);
 		}
 
-		public void SetAutomatic (bool automatic)
+		public void SetStatusBarIcon (bool show)
 		{
-			defaults.SetBool (automatic, StatusBarIconKey);
+			defaults.SetBool (show, StatusBarIconKey);
 		}
 
 		/// <summary>
 		/// Language code ("video.en.srt") until the user picks another file name style.
 		/// </summary>
-		public Frequency GetChannel ()
+		public Frequency GetFilenameStyle ()
 		{
 			return defaults[FilenamesKey] == null ? Frequency.Daily : (Frequency)(int)defaults.IntForKey (FilenamesKey);
 		}
 
-		public void SetChannel (Frequency channel)
+		public void SetFilenameStyle (Frequency style)
 		{
-			defaults.SetInt ((int)channel, FilenamesKey);
+			defaults.SetInt ((int)style, FilenamesKey);
 		}
 
-		public Policy GetPolicy ()
+		public Policy GetHearingImpaired ()
 		{
 			return (Policy)(int)defaults.IntForKey (HearingImpairedKey);
 		}
 
-		public void SetPolicy (Policy policy)
+		public void SetHearingImpaired (Policy policy)
 		{
 			defaults.SetInt ((int)policy, HearingImpairedKey);
 		}
 
-		public bool GetCheckOnLaunch ()
+		public bool GetDownloadAllLanguages ()
 		{
 			return defaults.BoolForKey (AllLanguagesKey);
 		}
 
-		public void SetCheckOnLaunch (bool checkOnLaunch)
+		public void SetDownloadAllLanguages (bool downloadAll)
 		{
-			defaults.SetBool (checkOnLaunch, AllLanguagesKey);
+			defaults.SetBool (downloadAll, AllLanguagesKey);
 		}
 
 		/// <summary>
 		/// Valid (0) keeps the subtitle's own encoding.
 		/// </summary>
-		public SubtitleEncoding GetDisplay ()
+		public SubtitleEncoding GetSubtitleEncoding ()
 		{
 			return (SubtitleEncoding)(int)defaults.IntForKey (EncodingKey);
 		}
 
-		public void SetDisplay (SubtitleEncoding display)
+		public void SetSubtitleEncoding (SubtitleEncoding encoding)
 		{
-			defaults.SetInt ((int)display, EncodingKey);
+			defaults.SetInt ((int)encoding, EncodingKey);
 		}
 
-		public OpenSubtitlesClient GetInterval ()
+		public OpenSubtitlesClient CreateOpenSubtitlesClient ()
 		{
 			return clientFactory ();
 		}
 
-		public bool TryGetVersion (out string version, out string build)
+		public bool TryGetAccount (out string username, out string password)
 		{
-			version = defaults.StringForKey (UserKey);
-			build = defaults.StringForKey (PasswordKey);
-			return !string.IsNullOrEmpty (version) && !string.IsNullOrEmpty (build);
+			username = defaults.StringForKey (UserKey);
+			password = defaults.StringForKey (PasswordKey);
+			return !string.IsNullOrEmpty (username) && !string.IsNullOrEmpty (password);
 		}
 
-		public void SetVersion (string version, string build)
+		public void SetAccount (string username, string password)
 		{
-			if (version == null || build == null) {
+			if (username == null || password == null) {
 				defaults.RemoveObject (UserKey);
 				defaults.RemoveObject (PasswordKey);
 				return;
 			}
-			defaults.SetString (version, UserKey);
-			defaults.SetString (build, PasswordKey);
+			defaults.SetString (username, UserKey);
+			defaults.SetString (password, PasswordKey);
 		}
 
-		public string[] GetSkippedVersions ()
+		public string[] GetWatchedFolders ()
 		{
 			return defaults.StringArrayForKey (FoldersKey) ?? new string[0];
 		}
 
-		public void SetSkippedVersions (string[] versions)
+		public void SetWatchedFolders (string[] folders)
 		{
-			defaults[FoldersKey] = NSArray.FromStrings (versions);
+			defaults[FoldersKey] = NSArray.FromStrings (folders);
 		}
 
 		public void Save ()

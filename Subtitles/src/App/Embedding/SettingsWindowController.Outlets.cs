@@ -225,8 +225,8 @@ namespace App.Embedding
 		void OnWindowWillClose(NSNotification notification)
 		{
             // Saves only when this settings window closes, not when any other window does.
-            if (notification.Object == this.Window && Interface != null) {
-                Interface.Save();
+            if (notification.Object == this.Window && Preferences != null) {
+                Preferences.Save();
             }
 		}
     }

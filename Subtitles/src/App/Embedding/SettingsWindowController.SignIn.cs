@@ -17,7 +17,7 @@ namespace App.Embedding
 		{
             var username = OpenSubtitlesUsername.StringValue;
             var password = OpenSubtitlesPassword.StringValue;
-            var client = preferences.GetInterval();
+            var client = preferences.CreateOpenSubtitlesClient();
             client.UserName = username;
             client.Password = password;
             OpenSubtitlesSignIn.Enabled = false;
@@ -34,7 +34,7 @@ namespace App.Embedding
             OpenSubtitlesProgressIndicator.Hidden = true;
             OpenSubtitlesSignIn.Enabled = true;
             if (signedIn) {
-                preferences.SetVersion(username, password);
+                preferences.SetAccount(username, password);
                 ((NSView)OpenSubtitlesSignedInLabel.Animator).AlphaValue = 1.0f;
                 OpenSubtitlesSignIn.Title = Localizer.Localize("Sign Out");
                 ResizeSignInButton();

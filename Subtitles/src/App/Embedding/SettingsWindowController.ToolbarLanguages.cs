@@ -67,13 +67,13 @@ namespace App.Embedding
 			/// </summary>
 			private string GetLanguage(nint row)
 			{
-				// Assumes Interface is set and row is within the URL list.
-				return owner.Interface.GetUrls()[(int)row];
+				// Assumes Preferences is set and row is within the URL list.
+				return owner.Preferences.GetLanguages()[(int)row];
 			}
 
             public override nint GetRowCount(NSTableView tableView)
             {
-                return owner.Interface != null ? owner.Interface.GetUrls().Length : 0;
+                return owner.Preferences != null ? owner.Preferences.GetLanguages().Length : 0;
             }
 
             public override nfloat GetRowHeight(NSTableView tableView, nint row)
@@ -147,7 +147,7 @@ namespace App.Embedding
             public override bool AcceptDrop(NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) {
                 tableView.BeginUpdates();
                 var text = info.DraggingPasteboard.GetPropertyListForType(SettingsWindowController.LanguageDragType).ToString(); 
-                var list = new List<string>(owner.Interface.GetUrls());
+                var list = new List<string>(owner.Preferences.GetLanguages());
                 var num = list.IndexOf(text);
                 // Removing the dragged row first shifts later rows up by one. Moving row 1 to
                 // above row 4 ends at index 3.
@@ -158,7 +158,7 @@ namespace App.Embedding
                 tableView.MoveRow(num, row);
                 list.RemoveAt(num);
                 list.Insert((int)row, text);
-                owner.Interface.SetUrls(list.ToArray());
+                owner.Preferences.SetLanguages(list.ToArray());
                 if (GetRowCount(tableView) > 1L) {
                     // Reloads the old spot, row 1 and the new spot so the primary language label
                     // follows whichever item is now first.

@@ -26,8 +26,8 @@ namespace App.Embedding
             public override nint GetRowCount(NSTableView tableView)
             {
                 this.folders = null;
-                if (this.owner.Interface != null) {
-                    this.folders = this.owner.Interface.GetSkippedVersions();
+                if (this.owner.Preferences != null) {
+                    this.folders = this.owner.Preferences.GetWatchedFolders();
                 }
 
                 return (this.folders != null) ? this.folders.Length : 0;

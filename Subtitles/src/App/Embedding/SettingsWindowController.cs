@@ -53,7 +53,7 @@ namespace App.Embedding
 		/// Setting the preferences reloads the language table only once the outlet is connected;
 		/// before AwakeFromNib the setter just stores the value.
 		/// </summary>
-		public IPreferences Interface {
+		public IPreferences Preferences {
 			
 			get {
 				return preferences;
@@ -104,11 +104,11 @@ namespace App.Embedding
 		
 		private void SetUpGeneral()
 		{
-            // The outlets here read preferences directly, so Interface must be set before the nib
+            // The outlets here read preferences directly, so Preferences must be set before the nib
             // awakes or these calls throw.
-            OverwriteButton.State = preferences.GetEnabled() ? NSCellStateValue.On : NSCellStateValue.Off;
+            OverwriteButton.State = preferences.GetOverwriteExisting() ? NSCellStateValue.On : NSCellStateValue.Off;
             OverwriteButton.Activated += delegate {
-                preferences.SetEnabled(OverwriteButton.State == NSCellStateValue.On);
+                preferences.SetOverwriteExisting(OverwriteButton.State == NSCellStateValue.On);
             };
             
             OpenAtLoginButton.State = LoginItems.IsRegisteredAsLoginItem() ? NSCellStateValue.On : NSCellStateValue.Off;
@@ -116,9 +116,9 @@ namespace App.Embedding
                 LoginItems.SetLoginItem(OpenAtLoginButton.State == NSCellStateValue.On);
             };
             
-            EnableStatusBarIconButton.State = preferences.GetAutomatic() ? NSCellStateValue.On : NSCellStateValue.Off;
+            EnableStatusBarIconButton.State = preferences.GetStatusBarIcon() ? NSCellStateValue.On : NSCellStateValue.Off;
             EnableStatusBarIconButton.Activated += delegate {
-                preferences.SetAutomatic(EnableStatusBarIconButton.State == NSCellStateValue.On);
+                preferences.SetStatusBarIcon(EnableStatusBarIconButton.State == NSCellStateValue.On);
             };
 		}
 		
@@ -134,19 +134,19 @@ namespace App.Embedding
                         // when the sheet ends.
                         if (languagesWindow == null) {
                             languagesWindow = new LanguagesWindowController(this);
-                            languagesWindow.Languages = Interface.GetExcludedUrls();
+                            languagesWindow.Languages = Preferences.GetOtherLanguages();
                             NSApplication.SharedApplication.BeginSheet(languagesWindow.Window, Window);
                         }
                         break;
                     case 1:
-                        List<string> languages = new List<string>(Interface.GetUrls());
+                        List<string> languages = new List<string>(Preferences.GetLanguages());
                         int row = (int)LanguagesTableView.SelectedRow;
                         // At least one language always remains, since removal is refused when only
                         // one is left.
                         if (row >= 0 && languages.Count > 1)
                         {
                             languages.RemoveAt(row);
-                            Interface.SetUrls(languages.ToArray());
+                            Preferences.SetLanguages(languages.ToArray());
                             LanguagesTableView.BeginUpdates();
                             LanguagesTableView.RemoveRows(new NSIndexSet(row), NSTableViewAnimation.Fade);
                             // Every row is reloaded, not just the removed one, because row 0
@@ -291,9 +291,9 @@ namespace App.Embedding
 		public void HandleMove(LanguagesWindowController controller, string language)
 		{
             // A newly added language goes to the top and so becomes the primary language.
-            var list = new List<string>(Interface.GetUrls());
+            var list = new List<string>(Preferences.GetLanguages());
             list.Insert(0, language);
-            Interface.SetUrls(list.ToArray());
+            Preferences.SetLanguages(list.ToArray());
             LanguagesTableView.BeginUpdates();
             LanguagesTableView.InsertRows(NSIndexSet.FromIndex(0L), NSTableViewAnimation.Fade);
             int i2;
@@ -314,12 +314,12 @@ namespace App.Embedding
 		
 		private void SetUpOpenSubtitles()
 		{
-            string result;
-            string result2;
-            if (preferences.TryGetVersion(out result, out result2))
+            string username;
+            string password;
+            if (preferences.TryGetAccount(out username, out password))
             {
-                OpenSubtitlesUsername.StringValue = result;
-                OpenSubtitlesPassword.StringValue = result2;
+                OpenSubtitlesUsername.StringValue = username;
+                OpenSubtitlesPassword.StringValue = password;
                 OpenSubtitlesSignIn.Title = Localizer.Localize("Sign Out");
             }
             else
@@ -343,7 +343,7 @@ namespace App.Embedding
             {
                 // The same button toggles: with stored credentials it signs out, otherwise it
                 // signs in.
-                if (preferences.TryGetVersion(out result, out result2))
+                if (preferences.TryGetAccount(out username, out password))
                 {
                     SignOut();
                 }
@@ -375,10 +375,10 @@ namespace App.Embedding
 		
 		private void UpdateSignInButton()
 		{
-            var stringValue = OpenSubtitlesUsername.StringValue;
-            var stringValue2 = OpenSubtitlesPassword.StringValue;
+            var username = OpenSubtitlesUsername.StringValue;
+            var password = OpenSubtitlesPassword.StringValue;
             // Sign in is possible only with both a username and a password.
-            OpenSubtitlesSignIn.Enabled = (!string.IsNullOrEmpty(stringValue) && !string.IsNullOrEmpty(stringValue2));
+            OpenSubtitlesSignIn.Enabled = (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password));
 		}
 		
 		private void SignOut()
@@ -388,9 +388,9 @@ namespace App.Embedding
             ((NSView)OpenSubtitlesSignedInLabel.Animator).AlphaValue = 0.0f;
             OpenSubtitlesSignIn.Enabled = false;
             OpenSubtitlesSignIn.Title = Localizer.Localize("Sign In");
-            // Passing null for both values clears the stored credentials, so TryGetVersion then
+            // Passing null for both values clears the stored credentials, so TryGetAccount then
             // reports no sign-in.
-            preferences.SetVersion(null, null);
+            preferences.SetAccount(null, null);
             ResizeSignInButton();
 		}
 		
@@ -412,7 +412,7 @@ namespace App.Embedding
                             // the list unchanged.
                             if (result == 1) {
                                 var list = new List<string>();
-                                var array = this.preferences.GetSkippedVersions();
+                                var array = this.preferences.GetWatchedFolders();
                                 if (array != null) {
                                     list.AddRange(array);
                                 }
@@ -430,7 +430,7 @@ namespace App.Embedding
                                 // list is kept sorted.
                                 if (list2.Count > 0) {
                                     list.Sort();
-                                    this.preferences.SetSkippedVersions(list.ToArray());
+                                    this.preferences.SetWatchedFolders(list.ToArray());
                                     this.FoldersTableView.ReloadData();
                                 }
                             }
@@ -439,14 +439,14 @@ namespace App.Embedding
                     case 1:
                         int selectedRow = (int)FoldersTableView.SelectedRow;
                         if (selectedRow >= 0) {
-                            string[] watchedFolders = preferences.GetSkippedVersions();
+                            string[] watchedFolders = preferences.GetWatchedFolders();
                             // The selected row is checked against the stored list, which may be
                             // shorter than the table.
                             if (watchedFolders != null && selectedRow < watchedFolders.Length)
                             {
                                 List<string> list = new List<string>(watchedFolders);
                                 list.RemoveAt(selectedRow);
-                                preferences.SetSkippedVersions(list.ToArray());
+                                preferences.SetWatchedFolders(list.ToArray());
                                 FoldersTableView.RemoveRows(new NSIndexSet(selectedRow), NSTableViewAnimation.SlideUp);
                             }
                         }
@@ -469,7 +469,7 @@ namespace App.Embedding
             }
             
             DownloadAllLanguagesButton.Activated += delegate {
-                Interface.SetCheckOnLaunch(DownloadAllLanguagesButton.State == NSCellStateValue.On);
+                Preferences.SetDownloadAllLanguages(DownloadAllLanguagesButton.State == NSCellStateValue.On);
             };
             
             WidenLabel(SubtitleFilenamesTitleLabel, new NSView[] { SubtitleFilenamesMenu, SubtitleFilenamesHintLabel });
@@ -484,9 +484,9 @@ namespace App.Embedding
                 nsmenuItem.Tag = (int)ba;
             }
             
-            if (Interface != null) {
-                SubtitleEncodingMenu.SelectItemWithTag((int)Interface.GetDisplay());
-                int num = (int)Interface.GetPolicy();
+            if (Preferences != null) {
+                SubtitleEncodingMenu.SelectItemWithTag((int)Preferences.GetSubtitleEncoding());
+                int num = (int)Preferences.GetHearingImpaired();
                 // The policy value is used as a menu index, so out-of-range values leave the
                 // current selection.
                 if (num >= 0 && num < HearingImpairedMenu.ItemCount) {
@@ -496,15 +496,15 @@ namespace App.Embedding
             
             SubtitleEncodingMenu.Activated += delegate {
                 NSMenuItem selectedItem = SubtitleEncodingMenu.SelectedItem;
-                if (selectedItem != null && Interface != null) {
-                    Interface.SetDisplay((SubtitleEncoding)((int)selectedItem.Tag));
+                if (selectedItem != null && Preferences != null) {
+                    Preferences.SetSubtitleEncoding((SubtitleEncoding)((int)selectedItem.Tag));
                 }
             };
             
             HearingImpairedMenu.Activated += delegate {
                 Policy index = (Policy)((int)HearingImpairedMenu.IndexOfSelectedItem);
-                if (PriorityExtensions.IsValid(index) && Interface != null) {
-                    Interface.SetPolicy(index);
+                if (PriorityExtensions.IsValid(index) && Preferences != null) {
+                    Preferences.SetHearingImpaired(index);
                 }
             };
             
@@ -556,8 +556,8 @@ namespace App.Embedding
                     break;
             }
             
-            if (Interface != null) {
-                Interface.SetChannel(num);
+            if (Preferences != null) {
+                Preferences.SetFilenameStyle(num);
             }
             
             UpdateFilenameHint();
@@ -566,12 +566,12 @@ namespace App.Embedding
 		
 		private void UpdateSubtitleFilenames()
 		{
-            // May be called from the Interface setter before the nib is loaded, when outlets are
+            // May be called from the Preferences setter before the nib is loaded, when outlets are
             // still null.
             if (preferences == null || SubtitleFilenamesMenu == null) {
                 return;
             }
-            int num = (int)preferences.GetChannel();
+            int num = (int)preferences.GetFilenameStyle();
             if (num >= 0 && num < SubtitleFilenamesMenu.ItemCount) {
                 SubtitleFilenamesMenu.SelectItem(num);
             }
@@ -581,18 +581,18 @@ namespace App.Embedding
 		
 		private void UpdateFilenameHint()
 		{
-            if (Interface == null || SubtitleFilenamesHintLabel == null) {
+            if (Preferences == null || SubtitleFilenamesHintLabel == null) {
                 return;
             }
             
             // Falls back to "en" for the example when no language is chosen.
             var input = "en";
-            var array = Interface.GetUrls();
+            var array = Preferences.GetLanguages();
             if (array != null && array.Length > 0) {
                 input = array[0];
             }
             
-            var input2 = SubtitleManager.FormatLanguage(input, Interface.GetChannel());
+            var input2 = SubtitleManager.FormatLanguage(input, Preferences.GetFilenameStyle());
             // For "video.mp4" with a language tag "en" the hint reads "video.mp4 → video.en.srt";
             // an empty tag gives "video.srt".
             var text = Path.GetFileNameWithoutExtension("video.mp4");
@@ -605,7 +605,7 @@ namespace App.Embedding
 		
 		private void UpdateDownloadAllLanguages()
 		{
-            if (Interface == null || SubtitleFilenamesMenu == null || DownloadAllLanguagesButton == null) {
+            if (Preferences == null || SubtitleFilenamesMenu == null || DownloadAllLanguagesButton == null) {
                 return;
             }
             // The first filename option cannot hold several languages, so downloading all
@@ -620,7 +620,7 @@ namespace App.Embedding
             {
                 DownloadAllLanguagesButton.ToolTip = string.Empty;
                 DownloadAllLanguagesButton.Enabled = true;
-                DownloadAllLanguagesButton.State = (Interface.GetCheckOnLaunch() ? NSCellStateValue.On : NSCellStateValue.Off);
+                DownloadAllLanguagesButton.State = (Preferences.GetDownloadAllLanguages() ? NSCellStateValue.On : NSCellStateValue.Off);
             }
 		}
 	}
