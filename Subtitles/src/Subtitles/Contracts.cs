@@ -36,9 +36,9 @@ namespace Subtitles {
 		void Save ();
 	}
 
-	public interface IMoveHandler {
-		void HandleMove (LanguagesWindowController controller, string path);
-		void HandleMove (LanguagesWindowController controller);
+	public interface ILanguagesWindowListener {
+		void OnLanguageAdded (LanguagesWindowController controller, string language);
+		void OnLanguagesWindowClosed (LanguagesWindowController controller);
 	}
 
 	public static class ApplicationsFolderMover {
@@ -50,8 +50,8 @@ namespace Subtitles {
 		public static extern void MoveToApplicationsFolderIfNecessary ();
 	}
 
-	public interface IStatusListener {
-		void OnStatus (SubtitleDoneViewController controller);
+	public interface ISubtitleDoneListener {
+		void OnShowResults (SubtitleDoneViewController controller);
 	}
 
 	/// <summary>
@@ -66,25 +66,25 @@ namespace Subtitles {
 
 	public delegate void StringArrayCallback (string[] values);
 
-	public interface IItemObserver {
-		void OnItemAdded (SubtitleFailedViewController controller);
-		void OnItemRemoved (SubtitleFailedViewController controller);
+	public interface ISubtitleFailedListener {
+		void OnIgnore (SubtitleFailedViewController controller);
+		void OnRetry (SubtitleFailedViewController controller);
 	}
 
-	public interface IResponseSink {
-		void OnResponse (SubtitleResultsViewController controller);
-		void OnResponseWithContext (SubtitleResultsViewController controller, AppSettingsModel settings);
+	public interface ISubtitleResultsListener {
+		void OnResultsDone (SubtitleResultsViewController controller);
+		void OnDownloadResult (SubtitleResultsViewController controller, AppSettingsModel subtitle);
 	}
 
-	public interface IIndexedChecker {
-		bool IsIndexValid (int index);
-		void Reset ();
-		void SetIndex (int index);
+	public interface IRequestsMenuTarget {
+		bool CanClear (int index);
+		void ClearAll ();
+		void Clear (int index);
 	}
 
-	public interface IBundleHandler {
-		void HandleBundle (RequestCellView view, AppSettingsModel settings);
-		void HandleBundleOnly (RequestCellView view);
-		void RemoveBundle (RequestCellView view);
+	public interface IRequestCellListener {
+		void DownloadSubtitle (RequestCellView view, AppSettingsModel subtitle);
+		void Ignore (RequestCellView view);
+		void Retry (RequestCellView view);
 	}
 }

@@ -31,7 +31,7 @@ namespace Subtitles
 	public class LanguagesWindowController : NSWindowController
 	{
 		LanguageTableSource tableSource;
-		IMoveHandler moveHandler;
+		ILanguagesWindowListener listener;
 
 		public LanguagesWindowController (IntPtr aa) : base (aa)
 		{
@@ -46,9 +46,9 @@ namespace Subtitles
 		/// Loads the "LanguagesWindow" nib; the table source exists before AwakeFromNib so it can
 		/// be attached there.
 		/// </summary>
-		public LanguagesWindowController (IMoveHandler aa) : base ("LanguagesWindow")
+		public LanguagesWindowController (ILanguagesWindowListener listener) : base ("LanguagesWindow")
 		{
-			moveHandler = aa;
+			this.listener = listener;
 			tableSource = new LanguageTableSource (this);
 		}
 
@@ -76,7 +76,7 @@ namespace Subtitles
 		{
 			NSApplication.SharedApplication.EndSheet (Window);
 			base.Close ();
-			moveHandler.HandleMove (this);
+			listener.OnLanguagesWindowClosed (this);
 		}
 
 		public override void KeyDown (NSEvent aa)
@@ -97,7 +97,7 @@ namespace Subtitles
 		bool DoAdd ()
 		{
 			if (TableView.SelectedRow >= 0 && Languages != null && TableView.SelectedRow < Languages.Length) {
-				moveHandler.HandleMove (this, Languages [TableView.SelectedRow]);
+				listener.OnLanguageAdded (this, Languages [TableView.SelectedRow]);
 				return true;
 			}
 			return false;

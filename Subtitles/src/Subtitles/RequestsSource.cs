@@ -12,7 +12,7 @@ namespace Subtitles
 	/// The main window's list of requests: the table's rows, what SubtitleManager reports, what a
 	/// row's popover chooses and what the list's context menu asks.
 	/// </summary>
-	public class RequestsSource : NSTableViewSource, IListSink, IBundleHandler, IIndexedChecker
+	public class RequestsSource : NSTableViewSource, IListSink, IRequestCellListener, IRequestsMenuTarget
 	{
 		const string CellIdentifier = "RequestView";
 
@@ -86,17 +86,17 @@ namespace Subtitles
 
 		#endregion
 
-		#region IBundleHandler
+		#region IRequestCellListener
 
-		public async void HandleBundle (RequestCellView view, AppSettingsModel settings)
+		public async void DownloadSubtitle (RequestCellView view, AppSettingsModel subtitle)
 		{
-			await Manager.DownloadSubtitleAsync (view.Request, settings, true);
+			await Manager.DownloadSubtitleAsync (view.Request, subtitle, true);
 		}
 
 		/// <summary>
 		/// Ignore: the video joins the ignored paths, and syncing removes its row.
 		/// </summary>
-		public void HandleBundleOnly (RequestCellView view)
+		public void Ignore (RequestCellView view)
 		{
 			platform.AddTag (view.Request.SourcePath ());
 			Manager.SyncWithPlatform ();
@@ -105,26 +105,26 @@ namespace Subtitles
 		/// <summary>
 		/// Retry.
 		/// </summary>
-		public void RemoveBundle (RequestCellView view)
+		public void Retry (RequestCellView view)
 		{
 			Manager.UpdateItem (view.Request);
 		}
 
 		#endregion
 
-		#region IIndexedChecker
+		#region IRequestsMenuTarget
 
-		public bool IsIndexValid (int index)
+		public bool CanClear (int index)
 		{
 			return index >= 0 && index < items.Count && items [index].HasFailed ();
 		}
 
-		public void SetIndex (int index)
+		public void Clear (int index)
 		{
 			Manager.RemoveItem (items [index]);
 		}
 
-		public void Reset ()
+		public void ClearAll ()
 		{
 			Manager.RemoveCompleted ();
 		}

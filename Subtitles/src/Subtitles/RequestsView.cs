@@ -22,7 +22,7 @@ namespace Subtitles
 		{
 		}
 		
-		public IIndexedChecker ActionTarget { get; set; }
+		public IRequestsMenuTarget ActionTarget { get; set; }
 
 		#region Drawing
 
@@ -75,15 +75,15 @@ namespace Subtitles
 				}
 			}
 
-            // Clear appears only when the target accepts the index, so IsIndexValid must reject
+            // Clear appears only when the target accepts the index, so CanClear must reject
             // -1.
-            if (ActionTarget != null && ActionTarget.IsIndexValid(row))
+            if (ActionTarget != null && ActionTarget.CanClear(row))
 			{
                 menu.AddItem(new NSMenuItem(Localizer.Localize("Clear"), (_, __) => {
                     // ActionTarget is checked again because it may be cleared before the item is
                     // chosen.
                     if (ActionTarget != null)
-                        ActionTarget.SetIndex(row);
+                        ActionTarget.Clear(row);
                 }));
 			}
 
@@ -94,7 +94,7 @@ namespace Subtitles
 
             menu.AddItem(new NSMenuItem(Localizer.Localize("Clear All"), (_, __) => {
                 if (ActionTarget != null)
-                    ActionTarget.Reset();
+                    ActionTarget.ClearAll();
             }));
 
 			NSMenu.PopUpContextMenu (menu, theEvent, this);

@@ -118,7 +118,7 @@ namespace Subtitles
 			}
 		}
 
-		public IStatusListener Listener {
+		public ISubtitleDoneListener Listener {
 			get;
 			set;
 		}
@@ -187,7 +187,7 @@ namespace Subtitles
 		private void NotifyListener ()
 		{
 			if (Listener != null) {
-				Listener.OnStatus (this);
+				Listener.OnShowResults (this);
 			}
 		}
 

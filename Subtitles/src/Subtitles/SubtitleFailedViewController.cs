@@ -27,7 +27,7 @@ namespace Subtitles
 	[Register ("SubtitleFailedViewController")]
 	public class SubtitleFailedViewController : NSViewController
 	{
-		IItemObserver listener;
+		ISubtitleFailedListener listener;
 		SourceFile request;
 
 		public SubtitleFailedViewController (IntPtr aa) : base (aa)
@@ -63,7 +63,7 @@ namespace Subtitles
 			Request = Request;
 		}
 
-		public IItemObserver Listener {
+		public ISubtitleFailedListener Listener {
 			get { return listener; }
 			set { listener = value; }
 		}
@@ -123,20 +123,19 @@ namespace Subtitles
 		}
 
 		/// <summary>
-		/// Ignore reports the item as added and Retry as removed; nothing happens without a
-		/// listener.
+		/// Ignore and Retry are reported to the listener; nothing happens without one.
 		/// </summary>
 		void OnIgnoreActivated (object aa, EventArgs ab)
 		{
 			if (Listener != null) {
-				Listener.OnItemAdded (this);
+				Listener.OnIgnore (this);
 			}
 		}
 
 		void OnRetryActivated (object aa, EventArgs ab)
 		{
 			if (Listener != null) {
-				Listener.OnItemRemoved (this);
+				Listener.OnRetry (this);
 			}
 		}
 	}

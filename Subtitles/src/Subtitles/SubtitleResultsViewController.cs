@@ -104,7 +104,7 @@ namespace Subtitles
 			}
 		}
 
-		public IResponseSink Listener {
+		public ISubtitleResultsListener Listener {
 			get;
 			set;
 		}
@@ -213,7 +213,7 @@ namespace Subtitles
 				AppSettingsModel file = model.GetResultAt ((int)index);
 				// If the selected row is a header, no file is returned and nothing is sent.
 				if (file != null && Listener != null) {
-					Listener.OnResponseWithContext (this, file);
+					Listener.OnDownloadResult (this, file);
 				}
 			}
 		}
@@ -233,7 +233,7 @@ namespace Subtitles
 		void HandleDone (object sender, EventArgs e)
 		{
 			if (Listener != null) {
-				Listener.OnResponse (this);
+				Listener.OnResultsDone (this);
 			}
 		}
 

@@ -10,9 +10,9 @@ using Subtitles2;
 namespace App.Embedding
 {
 	[Register("RequestView")]
-	public class RequestCellView : NSTableCellView, IItemObserver, IStatusListener, IResponseSink {
+	public class RequestCellView : NSTableCellView, ISubtitleFailedListener, ISubtitleDoneListener, ISubtitleResultsListener {
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private IBundleHandler listener;
+		private IRequestCellListener listener;
 
 		private SourceFile request;
 		private NSPopover popover;
@@ -29,7 +29,7 @@ namespace App.Embedding
 			Init ();
 		}
 
-		public IBundleHandler Listener { get => listener; set => listener = value; }
+		public IRequestCellListener Listener { get => listener; set => listener = value; }
 
 		/// <summary>
 		/// Runs from both constructors, so the null checks keep it from building a second spinner
@@ -250,25 +250,25 @@ namespace App.Embedding
 				UpdateView ();
 			} }
 
-		#region IItemObserver implementation
-		public void OnItemAdded(SubtitleFailedViewController controller) {
+		#region ISubtitleFailedListener implementation
+		public void OnIgnore(SubtitleFailedViewController controller) {
 			if (Listener != null) {
-				Listener.HandleBundleOnly (this);
+				Listener.Ignore (this);
 			}
 			HidePopover ();
 		}
 
-		public void OnItemRemoved(SubtitleFailedViewController controller) {
+		public void OnRetry(SubtitleFailedViewController controller) {
 			if (Listener != null) {
-				Listener.RemoveBundle (this);
+				Listener.Retry (this);
 			}
 			HidePopover ();
 		}
 		#endregion
 
-		#region IStatusListener implementation
+		#region ISubtitleDoneListener implementation
 
-		public void OnStatus (SubtitleDoneViewController controller) {
+		public void OnShowResults (SubtitleDoneViewController controller) {
 			var loadSubtitlesController = new SubtitleResultsViewController ();
 			loadSubtitlesController.Listener = this;
 			loadSubtitlesController.Request = Request;
@@ -279,18 +279,18 @@ namespace App.Embedding
 		}
 		#endregion
 
-		#region IResponseSink implementation
+		#region ISubtitleResultsListener implementation
 
-		public void OnResponse(SubtitleResultsViewController controller) {
+		public void OnResultsDone(SubtitleResultsViewController controller) {
 			// Cleared before returning to the actions view so later state changes are not sent to
 			// the closed results view.
 			resultsController = null;
 			HideAndShowOtherViewController(CreateActionsController());
 		}
 
-		public void OnResponseWithContext(SubtitleResultsViewController controller, AppSettingsModel info) {
+		public void OnDownloadResult(SubtitleResultsViewController controller, AppSettingsModel info) {
 			if (Listener != null) {
-				Listener.HandleBundle (this, info);
+				Listener.DownloadSubtitle (this, info);
 			}
 		}
 		#endregion

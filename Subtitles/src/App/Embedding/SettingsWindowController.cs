@@ -12,7 +12,7 @@ using System.IO;
 namespace App.Embedding
 {
 	[Register("SettingsWindowController")]
-	public partial class SettingsWindowController : NSWindowController, IMoveHandler
+	public partial class SettingsWindowController : NSWindowController, ILanguagesWindowListener
 	{
 		
 		/// <summary>
@@ -130,7 +130,7 @@ namespace App.Embedding
                 int index = (int)LanguagesSegmentedControl.SelectedSegment;
                 switch (index) {
                     case 0:
-                        // Only one add sheet at a time; HandleMove(controller) clears the field
+                        // Only one add sheet at a time; OnLanguagesWindowClosed clears the field
                         // when the sheet ends.
                         if (languagesWindow == null) {
                             languagesWindow = new LanguagesWindowController(this);
@@ -288,7 +288,7 @@ namespace App.Embedding
 		/// <summary>
 		/// on language add
 		/// </summary>
-		public void HandleMove(LanguagesWindowController controller, string language)
+		public void OnLanguageAdded(LanguagesWindowController controller, string language)
 		{
             // A newly added language goes to the top and so becomes the primary language.
             var list = new List<string>(Preferences.GetLanguages());
@@ -307,7 +307,7 @@ namespace App.Embedding
 		/// <summary>
 		/// Called when the add sheet closes; clearing the field lets segment 0 open a new sheet.
 		/// </summary>
-		public void HandleMove(LanguagesWindowController controller)
+		public void OnLanguagesWindowClosed(LanguagesWindowController controller)
 		{
             languagesWindow = null;
 		}
