@@ -116,7 +116,7 @@ namespace Subtitles.Tests
 		public SourceFile Finished (string video, double seconds = 20)
 		{
 			SourceFile row = null;
-			WaitUntil (() => (row = OnMain (() => Core.GetItems ().LastOrDefault (i => i.SourcePath () == video))) != null && OnMain (() => row.HasFailed ()), seconds);
+			WaitUntil (() => (row = OnMain (() => Core.GetItems ().LastOrDefault (i => i.SourcePath () == video))) != null && OnMain (() => row.IsFinished ()), seconds);
 			return row;
 		}
 

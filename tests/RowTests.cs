@@ -62,7 +62,7 @@ namespace Subtitles.Tests
 			var video = Path.Combine (folder, name);
 			AppFixture.OnMain (() => app.Core.AddPaths (new [] { video }));
 			var request = app.Finished (video);
-			Assert.Equal (Mode.Auto, AppFixture.OnMain (() => request.LoadState ()));
+			Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => request.State ()));
 			return video;
 		}
 
@@ -112,8 +112,8 @@ namespace Subtitles.Tests
 			var chosen = AppFixture.OnMain (() => Enumerable.Range (0, rows.Length).Where (r => { table.SelectRow (r, false); return table.SelectedRow == r; }).ToArray ());
 			Assert.Single (chosen);
 			Assert.InRange (chosen [0], 1, 2);
-			Assert.Equal (Mode.On, AppFixture.OnMain (() => { Button (results.View, "Download").PerformClick (null); return request.LoadState (); }));
-			AppFixture.WaitUntil (() => AppFixture.OnMain (() => request.LoadState () == Mode.Auto));
+			Assert.Equal (RequestState.On, AppFixture.OnMain (() => { Button (results.View, "Download").PerformClick (null); return request.State (); }));
+			AppFixture.WaitUntil (() => AppFixture.OnMain (() => request.State () == RequestState.Auto));
 			var images = AppFixture.OnMain (() => new [] { 1, 2 }.Select (r => ((NSTableCellView) table.GetView (0, r, true)).ImageView.Image.Name).ToArray ());
 			Assert.Equal ("NSStatusAvailable", images [chosen [0] - 1]);
 			Assert.Equal ("NSStatusNone", images [2 - chosen [0]]);
@@ -177,7 +177,7 @@ namespace Subtitles.Tests
 			var video = AppFixture.Video (folder, "Nobody.Knows.2012.mp4", 5302);
 			AppFixture.OnMain (() => app.Core.AddPaths (new [] { video }));
 			var request = app.Finished (video);
-			Assert.Equal (Mode.Forced, AppFixture.OnMain (() => request.LoadState ()));
+			Assert.Equal (RequestState.Forced, AppFixture.OnMain (() => request.State ()));
 
 			var failed = Assert.IsType<SubtitleFailedViewController> (Popover (video));
 			Assert.Contains ("No subtitles found", AppFixture.OnMain (() => Texts (failed.View)));
@@ -189,9 +189,9 @@ namespace Subtitles.Tests
 			Directory.CreateDirectory (known);
 			File.Copy (video, Path.Combine (known, "Nobody.Knows.2012.mp4"));
 			AppFixture.Srt (known, "Nobody.Knows.2012.en.srt", "Found at last");
-			Assert.Equal (Mode.On, AppFixture.OnMain (() => { Button (failed.View, "Retry").PerformClick (null); return request.LoadState (); }));
+			Assert.Equal (RequestState.On, AppFixture.OnMain (() => { Button (failed.View, "Retry").PerformClick (null); return request.State (); }));
 			Assert.Null (AppFixture.OnMain (() => NSPopover.Current));
-			AppFixture.WaitUntil (() => AppFixture.OnMain (() => request.LoadState () == Mode.Auto));
+			AppFixture.WaitUntil (() => AppFixture.OnMain (() => request.State () == RequestState.Auto));
 			Assert.Contains ("Found at last", File.ReadAllText (Path.Combine (folder, "Nobody.Knows.2012.en.srt")));
 		}
 
@@ -209,7 +209,7 @@ namespace Subtitles.Tests
 			try {
 				Watch (folder);
 				var request = app.Finished (video, 30);
-				Assert.Equal (Mode.Forced, AppFixture.OnMain (() => request.LoadState ()));
+				Assert.Equal (RequestState.Forced, AppFixture.OnMain (() => request.State ()));
 
 				var failed = Assert.IsType<SubtitleFailedViewController> (Popover (video));
 				AppFixture.OnMain (() => {
@@ -269,18 +269,18 @@ namespace Subtitles.Tests
 			var request = AppFixture.OnMain (() => {
 				app.Core.AddPaths (new [] { third });
 				var working = app.Core.GetItems ().Last (i => i.SourcePath () == third);
-				Assert.Equal (Mode.On, working.LoadState ());
+				Assert.Equal (RequestState.On, working.State ());
 				var menu = Menu (Row (third));
 				Assert.Equal (new [] { "Clear All" }, Titles (menu));
 				menu.ItemWithTitle ("Clear All").ClickAsUser ();
-				Assert.DoesNotContain (app.Core.GetItems (), i => i.HasFailed ());
+				Assert.DoesNotContain (app.Core.GetItems (), i => i.IsFinished ());
 				Assert.Equal (app.Core.GetItems ().Length, (int) Table.RowCount);
 				return working;
 			});
 			Assert.False (Listed (second));
 			Assert.True (Listed (third));
 			app.Finished (third);
-			Assert.Equal (Mode.Forced, AppFixture.OnMain (() => request.LoadState ()));
+			Assert.Equal (RequestState.Forced, AppFixture.OnMain (() => request.State ()));
 		}
 	}
 }

@@ -56,7 +56,7 @@ namespace Subtitles.Tests
 
 			foreach (var video in new [] { tagged, episode, lantern }) {
 				var row = app.Finished (video);
-				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
+				Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => row.State ()));
 			}
 			var failed = app.Finished (unknown);
 			Assert.Equal ("No subtitles found", AppFixture.OnMain (() => failed.GetErrorMessage ()));
@@ -91,7 +91,7 @@ namespace Subtitles.Tests
 			try {
 				AppFixture.OnMain (() => app.Core.AddPaths (new [] { video }));
 				var row = app.Finished (video);
-				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
+				Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => row.State ()));
 			} finally {
 				ChangePreferences (p => {
 					p.SetLanguages (languages);
@@ -123,8 +123,8 @@ namespace Subtitles.Tests
 				var core = AppFixture.OnMain (() => new SubtitleManager (platform));
 				AppFixture.OnMain (() => core.AddPaths (new [] { video }));
 				SourceFile row = null;
-				AppFixture.WaitUntil (() => AppFixture.OnMain (() => (row = core.GetItems ().Single ()).HasFailed ()));
-				Assert.Equal (Mode.Forced, AppFixture.OnMain (() => row.LoadState ()));
+				AppFixture.WaitUntil (() => AppFixture.OnMain (() => (row = core.GetItems ().Single ()).IsFinished ()));
+				Assert.Equal (RequestState.Forced, AppFixture.OnMain (() => row.State ()));
 				// Ignoring the failed video takes its row off a manager that has no listener.
 				AppFixture.OnMain (() => { platform.AddTag (video); core.SyncWithPlatform (); });
 				Assert.Empty (AppFixture.OnMain (() => core.GetItems ()));

@@ -37,11 +37,11 @@ namespace Subtitles.Tests
 			AppFixture.OnMain (() => app.Core.AddPaths (new [] { unreadable }));
 
 			var done = app.Finished (movie);
-			Assert.Equal (Mode.Auto, AppFixture.OnMain (() => done.LoadState ()));
+			Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => done.State ()));
 			done = app.Finished (renamed);
-			Assert.Equal (Mode.Auto, AppFixture.OnMain (() => done.LoadState ()));
+			Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => done.State ()));
 			var failed = app.Finished (unreadable);
-			Assert.Equal (Mode.Forced, AppFixture.OnMain (() => failed.LoadState ()));
+			Assert.Equal (RequestState.Forced, AppFixture.OnMain (() => failed.State ()));
 			Assert.Equal ("Could not read video file", AppFixture.OnMain (() => failed.GetErrorMessage ()));
 			Assert.Equal (rowsBefore + 3, AppFixture.OnMain (() => (int) table.RowCount));
 			var cell = AppFixture.OnMain (() => (RequestCellView) table.GetView (0, rowsBefore, true));

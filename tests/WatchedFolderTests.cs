@@ -32,7 +32,7 @@ namespace Subtitles.Tests
 
 				// The folder's scan finds the video already there.
 				var row = app.Finished (existing);
-				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
+				Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => row.State ()));
 				Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (folder, "Known.Movie.2010.en.srt")));
 				Assert.True (Notified (Path.GetFileName (folder), "Found 1 new videos"));
 
@@ -40,7 +40,7 @@ namespace Subtitles.Tests
 				var later = Path.Combine (folder, "Later.mp4");
 				File.Copy (Known, later);
 				row = app.Finished (later, 15);
-				Assert.Equal (Mode.Auto, AppFixture.OnMain (() => row.LoadState ()));
+				Assert.Equal (RequestState.Auto, AppFixture.OnMain (() => row.State ()));
 				Assert.Contains ("Known movie", File.ReadAllText (Path.Combine (folder, "Later.en.srt")));
 				Assert.True (Notified ("New video found", "Later.mp4"));
 

@@ -8,23 +8,23 @@ namespace Subtitles
 		/// Returns an empty string for unlisted levels, so callers can fall back to another
 		/// message.
 		/// </summary>
-		public static string LocalizedError ( this Level error )
+		public static string LocalizedError ( this RequestError error )
 		{
 			switch (error)
 			{
-				case Level.Level2:
+				case RequestError.Level2:
 					return Localizer.Localize("Could not read video file");
-				case Level.Level1:
+				case RequestError.Level1:
 					return Localizer.Localize("The Internet connection appears to be offline");
-				case Level.Level5:
+				case RequestError.Level5:
 					return Localizer.Localize("Could not download subtitle file");
-				case Level.Level6:
+				case RequestError.Level6:
 					return Localizer.Localize("Could not write subtitle file");
-				case Level.Level4:
+				case RequestError.Level4:
 					return Localizer.Localize("No subtitles found");
-				case Level.Level3:
+				case RequestError.Level3:
 					return string.Format(Localizer.Localize("{0} is currently down"), "OpenSubtitles");
-				case Level.Level7:
+				case RequestError.Level7:
 					return string.Format (Localizer.Localize ("Could not connect to {0}"), "media-lookup.example");
 				default:
 					return string.Empty;
@@ -38,7 +38,7 @@ namespace Subtitles
 		/// </summary>
 		public static string GetErrorMessage ( this SourceFile request )
 		{
-			var message = request.ParseResult ().LocalizedError ();
+			var message = request.Error ().LocalizedError ();
 			if ( string.IsNullOrEmpty ( message ) ) {
 				if ( request.LoadError () != null ) {
 					if ( Alerts.IsOfflineError ( request.LoadError () ) ) {

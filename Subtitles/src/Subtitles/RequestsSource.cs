@@ -116,7 +116,7 @@ namespace Subtitles
 
 		public bool CanClear (int index)
 		{
-			return index >= 0 && index < items.Count && items [index].HasFailed ();
+			return index >= 0 && index < items.Count && items [index].IsFinished ();
 		}
 
 		public void Clear (int index)

@@ -185,7 +185,7 @@ namespace Subtitles
 		{
 			// While a download is running, both buttons are disabled so the table cannot change
 			// under it.
-			if (Request.LoadState () == Mode.On) {
+			if (Request.State () == RequestState.On) {
 				ProgressIndicator.Hidden = false;
 				ProgressIndicator.StartAnimation (this);
 				DoneButton.Enabled = false;

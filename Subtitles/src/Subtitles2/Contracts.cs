@@ -19,10 +19,10 @@ namespace Subtitles2 {
 	}
 
 	/// <summary>
-	/// The levels are numbered 0 to 7 with no gaps, so a cast from an int outside that range still
+	/// The errors are numbered 0 to 7 with no gaps, so a cast from an int outside that range still
 	/// succeeds but matches no named member.
 	/// </summary>
-	public enum Level {
+	public enum RequestError {
 		Level0 = 0,
 		Level1 = 1,
 		Level2 = 2,
@@ -126,7 +126,7 @@ namespace Subtitles2 {
 		Final = 2,
 	}
 
-	public enum Mode {
+	public enum RequestState {
 		Off = 0,
 		On = 1,
 		Auto = 2,

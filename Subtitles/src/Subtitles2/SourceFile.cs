@@ -34,9 +34,9 @@ namespace Subtitles2 {
 
     public SourceFile (string fileName) {
       fullFileName = fileName;
-      // A new file starts in the Off state, which HasFailed treats as not failed.
-      SetLoadState (
-        Mode.Off
+      // A new file starts in the Off state, which IsFinished treats as not finished.
+      SetState (
+        RequestState.Off
       );
     }
 
@@ -84,33 +84,33 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets the load state.
+    /// Gets the state: idle (Off), working (On), done (Auto) or failed (Forced).
     /// </summary>
-    Mode loadState;
+    RequestState state;
 
-    public Mode LoadState () {
-      return this.loadState;
+    public RequestState State () {
+      return this.state;
     }
 
     /// <summary>
-    /// Sets the load state.
+    /// Sets the state.
     /// </summary>
     /// <param name="kind">The kind.</param>
-    internal void SetLoadState (Mode kind) {
-      this.loadState = kind;
+    internal void SetState (RequestState kind) {
+      this.state = kind;
     }
 
     /// <summary>
-    /// Gets the parse result.
+    /// Gets the error a failed request shows.
     /// </summary>
-    Level parseResult;
+    RequestError error;
 
-    public Level ParseResult () {
-      return this.parseResult;
+    public RequestError Error () {
+      return this.error;
     }
 
-    internal void SetParseResult (Level result) {
-      this.parseResult = result;
+    internal void SetError (RequestError result) {
+      this.error = result;
     }
 
     /// <summary>
@@ -164,12 +164,12 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets a value indicating whether this instance has failed.
+    /// Gets a value indicating whether this instance has finished, done or failed.
     /// </summary>
-    public bool HasFailed () {
-        // Only the Auto and Forced load states count as failure; every other state, including Off,
+    public bool IsFinished () {
+        // Only the Auto and Forced states count as finished; every other state, including Off,
         // does not.
-        return this.LoadState () == Mode.Auto || this.LoadState () == Mode.Forced;
+        return this.State () == RequestState.Auto || this.State () == RequestState.Forced;
     }
 
     /// <summary>

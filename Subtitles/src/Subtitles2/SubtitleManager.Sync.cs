@@ -65,8 +65,8 @@ namespace Subtitles2
         /// </summary>
         private async void ProcessItem(SourceFile item)
         {
-            item.SetLoadState(Mode.On);
-            item.SetParseResult(Level.Level0);
+            item.SetState(RequestState.On);
+            item.SetError(RequestError.Level0);
             item.SetLoadError(null);
             item.SetTags(this.Languages);
 
@@ -83,8 +83,8 @@ namespace Subtitles2
 
                 if (this.authToken == null)
                 {
-                    item.SetLoadState(Mode.Forced);
-                    item.SetParseResult(Level.Level7);
+                    item.SetState(RequestState.Forced);
+                    item.SetError(RequestError.Level7);
 
                     this.NotifyChanged(item);
                     return;
@@ -110,7 +110,7 @@ namespace Subtitles2
         private async Task<bool> ApplyMatchesAsync(SourceFile item)
         {
             bool saved = false;
-            Level failure = Level.Level0;
+            RequestError failure = RequestError.Level0;
 
             if (item.References() != null)
             {
@@ -120,9 +120,9 @@ namespace Subtitles2
 
                     if (item.References().TryGetValue(language, out candidates) && candidates != null && candidates.Count > 0)
                     {
-                        Level result = await this.DownloadSubtitleAsync(item, candidates[0]);
+                        RequestError result = await this.DownloadSubtitleAsync(item, candidates[0]);
 
-                        if (result == Level.Level0)
+                        if (result == RequestError.Level0)
                         {
                             saved = true;
 
@@ -139,9 +139,9 @@ namespace Subtitles2
                 }
             }
 
-            if (!saved && failure != Level.Level0)
+            if (!saved && failure != RequestError.Level0)
             {
-                item.SetParseResult(failure);
+                item.SetError(failure);
             }
 
             return saved;

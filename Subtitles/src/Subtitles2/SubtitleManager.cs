@@ -184,7 +184,7 @@ namespace Subtitles2
                 {
                     SourceFile existing;
 
-                    if (index.TryGetValue(tag, out existing) && existing.LoadState() != Mode.On)
+                    if (index.TryGetValue(tag, out existing) && existing.State() != RequestState.On)
                     {
                         this.items.Remove(existing);
 
@@ -232,7 +232,7 @@ namespace Subtitles2
 
         public void RemoveItem(SourceFile item)
         {
-            if (item.HasFailed())
+            if (item.IsFinished())
             {
                 lock (this.items)
                 {
@@ -253,7 +253,7 @@ namespace Subtitles2
             {
                 foreach (SourceFile item in this.items.ToArray())
                 {
-                    if (item.HasFailed())
+                    if (item.IsFinished())
                     {
                         removed.Add(item);
                         this.items.Remove(item);
@@ -303,7 +303,7 @@ namespace Subtitles2
 
         public void UpdateItem(SourceFile item, bool retryOthers = true)
         {
-            if (item.LoadState() != Mode.On)
+            if (item.State() != RequestState.On)
             {
                 this.ProcessItem(item);
             }
@@ -312,7 +312,7 @@ namespace Subtitles2
             {
                 foreach (SourceFile other in this.items)
                 {
-                    if (other.LoadState() == Mode.Forced && other.ParseResult() != Level.Level4)
+                    if (other.State() == RequestState.Forced && other.Error() != RequestError.Level4)
                     {
                         this.ProcessItem(other);
                     }
@@ -572,13 +572,13 @@ namespace Subtitles2
             {
                 this.LogWarning("opening file {0}: {1}", item.SourcePath(), ex);
 
-                item.SetLoadState(Mode.Forced);
-                item.SetParseResult(Level.Level2);
+                item.SetState(RequestState.Forced);
+                item.SetError(RequestError.Level2);
             }
 
             this.NotifyChanged(item);
 
-            if (item.ParseResult() != Level.Level0)
+            if (item.Error() != RequestError.Level0)
             {
                 stream?.Dispose();
                 return;
@@ -603,23 +603,23 @@ namespace Subtitles2
 
             if (!item.HasEntry(null))
             {
-                item.SetLoadState(Mode.Forced);
+                item.SetState(RequestState.Forced);
 
-                if (item.ParseResult() == Level.Level0 && item.LoadError() == null)
+                if (item.Error() == RequestError.Level0 && item.LoadError() == null)
                 {
                     if (item.References() == null || item.References().Count == 0)
                     {
-                        item.SetParseResult(Level.Level4);
+                        item.SetError(RequestError.Level4);
                     }
                     else
                     {
-                        item.SetParseResult(Level.Level5);
+                        item.SetError(RequestError.Level5);
                     }
                 }
             }
             else
             {
-                item.SetLoadState(Mode.Auto);
+                item.SetState(RequestState.Auto);
             }
 
             this.NotifyChanged(item);
@@ -1025,13 +1025,13 @@ namespace Subtitles2
             return false;
         }
 
-        public async Task<Level> DownloadSubtitleAsync(SourceFile item, AppSettingsModel subtitle, bool markBusy = false, bool tagVideo = true)
+        public async Task<RequestError> DownloadSubtitleAsync(SourceFile item, AppSettingsModel subtitle, bool markBusy = false, bool tagVideo = true)
         {
             this.Log("downloading subtitle {0}", subtitle.GetKey());
 
             if (markBusy)
             {
-                item.SetLoadState(Mode.On);
+                item.SetState(RequestState.On);
                 this.NotifyChanged(item);
             }
 
@@ -1065,13 +1065,13 @@ namespace Subtitles2
             {
                 if (markBusy)
                 {
-                    item.SetLoadState(!item.HasEntry(null) ? Mode.Forced : Mode.Auto);
+                    item.SetState(!item.HasEntry(null) ? RequestState.Forced : RequestState.Auto);
                     this.NotifyChanged(item);
                 }
 
                 this.Log("downloading failed for {0}", subtitle.GetKey());
 
-                return Level.Level5;
+                return RequestError.Level5;
             }
 
             byte[] content = this.ApplyReplacements(data);
@@ -1108,7 +1108,7 @@ namespace Subtitles2
                 written = false;
             }
 
-            Level result = Level.Level0;
+            RequestError result = RequestError.Level0;
 
             if (written)
             {
@@ -1119,8 +1119,8 @@ namespace Subtitles2
 
                 if (markBusy)
                 {
-                    item.SetLoadState(Mode.Auto);
-                    item.SetParseResult(Level.Level0);
+                    item.SetState(RequestState.Auto);
+                    item.SetError(RequestError.Level0);
 
                     this.NotifyChanged(item);
                 }
@@ -1134,12 +1134,12 @@ namespace Subtitles2
             }
             else
             {
-                result = Level.Level6;
+                result = RequestError.Level6;
 
                 if (markBusy)
                 {
-                    item.SetLoadState(Mode.Forced);
-                    item.SetParseResult(Level.Level6);
+                    item.SetState(RequestState.Forced);
+                    item.SetError(RequestError.Level6);
 
                     this.NotifyChanged(item);
                 }

@@ -98,16 +98,16 @@ namespace App.Embedding
 		public NSButton Button => button;
 
 		/// <summary>
-		/// Shows the spinner only in Mode.On and the button only in Mode.Auto or Mode.Forced;
-		/// Mode.Off shows neither.
+		/// Shows the spinner only in RequestState.On and the button only in RequestState.Auto or
+		/// RequestState.Forced; RequestState.Off shows neither.
 		/// </summary>
 		void UpdateView () {
-			switch (request?.LoadState () ?? Mode.Off) {
-				case Mode.Off:
+			switch (request?.State () ?? RequestState.Off) {
+				case RequestState.Off:
 					progressView.RemoveFromSuperview();
 					RemoveButton ();
 					break;
-				case Mode.On:
+				case RequestState.On:
 					if (progressView.Superview == null) {
 						progressView.Frame = CreateMouseMonitorViewFrame ();
 						AddSubview(progressView);
@@ -116,7 +116,7 @@ namespace App.Embedding
 					progressView.Animates = true;
 					RemoveButton ();
 					break;
-				case Mode.Forced:
+				case RequestState.Forced:
 					progressView.RemoveFromSuperview();
 					button.Image = IconFactory.CreateLargePauseIcon(MainWindow.LightTextColor);
 					AddButton ();
@@ -125,7 +125,7 @@ namespace App.Embedding
 						HidePopover ();						
 					}
 					break;
-				case Mode.Auto:
+				case RequestState.Auto:
 					progressView.RemoveFromSuperview();
 					button.Image = IconFactory.CreateLargeRingIcon (MainWindow.LightTextColor);
 					AddButton ();
@@ -143,17 +143,17 @@ namespace App.Embedding
 		void ShowPopover () {
 			// Opens a popover only when none is already open and the state has a button; other
 			// states leave it closed.
-			if (popover == null && request != null && request.LoadState () != Mode.Off && request.LoadState () != Mode.On) {
+			if (popover == null && request != null && request.State () != RequestState.Off && request.State () != RequestState.On) {
 				popover = new NSPopover();
 				popover.Delegate = new PopoverCloseDelegate(this);
 				popover.Behavior = NSPopoverBehavior.Transient;
-				Mode state = request.LoadState ();
+				RequestState state = request.State ();
 				switch (state) {
-					case Mode.Auto: {
+					case RequestState.Auto: {
 						popover.ContentViewController = CreateActionsController();
 						break;
 					}
-					case Mode.Forced: {
+					case RequestState.Forced: {
 						var messagesController = new SubtitleFailedViewController();
 						messagesController.Request = request;
 						messagesController.Listener = this;
