@@ -117,7 +117,7 @@ namespace Subtitles.Tests
 			var images = AppFixture.OnMain (() => new [] { 1, 2 }.Select (r => ((NSTableCellView) table.GetView (0, r, true)).ImageView.Image.Name).ToArray ());
 			Assert.Equal ("NSStatusAvailable", images [chosen [0] - 1]);
 			Assert.Equal ("NSStatusNone", images [2 - chosen [0]]);
-			Assert.Equal (rows [chosen [0]].Item2, AppFixture.OnMain (() => Path.GetFileNameWithoutExtension (request.Items () ["en"].GetLabel ())));
+			Assert.Equal (rows [chosen [0]].Item2, AppFixture.OnMain (() => Path.GetFileNameWithoutExtension (request.Items () ["en"].GetFileName ())));
 			// Without "overwrite existing" the first file stays and the new one is saved beside it.
 			var written = AppFixture.OnMain (() => request.ValueMap () ["en"]);
 			Assert.Equal (before, File.ReadAllText (english));

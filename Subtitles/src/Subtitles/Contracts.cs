@@ -73,7 +73,7 @@ namespace Subtitles {
 
 	public interface ISubtitleResultsListener {
 		void OnResultsDone (SubtitleResultsViewController controller);
-		void OnDownloadResult (SubtitleResultsViewController controller, AppSettingsModel subtitle);
+		void OnDownloadResult (SubtitleResultsViewController controller, SubtitleModel subtitle);
 	}
 
 	public interface IRequestsMenuTarget {
@@ -83,7 +83,7 @@ namespace Subtitles {
 	}
 
 	public interface IRequestCellListener {
-		void DownloadSubtitle (RequestCellView view, AppSettingsModel subtitle);
+		void DownloadSubtitle (RequestCellView view, SubtitleModel subtitle);
 		void Ignore (RequestCellView view);
 		void Retry (RequestCellView view);
 	}

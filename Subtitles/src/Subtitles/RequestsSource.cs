@@ -88,7 +88,7 @@ namespace Subtitles
 
 		#region IRequestCellListener
 
-		public async void DownloadSubtitle (RequestCellView view, AppSettingsModel subtitle)
+		public async void DownloadSubtitle (RequestCellView view, SubtitleModel subtitle)
 		{
 			await Manager.DownloadSubtitleAsync (view.Request, subtitle, true);
 		}

@@ -170,9 +170,9 @@ namespace Subtitles
 				string[] codes = Request.Keys ();
 				if (codes != null) {
 					foreach (string code in codes) {
-						AppSettingsModel file;
+						SubtitleModel file;
 						if (Request.Items ().TryGetValue (code, out file)) {
-							string name = FileRevealer.LanguageNameForCode (file.GetVersion ());
+							string name = FileRevealer.LanguageNameForCode (file.GetLanguage ());
 							if (!string.IsNullOrEmpty (name)) {
 								names.Add (name);
 							}

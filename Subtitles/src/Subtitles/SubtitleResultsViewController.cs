@@ -156,10 +156,10 @@ namespace Subtitles
 				foreach (var pair in Request.References ()) {
 					if (pair.Value != null) {
 						foreach (var subtitle in pair.Value) {
-							var attrs = new NSMutableAttributedString (subtitle.GetLabel ());
+							var attrs = new NSMutableAttributedString (subtitle.GetFileName ());
 							attrs.AddAttribute (NSStringAttributeKey.Font, defaultMenuFont, new NSRange (0, attrs.Length));
 							var size = attrs.Size;
-							if (subtitle.IsEnabled ()) {
+							if (subtitle.IsHearingImpaired ()) {
 								// Only labels that will show the hearing-impaired icon get the
 								// extra width.
 								size.Width += iconWidthIncludingPadding;
@@ -210,7 +210,7 @@ namespace Subtitles
 			// SelectedRow is -1 when nothing is selected.
 			if (index > -1) {
 				var model = (ResultsTableSource)TableView.Source;
-				AppSettingsModel file = model.GetResultAt ((int)index);
+				SubtitleModel file = model.GetResultAt ((int)index);
 				// If the selected row is a header, no file is returned and nothing is sent.
 				if (file != null && Listener != null) {
 					Listener.OnDownloadResult (this, file);
@@ -241,7 +241,7 @@ namespace Subtitles
 		{
 			SubtitleResultsViewController ownerController;
 			List<Object> items;
-			readonly Dictionary<string, AppSettingsModel> previousSubtitles;
+			readonly Dictionary<string, SubtitleModel> previousSubtitles;
 			SourceFile request;
 
 			public ResultsTableSource (SubtitleResultsViewController aController)
@@ -251,14 +251,14 @@ namespace Subtitles
 				// This copy of the chosen-subtitle map is the baseline that SyncRows compares
 				// against. It has to be a separate dictionary, because the request's own map
 				// changes as downloads finish.
-				previousSubtitles = new Dictionary<string, AppSettingsModel> (GetRequest ().Items ());
+				previousSubtitles = new Dictionary<string, SubtitleModel> (GetRequest ().Items ());
 				items = new List<object> ();
 				// The flat row list holds each language code as a string, followed by that
 				// language's subtitles. Languages listed in Tags with no results, or an empty
 				// list, get no header row. For example, "en", a, b, "fr", c.
 				if ((GetRequest ().References () != null) && (GetRequest ().Tags () != null)) {
 					foreach (string code in GetRequest ().Tags ()) {
-						List<AppSettingsModel> subtitles;
+						List<SubtitleModel> subtitles;
 						if (GetRequest ().References ().TryGetValue (code, out subtitles) && subtitles.Count > 0) {
 							items.Add (code);
 							items.AddRange (subtitles);
@@ -285,8 +285,8 @@ namespace Subtitles
 			public void SyncRows (NSTableView table)
 			{
 				table.BeginUpdates ();
-				foreach (KeyValuePair<string, AppSettingsModel> pair in GetRequest ().Items ()) {
-					AppSettingsModel previousFile = null;
+				foreach (KeyValuePair<string, SubtitleModel> pair in GetRequest ().Items ()) {
+					SubtitleModel previousFile = null;
 					previousSubtitles.TryGetValue (pair.Key, out previousFile);
 					if (previousFile != pair.Value) {
 
@@ -310,9 +310,9 @@ namespace Subtitles
 
 				// The removals are collected into an array first, because taking entries out of
 				// previousSubtitles while enumerating it would throw.
-				KeyValuePair<string, AppSettingsModel>[] removals = previousSubtitles.Where (pair => { return !GetRequest ().Items ().ContainsKey (pair.Key); }).ToArray ();
+				KeyValuePair<string, SubtitleModel>[] removals = previousSubtitles.Where (pair => { return !GetRequest ().Items ().ContainsKey (pair.Key); }).ToArray ();
 				if (removals != null) {
-					foreach (KeyValuePair<string, AppSettingsModel> pair in removals) {
+					foreach (KeyValuePair<string, SubtitleModel> pair in removals) {
 						int oldRow = IndexOfResult (pair.Value);
 						if (oldRow >= 0) {
 							table.RemoveRows (new NSIndexSet (oldRow), NSTableViewAnimation.Fade);
@@ -328,12 +328,12 @@ namespace Subtitles
 			/// Header rows hold strings, so this returns null for them and for anything that is not
 			/// a subtitle.
 			/// </summary>
-			public AppSettingsModel GetResultAt (int row)
+			public SubtitleModel GetResultAt (int row)
 			{
-				return items [row] as AppSettingsModel;
+				return items [row] as SubtitleModel;
 			}
 
-			public int IndexOfResult (AppSettingsModel subtitle)
+			public int IndexOfResult (SubtitleModel subtitle)
 			{
 				return items.IndexOf (subtitle);
 			}
@@ -383,14 +383,14 @@ namespace Subtitles
 				}
 
 				NSTableCellView cell = (NSTableCellView)tableView.MakeView (cellType, this);
-				AppSettingsModel file = (AppSettingsModel)items [(int)row];
+				SubtitleModel file = (SubtitleModel)items [(int)row];
 				var imageName = GetRequest ().Contains (file) ? "NSStatusAvailable" : "NSStatusNone";
 				cell.ImageView.Image = NSImage.ImageNamed (imageName);
-				cell.TextField.StringValue = Path.GetFileNameWithoutExtension (file.GetLabel ());
+				cell.TextField.StringValue = Path.GetFileNameWithoutExtension (file.GetFileName ());
 				cell.TextField.DrawsBackground = true;
 				cell.TextField.BackgroundColor = NSColor.Clear;
 
-				if (file.IsEnabled ()) {
+				if (file.IsHearingImpaired ()) {
 					// The tag is only used as a marker for finding the hearing-impaired icon in a
 					// reused cell. Its value as padding plays no part here.
 					NSImageView iconView = cell.ViewWithTag (LEFT_RIGHT_PADDING) as NSImageView;
@@ -434,7 +434,7 @@ namespace Subtitles
 
 			public override bool ShouldSelectRow (NSTableView tableView, nint row)
 			{
-				AppSettingsModel file = GetResultAt ((int)row);
+				SubtitleModel file = GetResultAt ((int)row);
 				// Header rows and files already in the request are not selectable, so Download
 				// only ever acts on a new subtitle.
 				return (file != null) && !GetRequest ().Contains (file);

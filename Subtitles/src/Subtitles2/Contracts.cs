@@ -81,7 +81,10 @@ namespace Subtitles2 {
 		void SetNamed (string name, string value);
 	}
 
-	public enum Direction {
+	/// <summary>
+	/// Input is OpenSubtitles, Output is subtitles.io.
+	/// </summary>
+	public enum SubtitleProvider {
 		Input = 0,
 		Output = 1,
 	}

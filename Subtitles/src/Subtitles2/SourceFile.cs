@@ -18,9 +18,9 @@ namespace Subtitles2 {
     public EventHandler Changed;
 
     /// <summary>
-    /// A mapping of a version to its <see cref="AppSettingsModel"/>.
+    /// A mapping of a version to its <see cref="SubtitleModel"/>.
     /// </summary>
-    private readonly Dictionary<string, AppSettingsModel> aliasedFileMatched = new Dictionary<string, AppSettingsModel> ();
+    private readonly Dictionary<string, SubtitleModel> aliasedFileMatched = new Dictionary<string, SubtitleModel> ();
 
     /// <summary>
     /// The registered versions, in the order they were added.
@@ -53,9 +53,9 @@ namespace Subtitles2 {
     /// <summary>
     /// Gets a copy of the registered items.
     /// </summary>
-    public Dictionary<string, AppSettingsModel> Items () {
+    public Dictionary<string, SubtitleModel> Items () {
         // Returns a copy so callers cannot add or remove registrations behind the version list.
-        return new Dictionary<string, AppSettingsModel> (this.aliasedFileMatched);
+        return new Dictionary<string, SubtitleModel> (this.aliasedFileMatched);
     }
 
     /// <summary>
@@ -129,13 +129,13 @@ namespace Subtitles2 {
     /// <summary>
     /// Gets the references.
     /// </summary>
-    Dictionary<string, List<AppSettingsModel>> references;
+    Dictionary<string, List<SubtitleModel>> references;
 
-    public Dictionary<string, List<AppSettingsModel>> References () {
+    public Dictionary<string, List<SubtitleModel>> References () {
       return this.references;
     }
 
-    internal void SetReferences (Dictionary<string, List<AppSettingsModel>> references) {
+    internal void SetReferences (Dictionary<string, List<SubtitleModel>> references) {
       // Stores the caller's dictionary itself, so its later changes show in the counts below.
       this.references = references;
     }
@@ -191,8 +191,8 @@ namespace Subtitles2 {
     /// <summary>
     /// Gets the distinct modes of all references.
     /// </summary>
-    public Direction[] GetReferencedSymbols () {
-        List<Direction> matchedNames = new List<Direction> ();
+    public SubtitleProvider[] GetReferencedSymbols () {
+        List<SubtitleProvider> matchedNames = new List<SubtitleProvider> ();
         if (this.References () != null) {
 
           foreach (var matched in this.References ()) {
@@ -200,8 +200,8 @@ namespace Subtitles2 {
               foreach (var model in matched.Value) {
                 // Keeps the first occurrence of each mode, so the result follows the order in
                 // which references are enumerated, with duplicates removed.
-                if (!matchedNames.Contains (model.GetMode ()))
-                  matchedNames.Add (model.GetMode ());
+                if (!matchedNames.Contains (model.GetProvider ()))
+                  matchedNames.Add (model.GetProvider ());
               }
             }
           }
@@ -255,7 +255,7 @@ namespace Subtitles2 {
     /// </summary>
     /// <param name="model">The model.</param>
     /// <param name="fileKey">The value.</param>
-    internal void Register (AppSettingsModel model, string fileKey) {
+    internal void Register (SubtitleModel model, string fileKey) {
       // Any version already bound to this same value is dropped first, so each value stays bound
       // to at most one version. Iterating a copy allows removal from the live dictionary during
       // the loop.
@@ -268,13 +268,13 @@ namespace Subtitles2 {
       }
       // Re-registering an existing version keeps its original place in the order; only new
       // versions are appended.
-      if (!languagePreferences.Contains (model.GetVersion ())) {
-        this.languagePreferences.Add (model.GetVersion ());
+      if (!languagePreferences.Contains (model.GetLanguage ())) {
+        this.languagePreferences.Add (model.GetLanguage ());
       }
       // Both dictionaries are written for the same version together, keeping their key sets equal
       // to the list of registered versions.
-      this.aliasedFileMatched[model.GetVersion ()] = model;
-      this.aliasedFileMapping[model.GetVersion ()] = fileKey;
+      this.aliasedFileMatched[model.GetLanguage ()] = model;
+      this.aliasedFileMapping[model.GetLanguage ()] = fileKey;
     }
 
     /// <summary>
@@ -284,8 +284,8 @@ namespace Subtitles2 {
     /// <returns>
     ///   <c>true</c> if the model is registered; otherwise, <c>false</c>.
     /// </returns>
-    public bool Contains (AppSettingsModel model) {
-      foreach (AppSettingsModel item in this.aliasedFileMatched.Values) {
+    public bool Contains (SubtitleModel model) {
+      foreach (SubtitleModel item in this.aliasedFileMatched.Values) {
         // Compares by reference, so a different instance with equal content does not count as
         // registered.
         if ((object)item == (object)model) {

@@ -116,7 +116,7 @@ namespace Subtitles2
             {
                 foreach (string language in this.Languages)
                 {
-                    List<AppSettingsModel> candidates;
+                    List<SubtitleModel> candidates;
 
                     if (item.References().TryGetValue(language, out candidates) && candidates != null && candidates.Count > 0)
                     {
@@ -150,7 +150,7 @@ namespace Subtitles2
         /// <summary>
         /// Tells subtitles.io which subtitle was found for the video; errors are only logged.
         /// </summary>
-        private async void StartSync(SourceFile item, AppSettingsModel subtitle, byte[] data, bool fuzzy)
+        private async void StartSync(SourceFile item, SubtitleModel subtitle, byte[] data, bool fuzzy)
         {
             SubtitlesClient client = this.subtitlesClient;
 
@@ -168,7 +168,7 @@ namespace Subtitles2
                     hash = await OpenSubtitlesClient.ComputeStreamHashAsync(stream);
                 }
 
-                await client.SyncAsync(hash.Item1, hash.Item2, Path.GetFileName(item.SourcePath()), subtitle.GetVersion(), fuzzy, subtitle.GetKey());
+                await client.SyncAsync(hash.Item1, hash.Item2, Path.GetFileName(item.SourcePath()), subtitle.GetLanguage(), fuzzy, subtitle.GetUrl());
             }
             catch (Exception ex)
             {

@@ -586,11 +586,11 @@ namespace Subtitles2
 
             if (!await this.SearchAsync(item, stream, false))
             {
-                Direction[] directions = item.GetReferencedSymbols();
+                SubtitleProvider[] directions = item.GetReferencedSymbols();
 
-                if (directions != null && directions.Length == 1 && directions[0] == Direction.Output)
+                if (directions != null && directions.Length == 1 && directions[0] == SubtitleProvider.Output)
                 {
-                    item.SetReferences((Dictionary<string, List<AppSettingsModel>>)null);
+                    item.SetReferences((Dictionary<string, List<SubtitleModel>>)null);
 
                     await this.SearchAsync(item, stream, true);
                 }
@@ -645,7 +645,7 @@ namespace Subtitles2
                 try
                 {
                     Dictionary<string, List<SubtitleInfo>> results = await this.openSubtitles.SearchByStreamAsync(stream, item.SourcePath(), flags);
-                    Dictionary<string, List<AppSettingsModel>> candidates = AppSettingsModel.ToViewModelMap(results);
+                    Dictionary<string, List<SubtitleModel>> candidates = SubtitleModel.ToViewModelMap(results);
                     item.SetReferences(candidates);
                 }
                 catch (Exception ex)
@@ -674,7 +674,7 @@ namespace Subtitles2
                             }
 
                             Dictionary<string, List<SubtitleInfo>> results = await this.openSubtitles.SearchByImdbIdAsync(item.SourcePath(), info.ImdbId, season, episode, flags);
-                            Dictionary<string, List<AppSettingsModel>> candidates = AppSettingsModel.ToViewModelMap(results);
+                            Dictionary<string, List<SubtitleModel>> candidates = SubtitleModel.ToViewModelMap(results);
                             this.MergeResults(item, candidates);
                         }
                     }
@@ -688,10 +688,10 @@ namespace Subtitles2
 
             if (this.IsMissingLanguages(item) && this.subtitlesClient != null)
             {
-                Dictionary<string, List<AppSettingsModel>> found = null;
+                Dictionary<string, List<SubtitleModel>> found = null;
                 try
                 {
-                    Dictionary<string, List<AppSettingsModel>> candidates = AppSettingsModel.ToViewModelMap(await this.subtitlesClient.SearchByFileAsync(stream, item.SourcePath()));
+                    Dictionary<string, List<SubtitleModel>> candidates = SubtitleModel.ToViewModelMap(await this.subtitlesClient.SearchByFileAsync(stream, item.SourcePath()));
                     found = candidates;
                 }
                 catch (Exception ex)
@@ -719,7 +719,7 @@ namespace Subtitles2
 
             foreach (string language in this.Languages)
             {
-                List<AppSettingsModel> candidates;
+                List<SubtitleModel> candidates;
 
                 if (!item.References().TryGetValue(language, out candidates) || candidates == null || candidates.Count == 0)
                 {
@@ -730,7 +730,7 @@ namespace Subtitles2
             return false;
         }
 
-        private void MergeResults(SourceFile item, Dictionary<string, List<AppSettingsModel>> results)
+        private void MergeResults(SourceFile item, Dictionary<string, List<SubtitleModel>> results)
         {
             if (results != null)
             {
@@ -740,23 +740,23 @@ namespace Subtitles2
                 }
                 else
                 {
-                    foreach (KeyValuePair<string, List<AppSettingsModel>> pair in results)
+                    foreach (KeyValuePair<string, List<SubtitleModel>> pair in results)
                     {
-                        List<AppSettingsModel> existing;
+                        List<SubtitleModel> existing;
 
                         if (!item.References().TryGetValue(pair.Key, out existing))
                         {
-                            existing = new List<AppSettingsModel>();
+                            existing = new List<SubtitleModel>();
                             item.References()[pair.Key] = existing;
                         }
 
-                        foreach (AppSettingsModel candidate in pair.Value)
+                        foreach (SubtitleModel candidate in pair.Value)
                         {
                             bool duplicate = false;
 
-                            foreach (AppSettingsModel known in existing)
+                            foreach (SubtitleModel known in existing)
                             {
-                                if (known.GetKey() == candidate.GetKey())
+                                if (known.GetUrl() == candidate.GetUrl())
                                 {
                                     duplicate = true;
                                     break;
@@ -793,15 +793,15 @@ namespace Subtitles2
                     direction = 1;
                 }
 
-                Comparison<AppSettingsModel> compare = delegate (AppSettingsModel first, AppSettingsModel second)
+                Comparison<SubtitleModel> compare = delegate (SubtitleModel first, SubtitleModel second)
                 {
-                    if (first.IsEnabled() != second.IsEnabled())
+                    if (first.IsHearingImpaired() != second.IsHearingImpaired())
                     {
-                        if (first.IsEnabled())
+                        if (first.IsHearingImpaired())
                         {
                             return direction;
                         }
-                        else if (second.IsEnabled())
+                        else if (second.IsHearingImpaired())
                         {
                             return -direction;
                         }
@@ -809,7 +809,7 @@ namespace Subtitles2
                     return 0;
                 };
 
-                foreach (KeyValuePair<string, List<AppSettingsModel>> pair in item.References())
+                foreach (KeyValuePair<string, List<SubtitleModel>> pair in item.References())
                 {
                     pair.Value.Sort(compare);
                 }
@@ -827,10 +827,10 @@ namespace Subtitles2
             });
         }
 
-        private string BuildTargetPath(SourceFile item, AppSettingsModel subtitle)
+        private string BuildTargetPath(SourceFile item, SubtitleModel subtitle)
         {
             string basePath = Path.Combine(Path.GetDirectoryName(item.SourcePath()), Path.GetFileNameWithoutExtension(item.SourcePath()));
-            string language = FormatLanguage(subtitle.GetVersion(), this.LanguageNameMode);
+            string language = FormatLanguage(subtitle.GetLanguage(), this.LanguageNameMode);
 
             if (!string.IsNullOrEmpty(language))
             {
@@ -1025,9 +1025,9 @@ namespace Subtitles2
             return false;
         }
 
-        public async Task<RequestError> DownloadSubtitleAsync(SourceFile item, AppSettingsModel subtitle, bool markBusy = false, bool tagVideo = true)
+        public async Task<RequestError> DownloadSubtitleAsync(SourceFile item, SubtitleModel subtitle, bool markBusy = false, bool tagVideo = true)
         {
-            this.Log("downloading subtitle {0}", subtitle.GetKey());
+            this.Log("downloading subtitle {0}", subtitle.GetUrl());
 
             if (markBusy)
             {
@@ -1041,7 +1041,7 @@ namespace Subtitles2
 
             try
             {
-                response = await client.GetAsync(subtitle.GetKey());
+                response = await client.GetAsync(subtitle.GetUrl());
             }
             catch (Exception)
             {
@@ -1069,7 +1069,7 @@ namespace Subtitles2
                     this.NotifyChanged(item);
                 }
 
-                this.Log("downloading failed for {0}", subtitle.GetKey());
+                this.Log("downloading failed for {0}", subtitle.GetUrl());
 
                 return RequestError.Level5;
             }
@@ -1079,7 +1079,7 @@ namespace Subtitles2
             if (this.EncodingConverter != null && EncodingNames.IsKnown(this.TextEncoding))
             {
                 SubtitleEncoding sourceEncoding = SubtitleEncoding.Valid;
-                EncodingLookup.TryParseEncoding(subtitle.GetTarget(), out sourceEncoding);
+                EncodingLookup.TryParseEncoding(subtitle.GetEncoding(), out sourceEncoding);
 
                 if (sourceEncoding != this.TextEncoding)
                 {
@@ -1088,7 +1088,7 @@ namespace Subtitles2
                     if (converted != null && converted.Length > 0)
                     {
                         content = converted;
-                        subtitle.SetTarget(this.TextEncoding.ToString());
+                        subtitle.SetEncoding(this.TextEncoding.ToString());
                     }
                 }
             }
@@ -1114,8 +1114,8 @@ namespace Subtitles2
             {
                 item.Register(subtitle, path);
 
-                this.platform.GetSettings().Copy(path, SubtitlesLangKey, subtitle.GetVersion());
-                this.platform.GetSettings().Copy(path, SubtitlesEncodingKey, subtitle.GetTarget() ?? string.Empty);
+                this.platform.GetSettings().Copy(path, SubtitlesLangKey, subtitle.GetLanguage());
+                this.platform.GetSettings().Copy(path, SubtitlesEncodingKey, subtitle.GetEncoding() ?? string.Empty);
 
                 if (markBusy)
                 {
@@ -1128,8 +1128,8 @@ namespace Subtitles2
                 if (tagVideo)
                 {
                     this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesFileKey, Path.GetFileName(path));
-                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesLangKey, subtitle.GetVersion());
-                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesEncodingKey, subtitle.GetTarget() ?? string.Empty);
+                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesLangKey, subtitle.GetLanguage());
+                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesEncodingKey, subtitle.GetEncoding() ?? string.Empty);
                 }
             }
             else
@@ -1145,9 +1145,9 @@ namespace Subtitles2
                 }
             }
 
-            if (data != null && data.Length > 0 && subtitle.GetMode() != Direction.Output && !this.HasEmbeddedFlag(item.SourcePath()))
+            if (data != null && data.Length > 0 && subtitle.GetProvider() != SubtitleProvider.Output && !this.HasEmbeddedFlag(item.SourcePath()))
             {
-                this.StartSync(item, subtitle, data, subtitle.IsLocked());
+                this.StartSync(item, subtitle, data, subtitle.IsFuzzy());
             }
 
             return result;

@@ -288,7 +288,7 @@ namespace App.Embedding
 			HideAndShowOtherViewController(CreateActionsController());
 		}
 
-		public void OnDownloadResult(SubtitleResultsViewController controller, AppSettingsModel info) {
+		public void OnDownloadResult(SubtitleResultsViewController controller, SubtitleModel info) {
 			if (Listener != null) {
 				Listener.DownloadSubtitle (this, info);
 			}
