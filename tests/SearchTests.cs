@@ -126,7 +126,7 @@ namespace Subtitles.Tests
 				AppFixture.WaitUntil (() => AppFixture.OnMain (() => (row = core.GetItems ().Single ()).IsFinished ()));
 				Assert.Equal (RequestState.Forced, AppFixture.OnMain (() => row.State ()));
 				// Ignoring the failed video takes its row off a manager that has no listener.
-				AppFixture.OnMain (() => { platform.AddTag (video); core.SyncWithPlatform (); });
+				AppFixture.OnMain (() => { platform.AddIgnoredPath (video); core.SyncWithPlatform (); });
 				Assert.Empty (AppFixture.OnMain (() => core.GetItems ()));
 				Assert.False (File.Exists (Path.ChangeExtension (video, "en.srt")));
 				return row;

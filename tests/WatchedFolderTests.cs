@@ -82,7 +82,7 @@ namespace Subtitles.Tests
 			};
 			AppFixture.Srt (folder, "Subbed.en.srt", "Own");
 			try {
-				AppFixture.OnMain (() => platform.AddTag (skipped [3]));
+				AppFixture.OnMain (() => platform.AddIgnoredPath (skipped [3]));
 				Watch (before.Concat (new [] { folder, dropped }).ToArray ());
 				app.Finished (taken);
 				Assert.True (Notified (Path.GetFileName (folder), "Found 1 new videos"));
@@ -90,7 +90,7 @@ namespace Subtitles.Tests
 				// Copied in while watched: a sample, a video with its subtitle, an ignored path;
 				// and a video copied into a folder no longer watched.
 				var ignored = Path.Combine (folder, "Ignored.Later.mp4");
-				AppFixture.OnMain (() => platform.AddTag (ignored));
+				AppFixture.OnMain (() => platform.AddIgnoredPath (ignored));
 				Watch (before.Concat (new [] { folder }).ToArray ());
 				AppFixture.Srt (folder, "Subbed.Later.en.srt", "Own");
 				var copied = new [] { Path.Combine (folder, "Later.sample.mp4"), Path.Combine (folder, "Subbed.Later.mp4"), ignored, Path.Combine (dropped, "Known.Movie.2010.mp4") };

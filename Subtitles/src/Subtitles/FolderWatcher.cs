@@ -9,13 +9,13 @@ namespace Subtitles
 	public class FolderWatcher
 	{
 		FSEventStream stream;
-		Action<PlayerBinding> callback;
+		Action<FileChange> callback;
 
 		/// <summary>
 		/// Events are coalesced over 1 second; file-level events are requested and the process's
 		/// own changes are ignored.
 		/// </summary>
-		public FolderWatcher (string dir, Action<PlayerBinding> wa)
+		public FolderWatcher (string dir, Action<FileChange> wa)
 		{
 			callback = wa;
 			TimeSpan s = TimeSpan.FromSeconds (1);
@@ -63,11 +63,11 @@ namespace Subtitles
 				// A rename takes precedence over create, and create over modify, when one event
 				// carries several flags.
 				if ((b & FSEventStreamEventFlags.ItemRenamed) != 0) {
-					callback (new PlayerBinding (v.Path, Phase.Save));
+					callback (new FileChange (v.Path, FileChangeKind.Save));
 				} else if ((b & FSEventStreamEventFlags.ItemCreated) != 0) {
-					callback (new PlayerBinding (v.Path, Phase.Load));
+					callback (new FileChange (v.Path, FileChangeKind.Load));
 				} else if ((b & FSEventStreamEventFlags.ItemModified) != 0) {
-					callback (new PlayerBinding (v.Path, Phase.Process));
+					callback (new FileChange (v.Path, FileChangeKind.Process));
 				}
 			}
 		}

@@ -75,35 +75,35 @@ namespace Subtitles
 			}
 		}
 
-		public string[] GetKeys ()
+		public string[] GetLanguages ()
 		{
 			return preferences.GetLanguages ();
 		}
 
-		public bool HasValue ()
+		public bool GetOverwriteExisting ()
 		{
 			return preferences.GetOverwriteExisting ();
 		}
 
-		public string[] GetNames ()
+		public string[] GetWatchedFolders ()
 		{
 			return preferences.GetWatchedFolders ();
 		}
 
-		public string[] GetTags ()
+		public string[] GetIgnoredPaths ()
 		{
 			return NSUserDefaults.StandardUserDefaults.StringArrayForKey (IgnoredPathsKey) ?? new string[0];
 		}
 
 		/// <summary>
-		/// Adds a video to the ignored paths that GetTags returns.
+		/// Adds a video to the ignored paths that GetIgnoredPaths returns.
 		/// </summary>
-		public void AddTag (string path)
+		public void AddIgnoredPath (string path)
 		{
-			var tags = new List<string> (GetTags ());
-			if (!tags.Contains (path)) {
-				tags.Add (path);
-				NSUserDefaults.StandardUserDefaults.SetValueForKey (NSArray.FromStrings (tags.ToArray ()), new NSString (IgnoredPathsKey));
+			var paths = new List<string> (GetIgnoredPaths ());
+			if (!paths.Contains (path)) {
+				paths.Add (path);
+				NSUserDefaults.StandardUserDefaults.SetValueForKey (NSArray.FromStrings (paths.ToArray ()), new NSString (IgnoredPathsKey));
 				NSUserDefaults.StandardUserDefaults.Synchronize ();
 			}
 		}
@@ -124,17 +124,17 @@ namespace Subtitles
 		}
 
 		/// <summary>
-		/// Watches a folder on the main thread's run loop until Remove.
+		/// Watches a folder on the main thread's run loop until UnwatchFolder.
 		/// </summary>
-		public void RunWithCallback (string path, Action<PlayerBinding> callback)
+		public void WatchFolder (string path, Action<FileChange> callback)
 		{
 			NSApplication.SharedApplication.InvokeOnMainThread (() => {
-				Remove (path);
+				UnwatchFolder (path);
 				watchers [path] = new FolderWatcher (path, callback);
 			});
 		}
 
-		public void Remove (string path)
+		public void UnwatchFolder (string path)
 		{
 			NSApplication.SharedApplication.InvokeOnMainThread (() => {
 				FolderWatcher watcher;

@@ -56,14 +56,14 @@ namespace Subtitles
 
 		#region IListSink
 
-		public void AddItems (List<SourceFile> added)
+		public void ItemsAdded (List<SourceFile> added)
 		{
 			items.AddRange (added);
 			controller.RequestsView.ReloadData ();
 			UpdateHint ();
 		}
 
-		public void SetItems (List<SourceFile> removed)
+		public void ItemsRemoved (List<SourceFile> removed)
 		{
 			foreach (var item in removed) {
 				items.Remove (item);
@@ -72,14 +72,14 @@ namespace Subtitles
 			UpdateHint ();
 		}
 
-		public void AddNamed (string folder, string[] found)
+		public void FolderScanned (string folder, string[] found)
 		{
 			if (found != null && found.Length > 0) {
 				Notifications.Notify (Path.GetFileName (folder), string.Format (Localizer.Localize ("Found {0} new videos"), found.Length));
 			}
 		}
 
-		public void SetNamed (string folder, string path)
+		public void VideoFound (string folder, string path)
 		{
 			Notifications.Notify (Localizer.Localize ("New video found"), Path.GetFileName (path));
 		}
@@ -98,7 +98,7 @@ namespace Subtitles
 		/// </summary>
 		public void Ignore (RequestCellView view)
 		{
-			platform.AddTag (view.Request.SourcePath ());
+			platform.AddIgnoredPath (view.Request.SourcePath ());
 			Manager.SyncWithPlatform ();
 		}
 

@@ -53,18 +53,18 @@ namespace Subtitles2 {
 		string GetBuild ();
 		string GetIdentifier ();
 		void SetPair (string key, string value);
-		string[] GetKeys ();
-		bool HasValue ();
-		string[] GetNames ();
-		string[] GetTags ();
+		string[] GetLanguages ();
+		bool GetOverwriteExisting ();
+		string[] GetWatchedFolders ();
+		string[] GetIgnoredPaths ();
 		string GetItem (string key);
 		void SetItem (string key, string value);
 		void Run (Action action);
-		void RunWithCallback (string name, Action<PlayerBinding> callback);
-		void Remove (string key);
+		void WatchFolder (string path, Action<FileChange> callback);
+		void UnwatchFolder (string path);
 	}
 
-	public enum Phase {
+	public enum FileChangeKind {
 		Start = 0,
 		Load = 1,
 		Process = 2,
@@ -75,10 +75,10 @@ namespace Subtitles2 {
 	internal delegate void ObjectCallback (object value);
 
 	public interface IListSink {
-		void AddItems (List<SourceFile> items);
-		void SetItems (List<SourceFile> items);
-		void AddNamed (string name, string[] values);
-		void SetNamed (string name, string value);
+		void ItemsAdded (List<SourceFile> items);
+		void ItemsRemoved (List<SourceFile> items);
+		void FolderScanned (string folder, string[] videos);
+		void VideoFound (string folder, string video);
 	}
 
 	/// <summary>
@@ -143,13 +143,13 @@ namespace Subtitles2 {
 		/// </summary>
 		bool WriteBytes (string path, byte[] data);
 		bool Exists (string path);
-		bool Delete (string path);
+		bool IsWritableFile (string path);
 		string[] ListFiles (string path);
-		bool Copy (string source, string destination, string name);
+		bool SetExtendedAttribute (string path, string name, string value);
 		/// <summary>
 		/// Unlike the other members, this returns a string instead of a bool.
 		/// </summary>
-		string Move (string source, string destination);
+		string GetExtendedAttribute (string path, string name);
 	}
 
 	public interface IStreamReader {

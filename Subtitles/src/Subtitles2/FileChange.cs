@@ -1,34 +1,34 @@
 namespace Subtitles2 {
-    public class PlayerBinding {
+    public class FileChange {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private string name;
+        private string path;
         
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private Phase binding;
+        private FileChangeKind kind;
 
-        public PlayerBinding(string name, Phase binding) {
-            SetName(name);
-            SetBinding(binding);
+        public FileChange(string path, FileChangeKind kind) {
+            SetPath(path);
+            SetKind(kind);
         }
 
         [System.Runtime.CompilerServices.CompilerGenerated]
-        public string GetName() {
-            return this.name;
+        public string GetPath() {
+            return this.path;
         }
 
         [System.Runtime.CompilerServices.CompilerGenerated]
-        private void SetName(string value) {
-            this.name = value;
+        private void SetPath(string value) {
+            this.path = value;
         }
 
         [System.Runtime.CompilerServices.CompilerGenerated]
-        public Phase GetBinding() {
-            return this.binding;
+        public FileChangeKind GetKind() {
+            return this.kind;
         }
 
         [System.Runtime.CompilerServices.CompilerGenerated]
-        private void SetBinding(Phase value) {
-            this.binding = value;
+        private void SetKind(FileChangeKind value) {
+            this.kind = value;
         }
     }
 }

@@ -166,13 +166,13 @@ namespace Subtitles2
 
         public void SyncWithPlatform()
         {
-            this.Languages = this.platform.GetKeys();
-            this.allowReplace = this.platform.HasValue();
+            this.Languages = this.platform.GetLanguages();
+            this.allowReplace = this.platform.GetOverwriteExisting();
 
             HashSet<string> excluded = new HashSet<string>();
-            string[] tags = this.platform.GetTags();
+            string[] ignoredPaths = this.platform.GetIgnoredPaths();
 
-            if (tags != null)
+            if (ignoredPaths != null)
             {
                 Dictionary<string, SourceFile> index = new Dictionary<string, SourceFile>();
                 foreach (SourceFile item in this.items)
@@ -180,42 +180,42 @@ namespace Subtitles2
                     index[item.SourcePath()] = item;
                 }
 
-                foreach (string tag in tags)
+                foreach (string ignoredPath in ignoredPaths)
                 {
                     SourceFile existing;
 
-                    if (index.TryGetValue(tag, out existing) && existing.State() != RequestState.On)
+                    if (index.TryGetValue(ignoredPath, out existing) && existing.State() != RequestState.On)
                     {
                         this.items.Remove(existing);
 
                         if (this.Listener != null)
                         {
-                            this.Listener.SetItems(new List<SourceFile> { existing });
+                            this.Listener.ItemsRemoved(new List<SourceFile> { existing });
                         }
                     }
 
-                    excluded.Add(tag);
+                    excluded.Add(ignoredPath);
                 }
             }
 
             this.excludedPaths = excluded;
 
-            string[] names = this.platform.GetNames();
+            string[] watchedFolders = this.platform.GetWatchedFolders();
 
             if (this.watchedPaths != null)
             {
                 foreach (string oldPath in this.watchedPaths)
                 {
-                    if (names == null || Array.IndexOf(names, oldPath) < 0)
+                    if (watchedFolders == null || Array.IndexOf(watchedFolders, oldPath) < 0)
                     {
                         this.UnwatchPath(oldPath);
                     }
                 }
             }
 
-            if (names != null)
+            if (watchedFolders != null)
             {
-                foreach (string newPath in names)
+                foreach (string newPath in watchedFolders)
                 {
                     if (this.watchedPaths == null || Array.IndexOf(this.watchedPaths, newPath) < 0)
                     {
@@ -227,7 +227,7 @@ namespace Subtitles2
                 }
             }
 
-            this.watchedPaths = names;
+            this.watchedPaths = watchedFolders;
         }
 
         public void RemoveItem(SourceFile item)
@@ -239,7 +239,7 @@ namespace Subtitles2
                     this.items.Remove(item);
                     if (this.Listener != null)
                     {
-                        this.Listener.SetItems(new List<SourceFile> { item });
+                        this.Listener.ItemsRemoved(new List<SourceFile> { item });
                     }
                 }
             }
@@ -263,7 +263,7 @@ namespace Subtitles2
 
             if (removed.Count > 0 && this.Listener != null)
             {
-                this.Listener.SetItems(removed);
+                this.Listener.ItemsRemoved(removed);
             }
         }
 
@@ -292,7 +292,7 @@ namespace Subtitles2
 
             if (this.Listener != null)
             {
-                this.Listener.AddItems(added);
+                this.Listener.ItemsAdded(added);
             }
 
             foreach (SourceFile item in added)
@@ -323,7 +323,7 @@ namespace Subtitles2
         private void WatchPath(string path)
         {
             this.StartScanner(path);
-            this.platform.RunWithCallback(path, binding => this.OnPathChanged(path, binding));
+            this.platform.WatchFolder(path, change => this.OnPathChanged(path, change));
         }
 
         private void UnwatchPath(string path)
@@ -338,28 +338,28 @@ namespace Subtitles2
                 }
             }
 
-            this.platform.Remove(path);
+            this.platform.UnwatchFolder(path);
         }
 
-        private void OnPathChanged(string folder, PlayerBinding binding)
+        private void OnPathChanged(string folder, FileChange change)
         {
-            if (this.excludedPaths.Contains(binding.GetName()) || !this.IsVideoFile(binding.GetName()) || !this.IsCandidate(binding.GetName(), false))
+            if (this.excludedPaths.Contains(change.GetPath()) || !this.IsVideoFile(change.GetPath()) || !this.IsCandidate(change.GetPath(), false))
             {
                 return;
             }
 
-            switch (binding.GetBinding())
+            switch (change.GetKind())
             {
-                case Phase.Load:
-                    this.ScheduleCheck(folder, binding.GetName(), 3f, false);
+                case FileChangeKind.Load:
+                    this.ScheduleCheck(folder, change.GetPath(), 3f, false);
                     break;
 
-                case Phase.Process:
-                    this.ScheduleCheck(folder, binding.GetName(), 5f, false);
+                case FileChangeKind.Process:
+                    this.ScheduleCheck(folder, change.GetPath(), 5f, false);
                     break;
 
-                case Phase.Save:
-                    this.ScheduleCheck(folder, binding.GetName(), 3f, false);
+                case FileChangeKind.Save:
+                    this.ScheduleCheck(folder, change.GetPath(), 3f, false);
                     break;
             }
         }
@@ -418,7 +418,7 @@ namespace Subtitles2
 
                         if (this.Listener != null)
                         {
-                            this.Listener.SetNamed(folder, path);
+                            this.Listener.VideoFound(folder, path);
                         }
 
                         this.ScanPaths(new string[] { path }, true);
@@ -499,7 +499,7 @@ namespace Subtitles2
 
             if (this.Listener != null)
             {
-                this.Listener.AddNamed(scanner.GetRootPath(), found.ToArray());
+                this.Listener.FolderScanned(scanner.GetRootPath(), found.ToArray());
             }
 
             if (found != null && found.Count > 0)
@@ -1114,8 +1114,8 @@ namespace Subtitles2
             {
                 item.Register(subtitle, path);
 
-                this.platform.GetSettings().Copy(path, SubtitlesLangKey, subtitle.GetLanguage());
-                this.platform.GetSettings().Copy(path, SubtitlesEncodingKey, subtitle.GetEncoding() ?? string.Empty);
+                this.platform.GetSettings().SetExtendedAttribute(path, SubtitlesLangKey, subtitle.GetLanguage());
+                this.platform.GetSettings().SetExtendedAttribute(path, SubtitlesEncodingKey, subtitle.GetEncoding() ?? string.Empty);
 
                 if (markBusy)
                 {
@@ -1127,9 +1127,9 @@ namespace Subtitles2
 
                 if (tagVideo)
                 {
-                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesFileKey, Path.GetFileName(path));
-                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesLangKey, subtitle.GetLanguage());
-                    this.platform.GetSettings().Copy(item.SourcePath(), SubtitlesEncodingKey, subtitle.GetEncoding() ?? string.Empty);
+                    this.platform.GetSettings().SetExtendedAttribute(item.SourcePath(), SubtitlesFileKey, Path.GetFileName(path));
+                    this.platform.GetSettings().SetExtendedAttribute(item.SourcePath(), SubtitlesLangKey, subtitle.GetLanguage());
+                    this.platform.GetSettings().SetExtendedAttribute(item.SourcePath(), SubtitlesEncodingKey, subtitle.GetEncoding() ?? string.Empty);
                 }
             }
             else
@@ -1163,7 +1163,7 @@ namespace Subtitles2
                     {
                         string path;
 
-                        if (item.ValueMap().TryGetValue(key, out path) && this.platform.GetSettings().Delete(path))
+                        if (item.ValueMap().TryGetValue(key, out path) && this.platform.GetSettings().IsWritableFile(path))
                         {
                             return path;
                         }
@@ -1171,14 +1171,14 @@ namespace Subtitles2
                 }
             }
 
-            if (this.platform.GetSettings().Delete(videoPath))
+            if (this.platform.GetSettings().IsWritableFile(videoPath))
             {
-                string fileName = this.platform.GetSettings().Move(videoPath, SubtitlesFileKey);
+                string fileName = this.platform.GetSettings().GetExtendedAttribute(videoPath, SubtitlesFileKey);
 
                 if (!string.IsNullOrEmpty(fileName))
                 {
                     string path = Path.Combine(new[] { Path.GetDirectoryName(videoPath), fileName });
-                    if (this.platform.GetSettings().Delete(path))
+                    if (this.platform.GetSettings().IsWritableFile(path))
                     {
                         return path;
                     }
@@ -1190,7 +1190,7 @@ namespace Subtitles2
 
         public string GetLanguageFromName(string path)
         {
-            string language = this.platform.GetSettings().Move(path, SubtitlesLangKey);
+            string language = this.platform.GetSettings().GetExtendedAttribute(path, SubtitlesLangKey);
 
             if (string.IsNullOrEmpty(language))
             {
@@ -1218,7 +1218,7 @@ namespace Subtitles2
 
         public string GetSubtitleEncoding(string path)
         {
-            return this.platform.GetSettings().Move(path, SubtitlesEncodingKey);
+            return this.platform.GetSettings().GetExtendedAttribute(path, SubtitlesEncodingKey);
         }
 
         public string BuildSubtitleName(string videoPath, string subtitlePath)
@@ -1228,7 +1228,7 @@ namespace Subtitles2
 
             string language = string.Empty;
 
-            if (!string.IsNullOrEmpty(subtitlePath) && this.platform.GetSettings().Delete(subtitlePath))
+            if (!string.IsNullOrEmpty(subtitlePath) && this.platform.GetSettings().IsWritableFile(subtitlePath))
             {
                 string code = this.GetLanguageFromName(subtitlePath);
 
@@ -1243,17 +1243,17 @@ namespace Subtitles2
 
         public void SetEmbeddedFlag(string path, bool embedded)
         {
-            if (this.platform.GetSettings().Delete(path))
+            if (this.platform.GetSettings().IsWritableFile(path))
             {
-                this.platform.GetSettings().Copy(path, SubtitlesEmbeddedKey, !embedded ? string.Empty : "1");
+                this.platform.GetSettings().SetExtendedAttribute(path, SubtitlesEmbeddedKey, !embedded ? string.Empty : "1");
             }
         }
 
         public bool HasEmbeddedFlag(string path)
         {
-            if (this.platform.GetSettings().Delete(path))
+            if (this.platform.GetSettings().IsWritableFile(path))
             {
-                bool embedded = !string.IsNullOrEmpty(this.platform.GetSettings().Move(path, SubtitlesEmbeddedKey));
+                bool embedded = !string.IsNullOrEmpty(this.platform.GetSettings().GetExtendedAttribute(path, SubtitlesEmbeddedKey));
 
                 if (!embedded)
                 {
@@ -1380,7 +1380,7 @@ namespace Subtitles2
 
         public bool FileExists(string path)
         {
-            return this.platform.GetSettings().Delete(path);
+            return this.platform.GetSettings().IsWritableFile(path);
         }
 
         public string[] ListFiles(string path)

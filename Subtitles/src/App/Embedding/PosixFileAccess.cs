@@ -47,7 +47,7 @@ namespace App.Embedding
 		/// Only inspects attributes: true for an existing non-directory that is neither read-only
 		/// nor compressed. Nothing is removed.
 		/// </summary>
-		public bool Delete (string path)
+		public bool IsWritableFile (string path)
 		{
 			try {
 				FileAttributes attributes = File.GetAttributes(path);
@@ -77,7 +77,7 @@ namespace App.Embedding
 		/// Stores data as a UTF-8 extended attribute; gives false on non-Unix platforms or on any
 		/// error.
 		/// </summary>
-		public virtual bool Copy (string filename, String attribute, String data)
+		public virtual bool SetExtendedAttribute (string filename, String attribute, String data)
 		{
 			try {
 				PlatformID pid = Environment.OSVersion.Platform;
@@ -95,7 +95,7 @@ namespace App.Embedding
 		/// Reads an extended attribute as UTF-8; gives null when it is missing, unreadable or on a
 		/// non-Unix platform.
 		/// </summary>
-		public virtual string Move (string file, String attribute)
+		public virtual string GetExtendedAttribute (string file, String attribute)
 		{
 			try {
 				PlatformID pid = Environment.OSVersion.Platform;
