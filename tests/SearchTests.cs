@@ -191,11 +191,11 @@ namespace Subtitles.Tests
 		[Fact]
 		public void SubtitleNamesAndCandidateVideos ()
 		{
-			Assert.Equal ("pt-BR", SubtitleManager.FormatLanguage ("pt_BR", Frequency.Daily));
-			Assert.Equal ("Portuguese_Brazil", SubtitleManager.FormatLanguage ("pt_BR", Frequency.Weekly));
-			Assert.Equal ("French", SubtitleManager.FormatLanguage ("fr", Frequency.Weekly));
-			Assert.Equal ("", SubtitleManager.FormatLanguage ("fr", Frequency.Never));
-			Assert.Equal ("", SubtitleManager.FormatLanguage (null, Frequency.Daily));
+			Assert.Equal ("pt-BR", SubtitleManager.FormatLanguage ("pt_BR", FilenameStyle.Daily));
+			Assert.Equal ("Portuguese_Brazil", SubtitleManager.FormatLanguage ("pt_BR", FilenameStyle.Weekly));
+			Assert.Equal ("French", SubtitleManager.FormatLanguage ("fr", FilenameStyle.Weekly));
+			Assert.Equal ("", SubtitleManager.FormatLanguage ("fr", FilenameStyle.Never));
+			Assert.Equal ("", SubtitleManager.FormatLanguage (null, FilenameStyle.Daily));
 
 			var core = app.Core;
 			Assert.True (core.HasSubtitleFor ("/v/Movie.mp4", new [] { "/v/Movie.mp4", "/v/Movie.en.srt" }));

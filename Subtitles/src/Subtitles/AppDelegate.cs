@@ -63,8 +63,8 @@ namespace Subtitles
 		{
 			Core.LanguageNameMode = preferences.GetFilenameStyle ();
 			Core.TextEncoding = preferences.GetSubtitleEncoding ();
-			Core.SortOrder = preferences.GetHearingImpaired ();
-			Core.OverwriteExisting = preferences.GetDownloadAllLanguages () && preferences.GetFilenameStyle () != Frequency.Never;
+			Core.HearingImpairedPreference = preferences.GetHearingImpaired ();
+			Core.DownloadAllLanguages = preferences.GetDownloadAllLanguages () && preferences.GetFilenameStyle () != FilenameStyle.Never;
 			string user, password;
 			if (!preferences.TryGetAccount (out user, out password)) {
 				user = null;

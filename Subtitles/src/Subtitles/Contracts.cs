@@ -12,10 +12,10 @@ namespace Subtitles {
 		void SetOverwriteExisting (bool overwrite);
 		bool GetStatusBarIcon ();
 		void SetStatusBarIcon (bool show);
-		Frequency GetFilenameStyle ();
-		void SetFilenameStyle (Frequency style);
-		Policy GetHearingImpaired ();
-		void SetHearingImpaired (Policy policy);
+		FilenameStyle GetFilenameStyle ();
+		void SetFilenameStyle (FilenameStyle style);
+		HearingImpairedPreference GetHearingImpaired ();
+		void SetHearingImpaired (HearingImpairedPreference policy);
 		bool GetDownloadAllLanguages ();
 		void SetDownloadAllLanguages (bool downloadAll);
 		/// <summary>

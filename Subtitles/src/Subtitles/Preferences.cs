@@ -74,22 +74,22 @@ namespace Subtitles {
 		/// <summary>
 		/// Language code ("video.en.srt") until the user picks another file name style.
 		/// </summary>
-		public Frequency GetFilenameStyle ()
+		public FilenameStyle GetFilenameStyle ()
 		{
-			return defaults[FilenamesKey] == null ? Frequency.Daily : (Frequency)(int)defaults.IntForKey (FilenamesKey);
+			return defaults[FilenamesKey] == null ? FilenameStyle.Daily : (FilenameStyle)(int)defaults.IntForKey (FilenamesKey);
 		}
 
-		public void SetFilenameStyle (Frequency style)
+		public void SetFilenameStyle (FilenameStyle style)
 		{
 			defaults.SetInt ((int)style, FilenamesKey);
 		}
 
-		public Policy GetHearingImpaired ()
+		public HearingImpairedPreference GetHearingImpaired ()
 		{
-			return (Policy)(int)defaults.IntForKey (HearingImpairedKey);
+			return (HearingImpairedPreference)(int)defaults.IntForKey (HearingImpairedKey);
 		}
 
-		public void SetHearingImpaired (Policy policy)
+		public void SetHearingImpaired (HearingImpairedPreference policy)
 		{
 			defaults.SetInt ((int)policy, HearingImpairedKey);
 		}

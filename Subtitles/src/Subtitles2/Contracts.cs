@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 namespace Subtitles2 {
-	public enum DisplayMode {
+	public enum SubtitleErrorKind {
 		Hidden = 0,
 		Visible = 1,
 		Compact = 2,
@@ -33,13 +33,19 @@ namespace Subtitles2 {
 		Level7 = 7,
 	}
 
-	public enum Frequency {
+	/// <summary>
+	/// Never puts no language in the file name, Daily its code, Weekly its English name.
+	/// </summary>
+	public enum FilenameStyle {
 		Never = 0,
 		Daily = 1,
 		Weekly = 2,
 	}
 
-	public enum Policy {
+	/// <summary>
+	/// Manual has no preference, Automatic puts hearing-impaired subtitles first, Scheduled last.
+	/// </summary>
+	public enum HearingImpairedPreference {
 		Manual = 0,
 		Automatic = 1,
 		Scheduled = 2,
@@ -64,6 +70,9 @@ namespace Subtitles2 {
 		void UnwatchFolder (string path);
 	}
 
+	/// <summary>
+	/// Load is a created file, Process a modified one, Save a renamed one.
+	/// </summary>
 	public enum FileChangeKind {
 		Start = 0,
 		Load = 1,
@@ -101,11 +110,12 @@ namespace Subtitles2 {
 	}
 
 	/// <summary>
+	/// Verbose asks for a hearing-impaired subtitle, Debug for a regular one.
 	/// Flags combine, so Verbose | Debug gives 3. None, which is 0, can never be detected with
 	/// HasFlag.
 	/// </summary>
 	[Flags]
-	public enum LogFlags {
+	public enum SubtitleKinds {
 		None = 0,
 		Verbose = 1,
 		Debug = 2,
@@ -123,7 +133,10 @@ namespace Subtitles2 {
 		void Error (string format, params object[] args);
 	}
 
-	public enum Stage {
+	/// <summary>
+	/// Initial is unknown, Middle a movie, Final a series.
+	/// </summary>
+	public enum MediaKind {
 		Initial = 0,
 		Middle = 1,
 		Final = 2,

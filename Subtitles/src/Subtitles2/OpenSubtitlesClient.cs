@@ -190,7 +190,7 @@ namespace Subtitles2
             return await Task.Run(() => new Tuple<string, long>(source.GetValue(), source.GetCount()));
         }
 
-        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByStreamAsync(Stream file, string title, LogFlags types = LogFlags.None)
+        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByStreamAsync(Stream file, string title, SubtitleKinds types = SubtitleKinds.None)
         {
             Tuple<string, long> info = null;
             if (file != null) {
@@ -199,7 +199,7 @@ namespace Subtitles2
             return await Search(info, title, types);
         }
 
-        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByVideoAsync(IValueProvider source, string title, LogFlags types = LogFlags.None)
+        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByVideoAsync(IValueProvider source, string title, SubtitleKinds types = SubtitleKinds.None)
         {
             Tuple<string, long> info = null;
             if (source != null) {
@@ -208,22 +208,22 @@ namespace Subtitles2
             return await Search(info, title, types);
         }
 
-        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByStreamNoQueryAsync(Stream file, LogFlags types = LogFlags.None)
+        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByStreamNoQueryAsync(Stream file, SubtitleKinds types = SubtitleKinds.None)
         {
             return await SearchByStreamAsync(file, null, types);
         }
 
-        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByVideoNoQueryAsync(IValueProvider source, LogFlags types = LogFlags.None)
+        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByVideoNoQueryAsync(IValueProvider source, SubtitleKinds types = SubtitleKinds.None)
         {
             return await SearchByVideoAsync(source, null, types);
         }
 
-        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByQueryAsync(string title, LogFlags types = LogFlags.None)
+        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByQueryAsync(string title, SubtitleKinds types = SubtitleKinds.None)
         {
             return await Search(null, title, types);
         }
 
-        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByImdbIdAsync(string path, string imdbId, int season = -1, int episode = -1, LogFlags types = LogFlags.None)
+        public async Task<Dictionary<string, List<SubtitleInfo>>> SearchByImdbIdAsync(string path, string imdbId, int season = -1, int episode = -1, SubtitleKinds types = SubtitleKinds.None)
         {
             if (!await EnsureLoggedInAsync()) {
                 return null;
@@ -291,7 +291,7 @@ namespace Subtitles2
 
         #region IMPLEMENTATION
 
-        async Task<Dictionary<string, List<SubtitleInfo>>> Search(Tuple<string, long> fileInfo, string title, LogFlags types)
+        async Task<Dictionary<string, List<SubtitleInfo>>> Search(Tuple<string, long> fileInfo, string title, SubtitleKinds types)
         {
             if (!await EnsureLoggedInAsync()) {
                 return null;
@@ -535,7 +535,7 @@ namespace Subtitles2
         /// regular entry (Debug). Without Languages, English is checked, as the query then asks
         /// for it.
         /// </summary>
-        bool ShouldSearch(IDictionary<string, List<SubtitleMatch>> results, LogFlags types)
+        bool ShouldSearch(IDictionary<string, List<SubtitleMatch>> results, SubtitleKinds types)
         {
             foreach (var lang in Languages ?? new string[] { "en" }) {
 
@@ -544,15 +544,15 @@ namespace Subtitles2
                     return true;
                 }
 
-                if (types.HasFlag(LogFlags.Verbose)) {
-                    var hearing = list.FindAll(JustPriority);
+                if (types.HasFlag(SubtitleKinds.Verbose)) {
+                    var hearing = list.FindAll(IsHearingImpaired);
                     if (hearing.Count == 0) {
                         return true;
                     }
                 }
 
-                if (types.HasFlag(LogFlags.Debug)) {
-                    var simple = list.FindAll(JustNormal);
+                if (types.HasFlag(SubtitleKinds.Debug)) {
+                    var simple = list.FindAll(IsRegular);
                     if (simple.Count == 0) {
                         return true;
                     }
@@ -582,12 +582,12 @@ namespace Subtitles2
             return b.Downloads - a.Downloads;
         }
 
-        static bool JustPriority(SubtitleMatch p)
+        static bool IsHearingImpaired(SubtitleMatch p)
         {
             return p.Subtitle.GetHearingImpaired();
         }
 
-        static bool JustNormal(SubtitleMatch p)
+        static bool IsRegular(SubtitleMatch p)
         {
             return !p.Subtitle.GetHearingImpaired();
         }

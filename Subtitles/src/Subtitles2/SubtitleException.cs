@@ -4,14 +4,14 @@ namespace Subtitles2
 {
 	public class SubtitleException : System.Exception
 	{
-		private DisplayMode Error;
+		private SubtitleErrorKind Error;
 		
 		public SubtitleException() {}
 		/// <summary>
-		/// The message comes from the DisplayMode value; kinds not listed in GetMessage give an
+		/// The message comes from the SubtitleErrorKind value; kinds not listed in GetMessage give an
 		/// empty message.
 		/// </summary>
-		public SubtitleException(DisplayMode error) : base(GetMessage(error)) {
+		public SubtitleException(SubtitleErrorKind error) : base(GetMessage(error)) {
 			this.Error = error;
 		}
 		
@@ -19,24 +19,24 @@ namespace Subtitles2
 		public SubtitleException(string message, System.Exception inner) : base(message, inner) {}
 
 		/// <summary>
-		/// Returns the default DisplayMode when the exception was built from a message rather than
+		/// Returns the default SubtitleErrorKind when the exception was built from a message rather than
 		/// a kind.
 		/// </summary>
-		public DisplayMode ErrorKind() {
+		public SubtitleErrorKind ErrorKind() {
 			return Error;
 		}
 		
-		private static string GetMessage(DisplayMode error){
+		private static string GetMessage(SubtitleErrorKind error){
 			var message = string.Empty;
 
 			switch (error) {
-			case DisplayMode.Hidden:
+			case SubtitleErrorKind.Hidden:
 				message = "No Internet connection";
 				break;
-			case DisplayMode.Visible:
+			case SubtitleErrorKind.Visible:
 				message = "OpenSubtitles is down";
 				break;
-			case DisplayMode.Compact:
+			case SubtitleErrorKind.Compact:
 				message = "No subtitles found";
 				break;
 			default:

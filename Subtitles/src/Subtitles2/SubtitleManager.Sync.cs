@@ -126,7 +126,7 @@ namespace Subtitles2
                         {
                             saved = true;
 
-                            if (!this.OverwriteExisting)
+                            if (!this.DownloadAllLanguages)
                             {
                                 break;
                             }

@@ -69,15 +69,15 @@ namespace Subtitles2
 
         public IListSink Listener { get; set; }
 
-        public Frequency LanguageNameMode { get; set; }
+        public FilenameStyle LanguageNameMode { get; set; }
 
-        public bool OverwriteExisting { get; set; }
+        public bool DownloadAllLanguages { get; set; }
 
         public ITextEncodingConverter EncodingConverter { get; set; }
 
         public SubtitleEncoding TextEncoding { get; set; }
 
-        public Policy SortOrder { get; set; }
+        public HearingImpairedPreference HearingImpairedPreference { get; set; }
 
         public OpenSubtitlesClient Api
         {
@@ -627,16 +627,16 @@ namespace Subtitles2
 
         private async Task<bool> SearchAsync(SourceFile item, Stream stream, bool force)
         {
-            LogFlags flags = LogFlags.None;
+            SubtitleKinds flags = SubtitleKinds.None;
 
-            switch (this.SortOrder)
+            switch (this.HearingImpairedPreference)
             {
-                case Policy.Automatic:
-                    flags = flags | LogFlags.Verbose;
+                case HearingImpairedPreference.Automatic:
+                    flags = flags | SubtitleKinds.Verbose;
                     break;
 
-                case Policy.Scheduled:
-                    flags = flags | LogFlags.Debug;
+                case HearingImpairedPreference.Scheduled:
+                    flags = flags | SubtitleKinds.Debug;
                     break;
             }
 
@@ -664,7 +664,7 @@ namespace Subtitles2
                             int season = -1;
                             int episode = -1;
 
-                            if (info.GetKind() == Stage.Final)
+                            if (info.GetKind() == MediaKind.Final)
                             {
                                 season = info.Season;
                                 if (info.Episodes != null && info.Episodes.Length > 0)
@@ -780,15 +780,15 @@ namespace Subtitles2
                 return;
             }
 
-            if (this.SortOrder != default(Policy))
+            if (this.HearingImpairedPreference != HearingImpairedPreference.Manual)
             {
                 int direction = 0;
 
-                if (this.SortOrder == Policy.Automatic)
+                if (this.HearingImpairedPreference == HearingImpairedPreference.Automatic)
                 {
                     direction = -1;
                 }
-                else if (this.SortOrder == Policy.Scheduled)
+                else if (this.HearingImpairedPreference == HearingImpairedPreference.Scheduled)
                 {
                     direction = 1;
                 }
@@ -1539,7 +1539,7 @@ namespace Subtitles2
             return extensions;
         }
 
-        public static string FormatLanguage(string language, Frequency mode)
+        public static string FormatLanguage(string language, FilenameStyle mode)
         {
             if (!string.IsNullOrEmpty(language))
             {
@@ -1547,13 +1547,13 @@ namespace Subtitles2
 
                 switch (mode)
                 {
-                    case Frequency.Never:
+                    case FilenameStyle.Never:
                         return string.Empty;
 
-                    case Frequency.Daily:
+                    case FilenameStyle.Daily:
                         return language;
 
-                    case Frequency.Weekly:
+                    case FilenameStyle.Weekly:
                         try
                         {
                             CultureInfo culture = new CultureInfo(language);

@@ -333,7 +333,7 @@ namespace Subtitles2
 
 		[DataMember(Name = "kind")]
 		internal string Kind;
-		public Stage GetKind()
+		public MediaKind GetKind()
 		{
 			{
 				// Maps "movie" to Middle and "series" to Final; a missing or unknown kind,
@@ -341,11 +341,11 @@ namespace Subtitles2
 				switch (Kind)
 				{
 					case "movie":
-						return Stage.Middle;
+						return MediaKind.Middle;
 					case "series":
-						return Stage.Final;
+						return MediaKind.Final;
 					default:
-						return Stage.Initial;
+						return MediaKind.Initial;
 				}
 			}
 		}

@@ -502,8 +502,8 @@ namespace App.Embedding
             };
             
             HearingImpairedMenu.Activated += delegate {
-                Policy index = (Policy)((int)HearingImpairedMenu.IndexOfSelectedItem);
-                if (PriorityExtensions.IsValid(index) && Preferences != null) {
+                HearingImpairedPreference index = (HearingImpairedPreference)((int)HearingImpairedMenu.IndexOfSelectedItem);
+                if (HearingImpairedPreferenceExtensions.IsValid(index) && Preferences != null) {
                     Preferences.SetHearingImpaired(index);
                 }
             };
@@ -542,15 +542,15 @@ namespace App.Embedding
 		{
             // Menu index maps to the stored option: 0 Never, 1 Daily, 2 Weekly; any other index
             // falls back to Never.
-            var num = Frequency.Never;
+            var num = FilenameStyle.Never;
             switch (SubtitleFilenamesMenu.IndexOfSelectedItem) {
                 case 0L:
                     break;
                 case 1L:
-                    num = Frequency.Daily;
+                    num = FilenameStyle.Daily;
                     break;
                 case 2L:
-                    num = Frequency.Weekly;
+                    num = FilenameStyle.Weekly;
                     break;
                 default:
                     break;

@@ -1,8 +1,8 @@
 namespace Subtitles2 {
-  public static class PriorityExtensions {
+  public static class FilenameStyleExtensions {
     /// <summary>
     /// Accepts only the underlying values 0 to 2 inclusive; any other cast integer is rejected.
     /// </summary>
-    public static bool IsValid(this Policy c)=>(int)c >=0 && (int)c <=2;
+    public static bool IsValid(this FilenameStyle c)=>(int)c >=0 && (int)c <=2;
   }
 }
