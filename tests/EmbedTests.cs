@@ -48,7 +48,7 @@ namespace Subtitles.Tests
 
 			// Over a slow link the time remaining shown counts down as the bytes arrive.
 			var url = typeof (Subtitles2.SubtitleManager).GetField ("ffmpegUrl", BindingFlags.NonPublic | BindingFlags.Instance);
-			var real = AppFixture.OnMain (() => app.Core.GetFfmpegPathsAsync ()).Result.Item1;
+			var real = AppFixture.OnMain (() => app.Core.GetFfmpegDownloadAsync ()).Result.Item1;
 			var label = Outlet<NSTextField> (c, "ProgressLabel");
 			var remaining = new System.Collections.Generic.List<int> ();
 			var mark = Tee.Length;
@@ -128,7 +128,7 @@ namespace Subtitles.Tests
 
 			// The backend names a SHA-1 the downloaded executable does not have.
 			var sha1 = typeof (Subtitles2.SubtitleManager).GetField ("ffmpegSha1", BindingFlags.NonPublic | BindingFlags.Instance);
-			Assert.NotNull (AppFixture.OnMain (() => app.Core.GetFfmpegPathsAsync ()).Result);
+			Assert.NotNull (AppFixture.OnMain (() => app.Core.GetFfmpegDownloadAsync ()).Result);
 			var right = AppFixture.OnMain (() => sha1.GetValue (app.Core));
 			var shaFile = Path.Combine (InstallFolder, "ffmpeg.sha1");
 			var installed = File.Exists (shaFile) ? File.ReadAllText (shaFile) : null;

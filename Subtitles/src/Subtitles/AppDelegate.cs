@@ -51,7 +51,7 @@ namespace Subtitles
 			requests.Manager = Core;
 			ApplyPreferences ();
 			mainWindowController.DropView.FilesDropped = Core.AddPaths;
-			mainWindowController.DropView.CanDropFiles = Core.AnyHasSubtitles;
+			mainWindowController.DropView.CanDropFiles = Core.CanAddAny;
 			NSUserNotificationCenter.DefaultUserNotificationCenter.Delegate = new NotificationCenterDelegate (this);
 		}
 

@@ -77,7 +77,7 @@ namespace Subtitles
 			set {
 				request = value;
 				if (IgnoreButton != null) {
-					IgnoreButton.Hidden = !request.IsLoaded ();
+					IgnoreButton.Hidden = !request.IsFromWatchedFolder ();
 				}
 				string aa = RequestErrorExtensions.GetErrorMessage (request);
 				if (ErrorLabel != null) {

@@ -35,7 +35,7 @@ namespace Subtitles2 {
     }
 
     [DataContract]
-    internal class CaptionData {
+    internal class ReplacementRules {
         [DataMember(Name = "text")]
         internal ReplaceRule[] Text;
         
@@ -58,13 +58,13 @@ namespace Subtitles2 {
         internal string[] Providers;
         
         [DataMember(Name = "token")]
-        internal string Token;
+        internal string OpenSubtitlesUserAgent;
         
         [DataMember(Name = "token2")]
-        internal string Token2;
+        internal string SubtitlesIoPublicKey;
         
         [DataMember(Name = "token3")]
-        internal string Token3;
+        internal string SubtitlesIoPrivateKey;
         
         [DataMember(Name = "key")]
         internal string Key;

@@ -30,7 +30,7 @@ namespace Subtitles2 {
         /// <summary>
         /// Returns a snapshot copy; safe to call while the scan still adds paths.
         /// </summary>
-        public string[] GetFoundApps() {
+        public string[] GetFoundVideos() {
             lock (foundPaths) {
                 return foundPaths.ToArray();
             }

@@ -141,16 +141,16 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets a value indicating whether this instance is loaded.
+    /// Gets a value indicating whether this instance was found in a watched folder.
     /// </summary>
-    bool isLoaded;
+    bool isFromWatchedFolder;
 
-    public bool IsLoaded () {
-      return this.isLoaded;
+    public bool IsFromWatchedFolder () {
+      return this.isFromWatchedFolder;
     }
 
-    internal void SetLoaded (bool loaded) {
-      this.isLoaded = loaded;
+    internal void SetFromWatchedFolder (bool fromWatchedFolder) {
+      this.isFromWatchedFolder = fromWatchedFolder;
     }
 
     /// <summary>

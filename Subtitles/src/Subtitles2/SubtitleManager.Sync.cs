@@ -48,7 +48,7 @@ namespace Subtitles2
 
             if (token.Providers != null && Array.IndexOf(token.Providers, "sio") >= 0)
             {
-                this.subtitlesClient = new SubtitlesClient(token.Token2, token.Token3);
+                this.subtitlesClient = new SubtitlesClient(token.SubtitlesIoPublicKey, token.SubtitlesIoPrivateKey);
                 this.subtitlesClient.Options = this.platform.GetTransform();
             }
 

@@ -27,7 +27,7 @@ namespace Subtitles2
         private readonly IUpdateStore platform;
         private string[] watchedPaths;
         private bool allowReplace;
-        private CaptionData replacements;
+        private ReplacementRules replacements;
         private byte[][] replacementPatterns;
         private AuthTokenResponse authToken;
         private string ffmpegUrl;
@@ -272,7 +272,7 @@ namespace Subtitles2
             this.ScanPaths(paths, false);
         }
 
-        public void ScanPaths(string[] paths, bool loaded)
+        public void ScanPaths(string[] paths, bool fromWatchedFolder)
         {
             List<string> files = this.CollectFiles(paths);
             List<SourceFile> added = new List<SourceFile>();
@@ -280,7 +280,7 @@ namespace Subtitles2
             foreach (string file in files)
             {
                 SourceFile item = new SourceFile(file);
-                item.SetLoaded(loaded);
+                item.SetFromWatchedFolder(fromWatchedFolder);
 
                 added.Add(item);
             }
@@ -472,7 +472,7 @@ namespace Subtitles2
 
             List<string> found = new List<string>();
 
-            if (scanner.GetFoundApps() != null)
+            if (scanner.GetFoundVideos() != null)
             {
                 Dictionary<string, SourceFile> index = new Dictionary<string, SourceFile>();
                 foreach (SourceFile item in this.GetItems())
@@ -480,7 +480,7 @@ namespace Subtitles2
                     index[item.SourcePath()] = item;
                 }
 
-                foreach (string path in scanner.GetFoundApps())
+                foreach (string path in scanner.GetFoundVideos())
                 {
                     if (index.ContainsKey(path))
                     {
@@ -1278,9 +1278,9 @@ namespace Subtitles2
 
         private async void LoadReplacements()
         {
-            Tuple<object, string> result = await SubtitleApi.FetchTypedAsync(this.platform, "replacements", typeof(CaptionData));
+            Tuple<object, string> result = await SubtitleApi.FetchTypedAsync(this.platform, "replacements", typeof(ReplacementRules));
 
-            this.replacements = result == null ? null : result.Item1 as CaptionData;
+            this.replacements = result == null ? null : result.Item1 as ReplacementRules;
 
             if (this.replacements != null && this.replacements.Text != null)
             {
@@ -1431,7 +1431,7 @@ namespace Subtitles2
             return false;
         }
 
-        public bool AnyHasSubtitles(string[] paths)
+        public bool CanAddAny(string[] paths)
         {
             bool found = false;
 
@@ -1462,9 +1462,9 @@ namespace Subtitles2
             return found;
         }
 
-        public bool HasSubtitle(string path)
+        public bool CanAdd(string path)
         {
-            return this.AnyHasSubtitles(new string[] { path });
+            return this.CanAddAny(new string[] { path });
         }
 
         public bool IsCandidate(string path, bool acceptAll)
@@ -1583,9 +1583,9 @@ namespace Subtitles2
 
             string token = null;
 
-            if (this.authToken != null && !string.IsNullOrEmpty(this.authToken.Token))
+            if (this.authToken != null && !string.IsNullOrEmpty(this.authToken.OpenSubtitlesUserAgent))
             {
-                token = this.authToken.Token;
+                token = this.authToken.OpenSubtitlesUserAgent;
             }
 
             return new OpenSubtitlesClient(token);
@@ -1596,7 +1596,7 @@ namespace Subtitles2
             return SubtitleApi.BaseUrl;
         }
 
-        public async Task<Tuple<string, string>> GetFfmpegPathsAsync()
+        public async Task<Tuple<string, string>> GetFfmpegDownloadAsync()
         {
             if (string.IsNullOrEmpty(this.ffmpegUrl) || string.IsNullOrEmpty(this.ffmpegSha1))
             {

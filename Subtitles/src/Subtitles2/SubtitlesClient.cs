@@ -25,7 +25,7 @@ namespace Subtitles2
 		private readonly string publicKey;
 		private readonly byte[] privateKey;
 
-		private static byte[] U(string s)
+		private static byte[] Utf8(string s)
 		{
 			return Encoding.UTF8.GetBytes(s);
 		}
@@ -37,7 +37,7 @@ namespace Subtitles2
 		public SubtitlesClient(string publicKey, string privateKey)
 		{
 			this.publicKey = publicKey;
-			this.privateKey = U(privateKey);
+			this.privateKey = Utf8(privateKey);
 		}
 
 		public IDataTransform Options
@@ -112,7 +112,7 @@ namespace Subtitles2
 			items.Sort((l, r) => StringComparer.Ordinal.Compare(l, r));
 
 			var input = String.Join("&", items);
-			var inputBytes = U(input);
+			var inputBytes = Utf8(input);
 
 			// Options must be set before any request, or this throws; it turns the private key and
 			// the sorted parameter bytes into the signature.
@@ -260,7 +260,7 @@ namespace Subtitles2
 			// string.
 			if (post)
 			{
-				var postContent = new ByteArrayContent(U(args));
+				var postContent = new ByteArrayContent(Utf8(args));
 				postContent.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
 				return await httpClient.PostAsync(url, postContent);
 			}

@@ -67,7 +67,7 @@ namespace App.Embedding {
 		public override void AwakeFromNib () {
 			base.AwakeFromNib();
 			if (Core != null) {
-				Core.GetFfmpegPathsAsync();
+				Core.GetFfmpegDownloadAsync();
 			}
 			ControlLayoutExtensions.ResizeToFit(SelectSubtitleButton, OptionFlags.Enabled, new NSView[] { InputContainer });
 			ControlLayoutExtensions.ResizeToFit(EmbedButton, new NSView[0]);
@@ -232,7 +232,7 @@ namespace App.Embedding {
 			StopWork();
 			((NSView) OutputContainerView.Animator).AlphaValue = 0;
 
-			Tuple<String, String> ffmpegPaths = await Core.GetFfmpegPathsAsync();
+			Tuple<String, String> ffmpegPaths = await Core.GetFfmpegDownloadAsync();
 			prepareToEncode = new FfmpegDownloader( ffmpegPaths?.Item1, ffmpegPaths?.Item2);
 
 			// Fails only when neither a configured path nor an installed copy exists. A missing
