@@ -76,7 +76,7 @@ namespace Subtitles
 			Core.SyncWithPlatform ();
 			if (preferences.GetStatusBarIcon () && statusItem == null) {
 				statusItem = NSStatusBar.SystemStatusBar.CreateStatusItem (NSStatusItemLength.Square);
-				statusItem.Button.Image = IconFactory.CreateLargeRingIcon (NSColor.Black);
+				statusItem.Button.Image = IconFactory.CreateLargeCheckIcon (NSColor.Black);
 				statusItem.Button.Activated += delegate {
 					NSApplication.SharedApplication.ActivateIgnoringOtherApps (true);
 					mainWindowController.Window.MakeKeyAndOrderFront (this);
@@ -147,7 +147,7 @@ namespace Subtitles
 
 			public override void DidActivateNotification (NSUserNotificationCenter center, NSUserNotification notification)
 			{
-				Notifications.ActivateJobWindow (notification, owner.embedWindows);
+				Notifications.ActivateEmbedWindow (notification, owner.embedWindows);
 			}
 
 			public override bool ShouldPresentNotification (NSUserNotificationCenter center, NSUserNotification notification)

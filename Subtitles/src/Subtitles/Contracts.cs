@@ -59,7 +59,7 @@ namespace Subtitles {
 	/// a mask rather than by equality.
 	/// </summary>
 	[Flags]
-	public enum OptionFlags {
+	public enum ResizeToFitOptions {
 		None = 0,
 		Enabled = 1,
 	}

@@ -197,11 +197,11 @@ namespace Subtitles
         public static bool ResizeToFit(this NSControl control,
             params NSView[] siblings /* needs to move horizontally */)
         {
-            return control.ResizeToFit(OptionFlags.None, siblings);
+            return control.ResizeToFit(ResizeToFitOptions.None, siblings);
         }
 
         public static bool ResizeToFit(this NSControl control,
-            OptionFlags resizingOptions, params NSView[] siblings /* needs to move horizontally */)
+            ResizeToFitOptions resizingOptions, params NSView[] siblings /* needs to move horizontally */)
         {
             var extraWidthMargin = 3; // NSButton has a 3px extra width margin around
             if (control is NSTextField) extraWidthMargin = 0; // NSTextField no extra margin
@@ -244,7 +244,7 @@ namespace Subtitles
                         }
                         // With this option, each sibling also shrinks by the same amount, so the
                         // total width is kept.
-                        if (resizingOptions.HasFlag(OptionFlags.Enabled))
+                        if (resizingOptions.HasFlag(ResizeToFitOptions.Enabled))
                         {
                             frame.Width -= diff;
                         }

@@ -62,15 +62,15 @@ namespace Subtitles
 	}
 
 	[Register("HintTextViewController")]
-	public class HintViewController : NSViewController
+	public class HintTextViewController : NSViewController
 	{
-		public HintViewController(IntPtr handle) : base (handle)
+		public HintTextViewController(IntPtr handle) : base (handle)
 		{
 			Init ();
 		}
 
 		[Export("initWithCoder:")]
-		public HintViewController(NSCoder coder) : base (coder)
+		public HintTextViewController(NSCoder coder) : base (coder)
 		{
 			Init ();
 		}
@@ -78,7 +78,7 @@ namespace Subtitles
 		/// <summary>
 		/// Loads the view from the nib named HintTextView in the main bundle.
 		/// </summary>
-		public HintViewController() : base("HintTextView", NSBundle.MainBundle)
+		public HintTextViewController() : base("HintTextView", NSBundle.MainBundle)
 		{
 			Init ();
 		}

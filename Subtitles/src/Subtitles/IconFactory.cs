@@ -9,7 +9,7 @@ namespace Subtitles {
 	/// first.
 	/// </summary>
 	public static class IconFactory {
-		public static NSImage CreateLargeRingIcon (NSColor color) {
+		public static NSImage CreateLargeCheckIcon (NSColor color) {
 			NSImage image = new NSImage(new CGSize(22, 22));
 			image.LockFocus();
 			CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
@@ -23,16 +23,15 @@ namespace Subtitles {
 		}
 
 		/// <summary>
-		/// Despite its name, this draws whatever DrawPauseBars paints: two small bars inside the
-		/// same ring as the check badge.
+		/// Draws the alert badge: an exclamation mark inside the same ring as the check badge.
 		/// </summary>
-		public static NSImage CreateLargePauseIcon (NSColor color) {
+		public static NSImage CreateLargeAlertIcon (NSColor color) {
 			NSImage image = new NSImage(new CGSize(22, 22));
 			image.LockFocus();
 			CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
 			context.TranslateCTM(0, 22);
 			context.ScaleCTM(1, -1);
-			DrawPauseBars(color);
+			DrawAlertBadge(color);
 			image.UnlockFocus();
 			return image;
 		}
@@ -41,7 +40,7 @@ namespace Subtitles {
 		/// Draws the round play button at 14 by 14 points; the flip puts y = 0 at the top, which
 		/// points the triangle rightward either way.
 		/// </summary>
-		public static NSImage CreateSmallStatusIcon (NSColor backgroundColor, NSColor foregroundColor) {
+		public static NSImage CreateSmallPlayIcon (NSColor backgroundColor, NSColor foregroundColor) {
 			NSImage image = new NSImage(new CGSize(14, 14));
 			image.LockFocus();
 			CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
@@ -53,16 +52,16 @@ namespace Subtitles {
 		}
 
 		/// <summary>
-		/// DrawStrokedGlyph saves and restores the context itself, so this flip stays in effect
-		/// around its own scaling.
+		/// DrawHearingImpairedGlyph saves and restores the context itself, so this flip stays in
+		/// effect around its own scaling.
 		/// </summary>
-		public static NSImage CreateSmallGlyphIcon (NSColor color) {
+		public static NSImage CreateSmallHearingImpairedIcon (NSColor color) {
 			NSImage image = new NSImage(new CGSize(14, 14));
 			image.LockFocus();
 			CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
 			context.TranslateCTM(0, 14);
 			context.ScaleCTM(1, -1);
-			DrawStrokedGlyph(color);
+			DrawHearingImpairedGlyph(color);
 			image.UnlockFocus();
 			return image;
 		}
@@ -113,7 +112,7 @@ namespace Subtitles {
 			path.Fill();
 		}
 
-		public static void DrawPauseBars (NSColor color) {
+		public static void DrawAlertBadge (NSColor color) {
 			NSBezierPath path = new NSBezierPath();
 			// A 2 by 6 bar from y 6 to 12 and a 2 by 2 square from y 14 to 16, both spanning x 10
 			// to 12, centred on the 22-point ring.
@@ -170,7 +169,7 @@ namespace Subtitles {
 			triangle.Fill();
 		}
 
-		public static void DrawStrokedGlyph (NSColor color) {
+		public static void DrawHearingImpairedGlyph (NSColor color) {
 			CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
 			context.SaveState();
 			// Transforms compose: the path's units are scaled by 0.1 and then by 0.78, so 0.078

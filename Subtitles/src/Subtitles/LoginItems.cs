@@ -81,7 +81,7 @@ namespace Subtitles
 		/// Matches by exact string equality with each item's Url, so a path in a different form,
 		/// for example without a trailing slash, will not match.
 		/// </summary>
-		public static bool ContainsPath (string url)
+		public static bool ContainsUrl (string url)
 		{
 			using (var list = OpenSessionList ()) {
 				if (list != null) {
@@ -101,7 +101,7 @@ namespace Subtitles
 		public static bool IsRegisteredAsLoginItem()
 		{
 			string path = NSBundle.MainBundle.BundleUrl.ToString();
-			return ContainsPath (path);
+			return ContainsUrl (path);
 		}
 
 		/// <summary>
@@ -110,9 +110,9 @@ namespace Subtitles
 		/// </summary>
 		public static bool SetLoginItem (bool addToStart)
 		{
-			// The bundle URL string is the same key that ContainsPath and Remove compare against.
+			// The bundle URL string is the same key that ContainsUrl and Remove compare against.
 			string path = NSBundle.MainBundle.BundleUrl.ToString();
-			if (addToStart && !ContainsPath (path)) {
+			if (addToStart && !ContainsUrl (path)) {
 				using (var list = OpenSessionList ()) {
 					if (list != null) {
 						var item = new LoginItem();
@@ -122,7 +122,7 @@ namespace Subtitles
 						return false;
 					}
 				}
-			} else if (!addToStart && ContainsPath (path)) {
+			} else if (!addToStart && ContainsUrl (path)) {
 				using (var list = OpenSessionList ()) {
 					if (list != null) {
 						return list.Remove (path);
@@ -141,7 +141,7 @@ namespace Subtitles
 		{
 		}
 
-		public string Path { get; set; }
+		public string DisplayName { get; set; }
 
 		public string Url { get; set; }
 
@@ -170,8 +170,8 @@ namespace Subtitles
 			NSString name = null;
 			NSUrl url = null;
 			NSDictionary hiddenProperty = null;
-			if (!String.IsNullOrEmpty (item.Path)) {
-				name = new NSString (item.Path);
+			if (!String.IsNullOrEmpty (item.DisplayName)) {
+				name = new NSString (item.DisplayName);
 			}
 			if (!String.IsNullOrEmpty (item.Url)) {
 				url = new NSUrl (item.Url);

@@ -70,7 +70,6 @@ namespace Subtitles
             /// </summary>
             None = 1U << 0,
             Viewer = 1U << 1,
-            Movie = Viewer,
             Editor = 1U << 2,
             Shell = 1U << 3,
 

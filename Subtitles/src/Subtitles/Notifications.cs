@@ -29,7 +29,7 @@ namespace Subtitles
 
 		/// <summary>
 		/// The output file name is stored in UserInfo so a click on the notification can find its
-		/// job window again; returns false when nothing was delivered.
+		/// embed window again; returns false when nothing was delivered.
 		/// </summary>
 		public static bool NotifyEncodingFinished (EmbedWindowController aa)
 		{
@@ -49,7 +49,7 @@ namespace Subtitles
 		/// Brings forward only the first window whose output file matches the stored name;
 		/// notifications without that key are ignored.
 		/// </summary>
-		public static void ActivateJobWindow (NSUserNotification aa, IEnumerable<EmbedWindowController> ab)
+		public static void ActivateEmbedWindow (NSUserNotification aa, IEnumerable<EmbedWindowController> ab)
 		{
 			if (aa.UserInfo != null) {
 				var ac = aa.UserInfo.ObjectForKey (FilenameKey);

@@ -34,7 +34,7 @@ namespace Subtitles
 				LoginItems.CFRelease (url);
 				var name = LoginItems.SharedFileListItemCopyDisplayName (entry);
 				if (name != IntPtr.Zero) {
-					item.Path = ObjCRuntime.Runtime.GetNSObject (name).ToString ();
+					item.DisplayName = ObjCRuntime.Runtime.GetNSObject (name).ToString ();
 					LoginItems.CFRelease (name);
 				}
 				var hidden = LoginItems.SharedFileListItemCopyProperty (entry, LoginItems.LoginItemHidden.Handle);

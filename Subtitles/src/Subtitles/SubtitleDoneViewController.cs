@@ -12,7 +12,7 @@ namespace Subtitles
 	public class SubtitleDoneView : NSView
 	{
 		NSTextField textLabel;
-		string K;
+		string savedText;
 
 		public SubtitleDoneView (IntPtr aa) : base (aa)
 		{
@@ -66,14 +66,14 @@ namespace Subtitles
 		public override void MouseEntered (NSEvent aa)
 		{
 			NSButton ab = (NSButton)aa.TrackingArea.UserInfo ["button"];
-			K = GetTextLabel ().StringValue;
+			savedText = GetTextLabel ().StringValue;
 			GetTextLabel ().StringValue = ab.ToolTip;
 			base.MouseEntered (aa);
 		}
 
 		public override void MouseExited (NSEvent aa)
 		{
-			GetTextLabel ().StringValue = K ?? string.Empty;
+			GetTextLabel ().StringValue = savedText ?? string.Empty;
 			base.MouseExited (aa);
 		}
 	}
@@ -134,8 +134,8 @@ namespace Subtitles
 
 			View.SetTextLabel (LanguageLabel);
 
-			PlayButton.Image = IconFactory.CreateSmallStatusIcon (IconFactory.DarkGrayColor (), IconFactory.WhiteColor ());
-			PlayButton.AlternateImage = IconFactory.CreateSmallStatusIcon (IconFactory.MidGrayColor (), IconFactory.LightGrayColor ());
+			PlayButton.Image = IconFactory.CreateSmallPlayIcon (IconFactory.DarkGrayColor (), IconFactory.WhiteColor ());
+			PlayButton.AlternateImage = IconFactory.CreateSmallPlayIcon (IconFactory.MidGrayColor (), IconFactory.LightGrayColor ());
 			RevealButton.Activated += HandleRevealFile;
 			ResultsButton.Activated += HandleMoreResults;
 			PlayButton.Activated += HandlePlay;
@@ -255,7 +255,7 @@ namespace Subtitles
 		void HandlePlay (object sender, EventArgs e)
 		{
 			if (Request != null) {
-				string[] apps = NativeMethods.GetApplications (Request.SourcePath (), NativeMethods.RoleMask.Movie);
+				string[] apps = NativeMethods.GetApplications (Request.SourcePath (), NativeMethods.RoleMask.Viewer);
 				if (apps != null) {
 					List<string> matchingApps = new List<string> ();
 					foreach (string app in apps) {

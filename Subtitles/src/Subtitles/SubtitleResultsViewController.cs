@@ -218,7 +218,7 @@ namespace Subtitles
 			}
 		}
 
-		static readonly nint LEFT_RIGHT_PADDING = (nint)42;
+		static readonly nint HearingImpairedIconTag = 42;
 
 		void HandleDownload (object sender, EventArgs e)
 		{
@@ -391,13 +391,12 @@ namespace Subtitles
 				cell.TextField.BackgroundColor = NSColor.Clear;
 
 				if (file.IsHearingImpaired ()) {
-					// The tag is only used as a marker for finding the hearing-impaired icon in a
-					// reused cell. Its value as padding plays no part here.
-					NSImageView iconView = cell.ViewWithTag (LEFT_RIGHT_PADDING) as NSImageView;
+					// The tag marks the hearing-impaired icon, so a reused cell finds it again.
+					NSImageView iconView = cell.ViewWithTag (HearingImpairedIconTag) as NSImageView;
 					if (iconView == null) {
 						iconView = new NSImageView ();
-						iconView.Image = IconFactory.CreateSmallGlyphIcon (NSColor.FromDeviceWhite ((nfloat)0.5882353f, 1));
-						iconView.Tag = LEFT_RIGHT_PADDING;
+						iconView.Image = IconFactory.CreateSmallHearingImpairedIcon (NSColor.FromDeviceWhite ((nfloat)0.5882353f, 1));
+						iconView.Tag = HearingImpairedIconTag;
 						iconView.ToolTip = Localizer.Localize ("Hearing Impaired");
 						iconView.AutoresizingMask = NSViewResizingMask.HeightSizable;
 						cell.TextField.Superview.AddSubview (iconView);
@@ -414,7 +413,7 @@ namespace Subtitles
 				} else {
 					// Reused cells can still carry an icon from an earlier row. The icon is
 					// removed and its width is given back to the text field.
-					NSView iconView = cell.ViewWithTag (LEFT_RIGHT_PADDING) as NSView;
+					NSView iconView = cell.ViewWithTag (HearingImpairedIconTag) as NSView;
 					if (iconView != null) {
 						CGRect rect = cell.TextField.Frame;
 						rect.Width += iconView.Frame.Width;

@@ -69,7 +69,7 @@ namespace App.Embedding {
 			if (Core != null) {
 				Core.GetFfmpegDownloadAsync();
 			}
-			ControlLayoutExtensions.ResizeToFit(SelectSubtitleButton, OptionFlags.Enabled, new NSView[] { InputContainer });
+			ControlLayoutExtensions.ResizeToFit(SelectSubtitleButton, ResizeToFitOptions.Enabled, new NSView[] { InputContainer });
 			ControlLayoutExtensions.ResizeToFit(EmbedButton, new NSView[0]);
 			ProgressContainerView.AlphaValue = 0f;
 			OutputContainerView.AlphaValue = 0f;
@@ -80,8 +80,8 @@ namespace App.Embedding {
 			SelectSubtitleButton.Activated += OnSelectSubtitleFile;
 			EmbedButton.Activated += OnEmbedSubtitle;
 			StopButton.Activated += OnStopButtonClick;
-			PlayButton.Image = IconFactory.CreateSmallStatusIcon(IconFactory.DarkGrayColor(), IconFactory.WhiteColor());
-			PlayButton.AlternateImage = IconFactory.CreateSmallStatusIcon(IconFactory.MidGrayColor(), IconFactory.LightGrayColor());
+			PlayButton.Image = IconFactory.CreateSmallPlayIcon(IconFactory.DarkGrayColor(), IconFactory.WhiteColor());
+			PlayButton.AlternateImage = IconFactory.CreateSmallPlayIcon(IconFactory.MidGrayColor(), IconFactory.LightGrayColor());
 			PlayButton.Activated += OnPlayButtonClick;
 			ShowInFinderButton.Activated += OnFinderButtonClick;
 			EmbedWindowView.SetPrimaryLabel(ProgressLabel);
@@ -96,9 +96,9 @@ namespace App.Embedding {
 			SubtitleFilename = SubtitleFilename;
 		}
 
-		public new SubtitleWindow Window {
+		public new EmbedWindow Window {
 			get {
-				return (base.Window as SubtitleWindow);
+				return (base.Window as EmbedWindow);
 			}
 		}
 		

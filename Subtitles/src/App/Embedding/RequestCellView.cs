@@ -118,7 +118,7 @@ namespace App.Embedding
 					break;
 				case RequestState.Forced:
 					progressView.RemoveFromSuperview();
-					button.Image = IconFactory.CreateLargePauseIcon(MainWindow.LightTextColor);
+					button.Image = IconFactory.CreateLargeAlertIcon(MainWindow.LightTextColor);
 					AddButton ();
 					// A failed request closes any open results popover.
 					if (resultsController != null) {
@@ -127,7 +127,7 @@ namespace App.Embedding
 					break;
 				case RequestState.Auto:
 					progressView.RemoveFromSuperview();
-					button.Image = IconFactory.CreateLargeRingIcon (MainWindow.LightTextColor);
+					button.Image = IconFactory.CreateLargeCheckIcon (MainWindow.LightTextColor);
 					AddButton ();
 					break;
 			}

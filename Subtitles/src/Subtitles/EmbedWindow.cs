@@ -11,14 +11,14 @@ namespace Subtitles
 	/// Adds no behaviour; it only registers the window class for the nib.
 	/// </summary>
 	[Register("EmbedWindow")]
-	public class SubtitleWindow : NSWindow
+	public class EmbedWindow : NSWindow
 	{
-		public SubtitleWindow(IntPtr handle) : base (handle)
+		public EmbedWindow(IntPtr handle) : base (handle)
 		{
 		}
 
 		[Export("initWithCoder:")]
-		public SubtitleWindow(NSCoder coder) : base (coder)
+		public EmbedWindow(NSCoder coder) : base (coder)
 		{
 		}
 
