@@ -15,7 +15,7 @@ namespace Subtitles2 {
 	}
 
 	public interface IDataTransform {
-		byte[] Transform (byte[] data, byte[] key);
+		byte[] Transform (byte[] key, byte[] data);
 	}
 
 	/// <summary>

@@ -24,18 +24,18 @@ namespace App.Embedding {
 		string subtitleFilename;
 		string outputFilename;
 		SubtitleEncoder encoder;
-		FfmpegDownloader prepareToEncode;
+		FfmpegDownloader downloader;
 		SubtitleManager core;
 
 		#region Constructors
 
 		// Called when created from unmanaged code
-		public EmbedWindowController (IntPtr d) : base(d) {
+		public EmbedWindowController (IntPtr handle) : base(handle) {
 		}
 		
 		// Called when created directly from a XIB file
 		[Export("initWithCoder:")]
-		public EmbedWindowController (NSCoder d) : base(d) {
+		public EmbedWindowController (NSCoder coder) : base(coder) {
 		}
 		
 		// Call to load from the XIB/NIB file
@@ -75,7 +75,7 @@ namespace App.Embedding {
 			OutputContainerView.AlphaValue = 0f;
 			ActionLabel.StringValue = String.Empty;
 			Window.WillClose += OnWindowWillClose;
-			Window.WindowShouldClose += ApplicationShouldTerminateAfterLastWindowClosed;
+			Window.WindowShouldClose += OnWindowShouldClose;
 			ProgressLabel.StringValue = String.Empty;
 			SelectSubtitleButton.Activated += OnSelectSubtitleFile;
 			EmbedButton.Activated += OnEmbedSubtitle;
@@ -127,7 +127,7 @@ namespace App.Embedding {
 				if (SubtitlesLabel != null && subtitleFilename != null) {
 					SubtitlesLabel.StringValue = Path.GetFileName(subtitleFilename) ?? string.Empty;
 				}
-				UpdateSubtitleFile();
+				UpdateControls();
 			}
 		}
 		
@@ -139,7 +139,7 @@ namespace App.Embedding {
 			get {
 				// Work counts as running while either the downloader or the encoder exists. Every
 				// path that ends the work must clear both.
-				return (prepareToEncode != null) || (encoder != null);
+				return (downloader != null) || (encoder != null);
 			}
 		}
 		
@@ -159,9 +159,9 @@ namespace App.Embedding {
 		/// becomes false.
 		/// </summary>
 		void StopWork () {
-			if (null != prepareToEncode) {
-				prepareToEncode.Cancel();
-				prepareToEncode = null;
+			if (null != downloader) {
+				downloader.Cancel();
+				downloader = null;
 			}
 			if (encoder != null) {
 				encoder.Stop();
@@ -183,7 +183,7 @@ namespace App.Embedding {
 		/// Embedding needs a chosen subtitle file and no running work. Each outlet is checked
 		/// because this can run before the nib has loaded.
 		/// </summary>
-		void UpdateSubtitleFile ()
+		void UpdateControls ()
 		{
 			if (EmbedButton != null) {
 				EmbedButton.Enabled = !String.IsNullOrEmpty(subtitleFilename) && !IsWorking;
@@ -232,36 +232,36 @@ namespace App.Embedding {
 			StopWork();
 			((NSView) OutputContainerView.Animator).AlphaValue = 0;
 
-			Tuple<String, String> ffmpegPaths = await Core.GetFfmpegDownloadAsync();
-			prepareToEncode = new FfmpegDownloader( ffmpegPaths?.Item1, ffmpegPaths?.Item2);
+			Tuple<String, String> ffmpegDownload = await Core.GetFfmpegDownloadAsync();
+			downloader = new FfmpegDownloader( ffmpegDownload?.Item1, ffmpegDownload?.Item2);
 
 			// Fails only when neither a configured path nor an installed copy exists. A missing
 			// install alone is handled by the download step below.
-			if( !prepareToEncode.IsConfigured() && !prepareToEncode.IsInstalled() ){
-				DisplayOutOfResourcesErrorMessage();
+			if( !downloader.IsConfigured() && !downloader.IsInstalled() ){
+				DisplayDownloadErrorMessage();
 				return;
 			}
 
 			outputFilename = await GetOutputPathForFile();
-			// The user cancelled the save panel. prepareToEncode is cleared so IsWorking is false
+			// The user cancelled the save panel. The downloader is cleared so IsWorking is false
 			// again and the controls stay enabled.
 			if (string.IsNullOrEmpty(outputFilename)) {
-				prepareToEncode = null;
+				downloader = null;
 				return;
 			}
 
-			// Called after prepareToEncode is set, so the embed, select and burn buttons are
+			// Called after the downloader is set, so the embed, select and burn buttons are
 			// disabled while work runs.
-			UpdateSubtitleFile();
+			UpdateControls();
 			((NSView) ProgressContainerView.Animator).AlphaValue = 1;
 			
-			if( !prepareToEncode.IsInstalled() ){
+			if( !downloader.IsInstalled() ){
 				string downloadingText = Localizer.Localize( "Downloading files..." );
 				string preparingText = Localizer.Localize( "Preparing files..." );
 				ProgressText = downloadingText;
 				ProgressIndicator.Indeterminate = true;
 				ProgressIndicator.StartAnimation(this);
-				prepareToEncode.AddProgressHandler( (downloadSender, progress) => {
+				downloader.AddProgressHandler( (downloadSender, progress) => {
 					double percent = progress.Progress();
 					// A negative value means the total size is not known yet, so the indicator
 					// switches to indeterminate until a real percentage arrives.
@@ -278,13 +278,13 @@ namespace App.Embedding {
 						TimeRemainingString( (progress.TotalBytes() - progress.BytesReceived()) / progress.BytesPerSecond() )
 					);
 				});
-				if( !await prepareToEncode.DownloadAsync() ){
-					DisplayOutOfResourcesErrorMessage();
+				if( !await downloader.DownloadAsync() ){
+					DisplayDownloadErrorMessage();
 					return;
 				}
 			}
 				
-			encoder = await prepareToEncode.GetExecutableAsync();
+			encoder = await downloader.GetEncoderAsync();
 			
 			encoder.SetInputPath(url.Path);
 			encoder.SetOutputPath(outputFilename);
@@ -343,10 +343,10 @@ namespace App.Embedding {
 			// Runs right after the fade starts, not when it ends, so the controls are enabled
 			// again while the animation is still running.
 			StopWork();
-			UpdateSubtitleFile();
+			UpdateControls();
 		}
 
-		void DisplayOutOfResourcesErrorMessage()
+		void DisplayDownloadErrorMessage()
 		{
 			DisplayErrorMessage(Localizer.Localize("Could not download required files. Please, try again later."));
 		}
@@ -366,10 +366,10 @@ namespace App.Embedding {
 		/// </summary>
 		void DisplayErrorMessage( string errorMessage)
 		{
-			prepareToEncode = null;
+			downloader = null;
 			encoder = null;
 			((NSView) ProgressContainerView.Animator).AlphaValue = 0;
-			UpdateSubtitleFile();
+			UpdateControls();
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Critical;
 			alert.MessageText = Localizer.Localize("Error encoding video");
@@ -481,7 +481,7 @@ namespace App.Embedding {
 		/// While work is running, closing is refused and a confirmation sheet is shown instead.
 		/// DidAlertEnd closes the window only if the second button, "Close", is chosen.
 		/// </summary>
-		bool ApplicationShouldTerminateAfterLastWindowClosed (NSObject sender)
+		bool OnWindowShouldClose (NSObject sender)
 		{
 			if (IsWorking) {
 				NSAlert alert = new NSAlert();

@@ -39,7 +39,7 @@ namespace App.Embedding
 					progress.SetIsIndeterminate(true);
 					NSApplication.SharedApplication.InvokeOnMainThread(() => Progress?.Invoke(this, progress));
 
-					using (MemoryStream executable = _cancelRequested ? null : await InitializeStream(compressed))
+					using (MemoryStream executable = _cancelRequested ? null : await DecompressAsync(compressed))
 					{
 						if (executable == null || await ComputeSHA1Async(executable) != _sha1 || _cancelRequested)
 						{

@@ -113,7 +113,7 @@ namespace App.Embedding
 		/// Gets the encoder, downloading the binaries first when they are not installed.
 		/// </summary>
 		/// <returns>The encoder, or <c>null</c> if the download failed</returns>
-		public async Task<SubtitleEncoder> GetExecutableAsync()
+		public async Task<SubtitleEncoder> GetEncoderAsync()
 		{
 			// Every call rehashes or rereads the cache, so repeated calls cost disk I/O.
 			if (!IsInstalled())
@@ -133,7 +133,7 @@ namespace App.Embedding
 		/// Decompresses the whole gzip payload into memory on a worker thread; any failure yields
 		/// null instead of an exception.
 		/// </summary>
-		private static Task<MemoryStream> InitializeStream(Stream stream)
+		private static Task<MemoryStream> DecompressAsync(Stream stream)
 		{
 			var task = Task.Run(() =>
 			{

@@ -51,7 +51,7 @@ namespace App.Embedding
 
 			if (progressView == null) {
 				progressView = new ProgressIndicatorView();
-				progressView.Frame = CreateMouseMonitorViewFrame ();
+				progressView.Frame = CreateProgressViewFrame ();
 				// MinXMargin keeps the view pinned to the right edge when the row is resized.
 				progressView.AutoresizingMask = NSViewResizingMask.MinXMargin;
 				progressView.Animates = true;
@@ -69,7 +69,7 @@ namespace App.Embedding
 			}
 		}
 
-		CGRect CreateMouseMonitorViewFrame () {
+		CGRect CreateProgressViewFrame () {
 			// A 30x30 frame centred horizontally in the right-hand column, which is
 			// DefaultRowHeight wide.
 			return new CGRect(Bounds.Width - (MainWindow.DefaultRowHeight / 2) - 15, 0, 30, 30);
@@ -109,7 +109,7 @@ namespace App.Embedding
 					break;
 				case RequestState.On:
 					if (progressView.Superview == null) {
-						progressView.Frame = CreateMouseMonitorViewFrame ();
+						progressView.Frame = CreateProgressViewFrame ();
 						AddSubview(progressView);
 						progressView.Hidden = false;
 					}
@@ -136,7 +136,7 @@ namespace App.Embedding
 			}
 		}
 
-		void HandleHjStateChangedEvent (object sender, EventArgs e) {
+		void OnRequestChanged (object sender, EventArgs e) {
 			UpdateView();
 		}
 
@@ -237,11 +237,11 @@ namespace App.Embedding
 		/// </summary>
 		public SourceFile Request { get => request; set {
 				if (request != null) {
-					request.Changed -= HandleHjStateChangedEvent;
+					request.Changed -= OnRequestChanged;
 				}
 				request = value;
 				if (request != null) {
-					request.Changed += HandleHjStateChangedEvent;
+					request.Changed += OnRequestChanged;
 					TextField.StringValue = value.FileName ();
 				}
 				else {
