@@ -119,7 +119,7 @@ namespace Subtitles
 			panel.CanChooseDirectories = false;
 			panel.AllowsMultipleSelection = false;
 			panel.AllowedFileTypes = SubtitleManager.VideoExtensions ().ToArray ();
-			if (panel.RunModal () == 1) {
+			if (panel.RunModal () == (int) NSModalResponse.OK) {
 				var path = panel.Url.Path;
 				var controller = new EmbedWindowController ();
 				controller.Core = Core;

@@ -70,7 +70,7 @@ namespace Subtitles
 				alert.AddButton (Localizer.Localize ("Open"));
 				alert.AddButton (Localizer.Localize ("Cancel"));
 			}
-			if (alert.RunModal () == (nint) (long) NSAlertButtonReturn.First && !string.IsNullOrEmpty (url)) {
+			if (alert.RunModal () == (nint) NSAlertButtonReturn.First && !string.IsNullOrEmpty (url)) {
 				NSWorkspace.SharedWorkspace.OpenUrl (new NSUrl (url));
 			}
 		}

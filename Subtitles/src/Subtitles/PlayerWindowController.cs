@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CoreFoundation;
 using Foundation;
 using AppKit;
 using ObjCRuntime;

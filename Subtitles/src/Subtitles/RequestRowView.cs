@@ -37,11 +37,7 @@ namespace Subtitles
 		{
 			base.DrawRect(dirtyRect);
 			NSBezierPath path = new NSBezierPath ();
-			nfloat x;
-			CGRect bounds = Bounds;
-			{
-				x = bounds.Width - MainWindow.DefaultRowHeight;
-			}
+			nfloat x = Bounds.Width - MainWindow.DefaultRowHeight;
 			path.MoveTo(new CGPoint(x, 0));
 			path.LineTo(new CGPoint(x, Bounds.Height));
 			path.LineWidth = 2;

@@ -37,11 +37,10 @@ namespace Subtitles
 			MainWindow.DarkBackgroundColor.Set();
 			NSBezierPath.FillRect(dirtyRect);
 			NSBezierPath path = new NSBezierPath();
-			nfloat x;
-			x = (Bounds.Width - (nfloat)MainWindow.DefaultRowHeight);
-			path.MoveTo(new CGPoint(x, (nfloat)0));
+			nfloat x = Bounds.Width - MainWindow.DefaultRowHeight;
+			path.MoveTo(new CGPoint(x, 0));
 			path.LineTo(new CGPoint(x, Bounds.Height));
-			path.LineWidth = (nfloat)2;
+			path.LineWidth = 2;
 			MainWindow.LightTextColor.Set();
 			path.Stroke();
 		}

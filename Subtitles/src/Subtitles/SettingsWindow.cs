@@ -3,7 +3,6 @@ using System.Timers;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using CoreFoundation;
 
 namespace Subtitles {
 	/// <summary>

@@ -340,7 +340,7 @@ namespace Subtitles
 
 			public override nint GetRowCount (NSTableView tableView)
 			{
-				return (nint)items.Count;
+				return items.Count;
 			}
 
 			public override nfloat GetRowHeight (NSTableView tableView, nint row)

@@ -16,9 +16,9 @@ namespace Subtitles2 {
             // One shared static continuation avoids a delegate per instance; the callback and
             // state travel in the tuple.
             if (DelayedCancellation.continuation == null) {
-                DelayedCancellation.continuation = new Action<Task, object>(OnDelayElapsed);
+                DelayedCancellation.continuation = OnDelayElapsed;
             }
-            delayTask.ContinueWith(DelayedCancellation.continuation, Tuple.Create<ObjectCallback, object>(callback, state), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+            delayTask.ContinueWith(DelayedCancellation.continuation, Tuple.Create(callback, state), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
         }
 
         /// <summary>

@@ -288,7 +288,7 @@ namespace Subtitles2 {
       foreach (SubtitleModel item in this.aliasedFileMatched.Values) {
         // Compares by reference, so a different instance with equal content does not count as
         // registered.
-        if ((object)item == (object)model) {
+        if (item == model) {
           return true;
         }
       }

@@ -381,7 +381,7 @@ namespace Subtitles2
 
                 if (!onlyIfPending || wasPending)
                 {
-                    timer = new DelayedCancellation(new ObjectCallback(this.OnTimerElapsed), Tuple.Create(folder, path), TimeSpan.FromSeconds(delaySeconds));
+                    timer = new DelayedCancellation(this.OnTimerElapsed, Tuple.Create(folder, path), TimeSpan.FromSeconds(delaySeconds));
                     this.pendingTimers[path] = timer;
                 }
             }
@@ -590,7 +590,7 @@ namespace Subtitles2
 
                 if (directions != null && directions.Length == 1 && directions[0] == SubtitleProvider.Output)
                 {
-                    item.SetReferences((Dictionary<string, List<SubtitleModel>>)null);
+                    item.SetReferences(null);
 
                     await this.SearchAsync(item, stream, true);
                 }

@@ -84,7 +84,7 @@ namespace Foundation
 		public CGRect BoundingRectWithSize (CGSize size, NSStringDrawingOptions options)
 		{
 			var s = Estimate (this, size.Width);
-			return new CGRect (0, 0, s.Width, (nfloat) Math.Min ((double) s.Height, (double) size.Height));
+			return new CGRect (0, 0, s.Width, (nfloat) Math.Min (s.Height, size.Height));
 		}
 
 		public void DrawInRect (CGRect rect) { }

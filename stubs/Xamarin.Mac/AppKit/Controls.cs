@@ -74,7 +74,7 @@ namespace AppKit
 		public virtual CGSize CellSizeForBounds (CGRect bounds)
 		{
 			var s = NSAttributedString.Estimate (AttributedStringValue, bounds.Width - 4);
-			return new CGSize ((nfloat) Math.Min ((double) (s.Width + 4), (double) bounds.Width), s.Height + 2);
+			return new CGSize ((nfloat) Math.Min (s.Width + 4, bounds.Width), s.Height + 2);
 		}
 
 		public virtual CGRect TitleRectForBounds (CGRect theRect) => new CGRect (theRect.X + 2, theRect.Y, theRect.Width - 4, theRect.Height);
@@ -308,8 +308,7 @@ namespace AppKit
 		public virtual nint ItemCount => menu.Count;
 		public virtual NSMenuItem[] Items () => menu.Items;
 		public virtual NSMenuItem ItemAtIndex (nint index) => index >= 0 && index < menu.Count ? menu.ItemAt (index) : null;
-		// long, as Xamarin.Mac's 64-bit nint converts from long literals (the program switches on 0L, 1L…).
-		public virtual long IndexOfSelectedItem => selectedIndex;
+		public virtual nint IndexOfSelectedItem => selectedIndex;
 		public virtual NSMenuItem SelectedItem => ItemAtIndex (selectedIndex);
 		public virtual string TitleOfSelectedItem => SelectedItem?.Title;
 		public override string Title { get => TitleOfSelectedItem ?? string.Empty; set { } }
@@ -381,8 +380,7 @@ namespace AppKit
 			}
 		}
 
-		// long, as Xamarin.Mac's 64-bit nint converts from long literals (the program switches on 0L, 1L…).
-		public virtual long SelectedSegment { get; set; } = -1;
+		public virtual nint SelectedSegment { get; set; } = -1;
 		public virtual nint SegmentCount {
 			get => segments.Count;
 			set {

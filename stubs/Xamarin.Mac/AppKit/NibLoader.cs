@@ -195,7 +195,7 @@ namespace AppKit
 			return double.TryParse ((string) e.Attribute (name), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : otherwise;
 		}
 
-		internal static nint Int (XElement e, string name) => (nint) (long) Double (e, name, 0);
+		internal static nint Int (XElement e, string name) => (nint) Double (e, name, 0);
 
 		internal static CGRect ReadRect (XElement e, string key)
 		{

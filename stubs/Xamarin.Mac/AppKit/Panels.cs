@@ -46,7 +46,7 @@ namespace AppKit
 			var titles = buttons.Count > 0 ? buttons.Select (b => b.Title) : new [] { "OK" };
 			Console.WriteLine ("Alert: " + MessageText + " — " + InformativeText + " [" + string.Join (", ", titles) + "]");
 			lock (responses)
-				return responses.Count > 0 ? responses.Dequeue () : (nint) (long) NSAlertButtonReturn.First;
+				return responses.Count > 0 ? responses.Dequeue () : (nint) NSAlertButtonReturn.First;
 		}
 
 		public nint RunSheetModal (NSWindow window) => RunModal ();

@@ -85,7 +85,6 @@ namespace Foundation
 		}
 
 		public static NSIndexSet FromIndex (nint idx) => new NSIndexSet (idx);
-		public static NSIndexSet FromIndex (long idx) => new NSIndexSet ((nint) idx);
 
 		public nuint [] ToArray () => indexes.ToArray ();
 	}

@@ -215,7 +215,7 @@ namespace App.Embedding {
 			openPanel.BeginSheet(Window, (result) => {
 				// A result of 1 means the user confirmed the panel. Any other result leaves the
 				// current subtitle file as it is.
-				if (result == 1 && !String.IsNullOrEmpty(openPanel.Url.Path)) {
+				if (result == (int)NSModalResponse.OK && !String.IsNullOrEmpty(openPanel.Url.Path)) {
 					SubtitleFilename = openPanel.Url.Path;
 				}
 			});
@@ -398,7 +398,7 @@ namespace App.Embedding {
 				if (path != null && Url.IsEqual(path)) {
 					NSMutableDictionary errorDictionary = new NSMutableDictionary();
 					errorDictionary[NSError.LocalizedDescriptionKey] = (NSString) Localizer.Localize("Cannot overwrite the original video when embedding subtitles");
-					error = new NSError((NSString)"SubtitlesErrorDomain", -1, (NSDictionary)errorDictionary);
+					error = new NSError((NSString)"SubtitlesErrorDomain", -1, errorDictionary);
 					return false;
 				}
 				return true;
@@ -415,7 +415,7 @@ namespace App.Embedding {
 				// The release sits in finally so a failure while reading the URL cannot leave the
 				// second WaitAsync waiting forever.
 				try {
-					if (x == 1) {
+					if (x == (int)NSModalResponse.OK) {
 						result = savePanel.Url.Path;
 					}
 				} finally {
@@ -540,7 +540,7 @@ namespace App.Embedding {
 		}
 
 		void DidAlertEnd (nint returnCode) {
-			if (returnCode == (nint)(long)NSAlertButtonReturn.Second) {
+			if (returnCode == (nint)NSAlertButtonReturn.Second) {
 				StopWork();
 				
 				Close();

@@ -295,7 +295,7 @@ namespace App.Embedding
             list.Insert(0, language);
             Preferences.SetLanguages(list.ToArray());
             LanguagesTableView.BeginUpdates();
-            LanguagesTableView.InsertRows(NSIndexSet.FromIndex(0L), NSTableViewAnimation.Fade);
+            LanguagesTableView.InsertRows(NSIndexSet.FromIndex(0), NSTableViewAnimation.Fade);
             int i2;
             for (i2 = 0; i2 < list.Count; i2++) {
                 LanguagesTableView.ReloadData(new NSIndexSet(i2), new NSIndexSet(0));
@@ -401,7 +401,7 @@ namespace App.Embedding
                 var selectedSegment = FoldersSegmentedControl.SelectedSegment;
                 switch (selectedSegment)
                 {
-                    case 0L:
+                    case 0:
                         var openPanel = NSOpenPanel.OpenPanel;
                         openPanel.AllowsMultipleSelection = true;
                         openPanel.CanChooseFiles=false;
@@ -410,7 +410,7 @@ namespace App.Embedding
                         {
                             // A result of 1 means the panel was confirmed; any other result leaves
                             // the list unchanged.
-                            if (result == 1) {
+                            if (result == (int)NSModalResponse.OK) {
                                 var list = new List<string>();
                                 var array = this.preferences.GetWatchedFolders();
                                 if (array != null) {
@@ -497,12 +497,12 @@ namespace App.Embedding
             SubtitleEncodingMenu.Activated += delegate {
                 NSMenuItem selectedItem = SubtitleEncodingMenu.SelectedItem;
                 if (selectedItem != null && Preferences != null) {
-                    Preferences.SetSubtitleEncoding((SubtitleEncoding)((int)selectedItem.Tag));
+                    Preferences.SetSubtitleEncoding((SubtitleEncoding)selectedItem.Tag);
                 }
             };
             
             HearingImpairedMenu.Activated += delegate {
-                HearingImpairedPreference index = (HearingImpairedPreference)((int)HearingImpairedMenu.IndexOfSelectedItem);
+                HearingImpairedPreference index = (HearingImpairedPreference)HearingImpairedMenu.IndexOfSelectedItem;
                 if (HearingImpairedPreferenceExtensions.IsValid(index) && Preferences != null) {
                     Preferences.SetHearingImpaired(index);
                 }
@@ -520,7 +520,7 @@ namespace App.Embedding
 		{
             var size = textField.Cell.CellSize;
             if (size.Width > textField.Frame.Width) {
-                var num = (nfloat)Math.Ceiling((double)(textField.Cell.CellSize.Width - textField.Frame.Width));
+                var num = (nfloat)Math.Ceiling(textField.Cell.CellSize.Width - textField.Frame.Width);
                 var frame = textField.Frame;
                 frame.Width += num;
                 textField.Frame = frame;
@@ -544,12 +544,12 @@ namespace App.Embedding
             // falls back to Never.
             var num = FilenameStyle.Never;
             switch (SubtitleFilenamesMenu.IndexOfSelectedItem) {
-                case 0L:
+                case 0:
                     break;
-                case 1L:
+                case 1:
                     num = FilenameStyle.Daily;
                     break;
-                case 2L:
+                case 2:
                     num = FilenameStyle.Weekly;
                     break;
                 default:

@@ -83,7 +83,7 @@ namespace App.Logging
 				var result = NSString.DetectStringEncoding(NSData.FromArray(data), encodingOptions, out detectedString, out usedLossyConversion);
 				if (result > 0)
 				{
-					return (NSStringEncoding)(int)result;
+					return (NSStringEncoding)result;
 				}
 			}
 
