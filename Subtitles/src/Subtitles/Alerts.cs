@@ -8,71 +8,71 @@ namespace Subtitles
 	public static class Alerts
 	{
 		public static nint ShowAlert (
-			string aa,
-			string ab,
-			NSWindow ac)
+			string messageText,
+			string informativeText,
+			NSWindow window)
 		{
-			return ShowAlertSheet (aa, ab, NSAlertStyle.Warning, ac);
+			return ShowAlertSheet (messageText, informativeText, NSAlertStyle.Warning, window);
 		}
 
 		/// <summary>
 		/// Offline failures get a single short message; any other failure names the OpenSubtitles
 		/// service and suggests retrying.
 		/// </summary>
-		public static nint ShowConnectionError (Exception aa, NSWindow ab)
+		public static nint ShowConnectionError (Exception error, NSWindow window)
 		{
-			string ac = string.Empty;
-			string ad = string.Empty;
-			if (IsOfflineError (aa)) {
-				ac = Localizer.Localize ("The Internet connection appears to be offline");
+			string messageText = string.Empty;
+			string informativeText = string.Empty;
+			if (IsOfflineError (error)) {
+				messageText = Localizer.Localize ("The Internet connection appears to be offline");
 			}
-			if (string.IsNullOrEmpty (ac)) {
-				ac = string.Format (Localizer.Localize ("Could not connect to {0}"), "OpenSubtitles");
-				ad = string.Format (Localizer.Localize ("Could not connect to {0}. Please, try again in a few minutes."), "OpenSubtitles");
+			if (string.IsNullOrEmpty (messageText)) {
+				messageText = string.Format (Localizer.Localize ("Could not connect to {0}"), "OpenSubtitles");
+				informativeText = string.Format (Localizer.Localize ("Could not connect to {0}. Please, try again in a few minutes."), "OpenSubtitles");
 			}
-			return ShowAlertSheet (ac, ad, NSAlertStyle.Critical, ab);
+			return ShowAlertSheet (messageText, informativeText, NSAlertStyle.Critical, window);
 		}
 
 		public static nint ShowAlertSheet (
-			string aa,
-			string ab,
-			NSAlertStyle ac,
-			NSWindow ad)
+			string messageText,
+			string informativeText,
+			NSAlertStyle style,
+			NSWindow window)
 		{
-			NSAlert ae = new NSAlert ();
-			ae.AlertStyle = ac;
-			ae.MessageText = aa;
-			ae.InformativeText = ab;
-			return ae.RunSheetModal (ad);
+			NSAlert alert = new NSAlert ();
+			alert.AlertStyle = style;
+			alert.MessageText = messageText;
+			alert.InformativeText = informativeText;
+			return alert.RunSheetModal (window);
 		}
 
 		/// <summary>
 		/// Checks the inner exception for network-down, unreachable or DNS failure, and then the
 		/// outer one for DNS failure only.
 		/// </summary>
-		public static bool IsOfflineError (Exception aa)
+		public static bool IsOfflineError (Exception error)
 		{
-			if (aa.InnerException != null) {
-				SocketException ab = aa.InnerException as SocketException;
-				if (ab != null) {
-					if (ab.SocketErrorCode == SocketError.NetworkDown || ab.SocketErrorCode == SocketError.NetworkUnreachable) {
+			if (error.InnerException != null) {
+				SocketException socketError = error.InnerException as SocketException;
+				if (socketError != null) {
+					if (socketError.SocketErrorCode == SocketError.NetworkDown || socketError.SocketErrorCode == SocketError.NetworkUnreachable) {
 						return true;
 					}
 				}
-				if (IsNameResolutionFailure (aa.InnerException)) {
+				if (IsNameResolutionFailure (error.InnerException)) {
 					return true;
 				}
 			}
-			if (IsNameResolutionFailure (aa)) {
+			if (IsNameResolutionFailure (error)) {
 				return true;
 			}
 			return false;
 		}
 
-		public static bool IsNameResolutionFailure (Exception aa)
+		public static bool IsNameResolutionFailure (Exception error)
 		{
-			System.Net.WebException ab = aa as System.Net.WebException;
-			return ab != null && ab.Status == System.Net.WebExceptionStatus.NameResolutionFailure;
+			System.Net.WebException webError = error as System.Net.WebException;
+			return webError != null && webError.Status == System.Net.WebExceptionStatus.NameResolutionFailure;
 		}
 	}
 }

@@ -15,11 +15,11 @@ namespace Subtitles
 		/// Events are coalesced over 1 second; file-level events are requested and the process's
 		/// own changes are ignored.
 		/// </summary>
-		public FolderWatcher (string dir, Action<FileChange> wa)
+		public FolderWatcher (string dir, Action<FileChange> callback)
 		{
-			callback = wa;
-			TimeSpan s = TimeSpan.FromSeconds (1);
-			stream = new FSEventStream (new [] { dir }, s, FSEventStreamCreateFlags.IgnoreSelf | FSEventStreamCreateFlags.FileEvents);
+			this.callback = callback;
+			TimeSpan latency = TimeSpan.FromSeconds (1);
+			stream = new FSEventStream (new [] { dir }, latency, FSEventStreamCreateFlags.IgnoreSelf | FSEventStreamCreateFlags.FileEvents);
 			stream.Events += OnEventsOccurred;
 			stream.ScheduleWithRunLoop (NSRunLoop.Current);
 			stream.Start ();
@@ -44,30 +44,30 @@ namespace Subtitles
 			Stop ();
 		}
 
-		void OnEventsOccurred (object aa, FSEventStreamEventsArgs ab)
+		void OnEventsOccurred (object sender, FSEventStreamEventsArgs e)
 		{
 			// Stop clears the callback, so events already queued are dropped.
 			if (callback == null) {
 				return;
 			}
-			foreach (FSEvent v in ab.Events) {
-				string filename = Path.GetFileName (v.Path);
+			foreach (FSEvent fsEvent in e.Events) {
+				string filename = Path.GetFileName (fsEvent.Path);
 				// Hidden files, whose names begin with a dot, and directories are skipped.
 				if (string.IsNullOrEmpty (filename) || filename [0] == '.') {
 					continue;
 				}
-				var b = v.Flags;
-				if ((b & FSEventStreamEventFlags.ItemIsFile) == 0) {
+				var flags = fsEvent.Flags;
+				if ((flags & FSEventStreamEventFlags.ItemIsFile) == 0) {
 					continue;
 				}
 				// A rename takes precedence over create, and create over modify, when one event
 				// carries several flags.
-				if ((b & FSEventStreamEventFlags.ItemRenamed) != 0) {
-					callback (new FileChange (v.Path, FileChangeKind.Save));
-				} else if ((b & FSEventStreamEventFlags.ItemCreated) != 0) {
-					callback (new FileChange (v.Path, FileChangeKind.Load));
-				} else if ((b & FSEventStreamEventFlags.ItemModified) != 0) {
-					callback (new FileChange (v.Path, FileChangeKind.Process));
+				if ((flags & FSEventStreamEventFlags.ItemRenamed) != 0) {
+					callback (new FileChange (fsEvent.Path, FileChangeKind.Save));
+				} else if ((flags & FSEventStreamEventFlags.ItemCreated) != 0) {
+					callback (new FileChange (fsEvent.Path, FileChangeKind.Load));
+				} else if ((flags & FSEventStreamEventFlags.ItemModified) != 0) {
+					callback (new FileChange (fsEvent.Path, FileChangeKind.Process));
 				}
 			}
 		}

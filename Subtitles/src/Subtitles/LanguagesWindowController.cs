@@ -8,12 +8,12 @@ namespace Subtitles
 	[Register ("LanguagesWindow")]
 	public class LanguagesWindow : NSWindow
 	{
-		public LanguagesWindow (IntPtr aa) : base (aa)
+		public LanguagesWindow (IntPtr handle) : base (handle)
 		{
 		}
 
 		[Export ("initWithCoder:")]
-		public LanguagesWindow (NSCoder aa) : base (aa)
+		public LanguagesWindow (NSCoder coder) : base (coder)
 		{
 		}
 
@@ -25,7 +25,7 @@ namespace Subtitles
 
 	/// <summary>
 	/// Sheet that lets the user pick one language; the choice, or just the closing, is reported to
-	/// the move handler.
+	/// the listener.
 	/// </summary>
 	[Register ("LanguagesWindowController")]
 	public class LanguagesWindowController : NSWindowController
@@ -33,12 +33,12 @@ namespace Subtitles
 		LanguageTableSource tableSource;
 		ILanguagesWindowListener listener;
 
-		public LanguagesWindowController (IntPtr aa) : base (aa)
+		public LanguagesWindowController (IntPtr handle) : base (handle)
 		{
 		}
 
 		[Export ("initWithCoder:")]
-		public LanguagesWindowController (NSCoder aa) : base (aa)
+		public LanguagesWindowController (NSCoder coder) : base (coder)
 		{
 		}
 
@@ -79,14 +79,14 @@ namespace Subtitles
 			listener.OnLanguagesWindowClosed (this);
 		}
 
-		public override void KeyDown (NSEvent aa)
+		public override void KeyDown (NSEvent theEvent)
 		{
 			// Key codes 36 and 76 are Return and keypad Enter; they close only when a valid row
 			// was added, otherwise the key passes on.
-			if ((aa.KeyCode == 36 || aa.KeyCode == 76) && DoAdd ()) {
+			if ((theEvent.KeyCode == 36 || theEvent.KeyCode == 76) && DoAdd ()) {
 				Close ();
 			} else {
-				base.KeyDown (aa);
+				base.KeyDown (theEvent);
 			}
 		}
 
@@ -146,14 +146,14 @@ namespace Subtitles
 			}
 		}
 
-		void OnTableDoubleClick (object aa, EventArgs ab)
+		void OnTableDoubleClick (object sender, EventArgs e)
 		{
 			if (DoAdd ()) {
 				Close ();
 			}
 		}
 
-		void OnCancelClick (object aa, EventArgs ab)
+		void OnCancelClick (object sender, EventArgs e)
 		{
 			Close ();
 		}
@@ -161,7 +161,7 @@ namespace Subtitles
 		/// <summary>
 		/// Closes even when nothing was added, unlike double-click and Return.
 		/// </summary>
-		void OnAddClick (object aa, EventArgs ab)
+		void OnAddClick (object sender, EventArgs e)
 		{
 			DoAdd ();
 			Close ();
@@ -173,9 +173,9 @@ namespace Subtitles
 
 			LanguagesWindowController controller;
 
-			public LanguageTableSource (LanguagesWindowController aa)
+			public LanguageTableSource (LanguagesWindowController controller)
 			{
-				controller = aa;
+				this.controller = controller;
 			}
 
 			public string[] GetLanguages ()
@@ -187,69 +187,69 @@ namespace Subtitles
 			/// A null list is kept as null and shows zero rows; otherwise a sorted copy is stored,
 			/// leaving the caller's array unchanged.
 			/// </summary>
-			public void SetLanguages (string[] aa)
+			public void SetLanguages (string[] value)
 			{
-				string[] ab = aa;
-				if (ab != null) {
-					List<string> ac = new List<string> (ab);
-					ac.Sort (CompareByName);
-					ab = ac.ToArray ();
+				string[] sorted = value;
+				if (sorted != null) {
+					List<string> list = new List<string> (sorted);
+					list.Sort (CompareByName);
+					sorted = list.ToArray ();
 				}
-				languages = ab;
+				languages = sorted;
 			}
 
-			public override nint GetRowCount (NSTableView aa)
+			public override nint GetRowCount (NSTableView tableView)
 			{
 				return GetLanguages () == null ? 0 : GetLanguages ().Length;
 			}
 
-			public override nfloat GetRowHeight (NSTableView aa, nint ab)
+			public override nfloat GetRowHeight (NSTableView tableView, nint row)
 			{
 				return 21;
 			}
 
-			public override NSTableRowView GetRowView (NSTableView aa, nint ab)
+			public override NSTableRowView GetRowView (NSTableView tableView, nint row)
 			{
 				return new LanguageRowView ();
 			}
 
-			public override NSView GetViewForItem (NSTableView aa, NSTableColumn ab, nint ac)
+			public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row)
 			{
 				// The nib cell "LanguageCell" is reused; when a native name exists the row reads
 				// "name — native name" with the native part in light gray.
-				NSTableCellView ad = (NSTableCellView)aa.MakeView ("LanguageCell", this);
-				string ae = GetLanguages () [(int)ac];
-				string af = FileRevealer.LanguageNameForCode (ae);
-				string ag = FileRevealer.GetNativeName (ae);
-				if (string.IsNullOrEmpty (ag)) {
-					ad.TextField.StringValue = af;
+				NSTableCellView cell = (NSTableCellView)tableView.MakeView ("LanguageCell", this);
+				string code = GetLanguages () [(int)row];
+				string name = FileRevealer.LanguageNameForCode (code);
+				string nativeName = FileRevealer.GetNativeName (code);
+				if (string.IsNullOrEmpty (nativeName)) {
+					cell.TextField.StringValue = name;
 				} else {
-					NSStringAttributes ah = new NSStringAttributes ();
-					ah.Font = ad.TextField.Font;
-					ah.ForegroundColor = ad.TextField.TextColor;
-					NSMutableAttributedString ai = new NSMutableAttributedString (af, ah.Dictionary);
-					ai.Append (new NSAttributedString (" — "));
-					NSStringAttributes aj = new NSStringAttributes ();
-					aj.ForegroundColor = NSColor.LightGray;
-					aj.Font = ah.Font;
-					NSAttributedString ak = new NSAttributedString (ag, aj);
-					ai.Append (ak);
-					ad.TextField.AttributedStringValue = ai;
+					NSStringAttributes nameAttributes = new NSStringAttributes ();
+					nameAttributes.Font = cell.TextField.Font;
+					nameAttributes.ForegroundColor = cell.TextField.TextColor;
+					NSMutableAttributedString text = new NSMutableAttributedString (name, nameAttributes.Dictionary);
+					text.Append (new NSAttributedString (" — "));
+					NSStringAttributes nativeAttributes = new NSStringAttributes ();
+					nativeAttributes.ForegroundColor = NSColor.LightGray;
+					nativeAttributes.Font = nameAttributes.Font;
+					NSAttributedString nativeText = new NSAttributedString (nativeName, nativeAttributes);
+					text.Append (nativeText);
+					cell.TextField.AttributedStringValue = text;
 				}
-				return ad;
+				return cell;
 			}
 
-			public override void SelectionDidChange (Foundation.NSNotification aa)
+			public override void SelectionDidChange (Foundation.NSNotification notification)
 			{
-				NSTableView ab = (NSTableView)aa.Object;
+				NSTableView tableView = (NSTableView)notification.Object;
 				// SelectedRow is -1 when nothing is selected.
-				controller.AddButton.Enabled = ab.SelectedRow != -1;
+				controller.AddButton.Enabled = tableView.SelectedRow != -1;
 			}
 
-			static int CompareByName (string aa, string ab)
+			static int CompareByName (string code1, string code2)
 			{
 				// Ordered by display name rather than by code.
-				return FileRevealer.LanguageNameForCode (aa).CompareTo (FileRevealer.LanguageNameForCode (ab));
+				return FileRevealer.LanguageNameForCode (code1).CompareTo (FileRevealer.LanguageNameForCode (code2));
 			}
 		}
 	}
@@ -257,13 +257,13 @@ namespace Subtitles
 	[Register ("LanguageRowView")]
 	public class LanguageRowView : NSTableRowView
 	{
-		public LanguageRowView (IntPtr aa) : base (aa)
+		public LanguageRowView (IntPtr handle) : base (handle)
 		{
 			Initialize ();
 		}
 
 		[Export ("initWithCoder:")]
-		public LanguageRowView (NSCoder aa) : base (aa)
+		public LanguageRowView (NSCoder coder) : base (coder)
 		{
 			Initialize ();
 		}
@@ -287,16 +287,16 @@ namespace Subtitles
 			set {
 				base.Selected = value;
 				if (NumberOfColumns > 0) {
-					NSTableCellView ab = (NSTableCellView)ViewAtColumn (0);
-					NSAttributedString ac = ab.TextField.AttributedStringValue;
-					if (ac != null) {
-						NSRange ad;
-						var ae = (NSMutableDictionary)ac.GetAttributes (0, out ad).MutableCopy ();
-						NSColor af = value ? NSColor.White : NSColor.FromCalibratedWhite (0, 1);
-						ae.SetValueForKey (af, NSStringAttributeKey.ForegroundColor);
-						var ag = (NSMutableAttributedString) ac.MutableCopy ();
-						ag.SetAttributes (ae, ad);
-						ab.TextField.AttributedStringValue = ag;
+					NSTableCellView cell = (NSTableCellView)ViewAtColumn (0);
+					NSAttributedString text = cell.TextField.AttributedStringValue;
+					if (text != null) {
+						NSRange range;
+						var attributes = (NSMutableDictionary)text.GetAttributes (0, out range).MutableCopy ();
+						NSColor color = value ? NSColor.White : NSColor.FromCalibratedWhite (0, 1);
+						attributes.SetValueForKey (color, NSStringAttributeKey.ForegroundColor);
+						var recoloured = (NSMutableAttributedString) text.MutableCopy ();
+						recoloured.SetAttributes (attributes, range);
+						cell.TextField.AttributedStringValue = recoloured;
 					}
 				}
 			}

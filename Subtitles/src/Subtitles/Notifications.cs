@@ -14,16 +14,16 @@ namespace Subtitles
 		/// Falls back to an informational sheet on the key window when the notification center
 		/// cannot be used.
 		/// </summary>
-		public static void Notify (string aa, string ab)
+		public static void Notify (string title, string informativeText)
 		{
 			if (IsNotificationCenterAvailable ()) {
-				NSUserNotification ac = new NSUserNotification ();
-				ac.Title = aa;
-				ac.InformativeText = ab;
-				NSUserNotificationCenter.DefaultUserNotificationCenter.DeliverNotification (ac);
+				NSUserNotification notification = new NSUserNotification ();
+				notification.Title = title;
+				notification.InformativeText = informativeText;
+				NSUserNotificationCenter.DefaultUserNotificationCenter.DeliverNotification (notification);
 			} else {
-				NSWindow ad = NSApplication.SharedApplication.KeyWindow;
-				Alerts.ShowAlertSheet (aa, ab, NSAlertStyle.Informational, ad);
+				NSWindow window = NSApplication.SharedApplication.KeyWindow;
+				Alerts.ShowAlertSheet (title, informativeText, NSAlertStyle.Informational, window);
 			}
 		}
 
@@ -31,15 +31,15 @@ namespace Subtitles
 		/// The output file name is stored in UserInfo so a click on the notification can find its
 		/// embed window again; returns false when nothing was delivered.
 		/// </summary>
-		public static bool NotifyEncodingFinished (EmbedWindowController aa)
+		public static bool NotifyEncodingFinished (EmbedWindowController controller)
 		{
 			if (IsNotificationCenterAvailable ()) {
-				NSUserNotification ab = new NSUserNotification ();
-				ab.UserInfo = NSMutableDictionary.FromObjectAndKey (new NSString (aa.OutputFilename), FilenameKey);
-				ab.SetValueForKey (NSNumber.FromBoolean (true), new NSString ("_showsButtons"));
-				ab.Title = Localizer.Localize ("Finished encoding");
-				ab.InformativeText = Path.GetFileName (aa.OutputFilename);
-				NSUserNotificationCenter.DefaultUserNotificationCenter.DeliverNotification (ab);
+				NSUserNotification notification = new NSUserNotification ();
+				notification.UserInfo = NSMutableDictionary.FromObjectAndKey (new NSString (controller.OutputFilename), FilenameKey);
+				notification.SetValueForKey (NSNumber.FromBoolean (true), new NSString ("_showsButtons"));
+				notification.Title = Localizer.Localize ("Finished encoding");
+				notification.InformativeText = Path.GetFileName (controller.OutputFilename);
+				NSUserNotificationCenter.DefaultUserNotificationCenter.DeliverNotification (notification);
 				return true;
 			}
 			return false;
@@ -49,16 +49,16 @@ namespace Subtitles
 		/// Brings forward only the first window whose output file matches the stored name;
 		/// notifications without that key are ignored.
 		/// </summary>
-		public static void ActivateEmbedWindow (NSUserNotification aa, IEnumerable<EmbedWindowController> ab)
+		public static void ActivateEmbedWindow (NSUserNotification notification, IEnumerable<EmbedWindowController> controllers)
 		{
-			if (aa.UserInfo != null) {
-				var ac = aa.UserInfo.ObjectForKey (FilenameKey);
-				if (ac != null) {
-					var ad = ac as NSString;
-					if (ad != null) {
-						foreach (EmbedWindowController ae in ab) {
-							if (ae.OutputFilename == ad.ToString ()) {
-								ae.Window.MakeKeyAndOrderFront (null);
+			if (notification.UserInfo != null) {
+				var value = notification.UserInfo.ObjectForKey (FilenameKey);
+				if (value != null) {
+					var filename = value as NSString;
+					if (filename != null) {
+						foreach (EmbedWindowController controller in controllers) {
+							if (controller.OutputFilename == filename.ToString ()) {
+								controller.Window.MakeKeyAndOrderFront (null);
 								NSApplication.SharedApplication.ActivateIgnoringOtherApps (true);
 								break;
 							}

@@ -14,13 +14,13 @@ namespace Subtitles
 		NSTextField textLabel;
 		string savedText;
 
-		public SubtitleDoneView (IntPtr aa) : base (aa)
+		public SubtitleDoneView (IntPtr handle) : base (handle)
 		{
 			Initialize ();
 		}
 
 		[Export ("initWithCoder:")]
-		public SubtitleDoneView (NSCoder aa) : base (aa)
+		public SubtitleDoneView (NSCoder coder) : base (coder)
 		{
 			Initialize ();
 		}
@@ -30,9 +30,9 @@ namespace Subtitles
 			return textLabel;
 		}
 
-		public void SetTextLabel (NSTextField aa)
+		public void SetTextLabel (NSTextField label)
 		{
-			textLabel = aa;
+			textLabel = label;
 		}
 
 		void Initialize ()
@@ -46,15 +46,15 @@ namespace Subtitles
 		public override void UpdateTrackingAreas ()
 		{
 			base.UpdateTrackingAreas ();
-			foreach (var v in TrackingAreas ()) {
-				RemoveTrackingArea (v);
+			foreach (var area in TrackingAreas ()) {
+				RemoveTrackingArea (area);
 			}
-			foreach (var aa in Subviews) {
-				if (aa is NSButton && !string.IsNullOrEmpty (aa.ToolTip)) {
-					var ab = NSDictionary.FromObjectAndKey (aa, new NSString ("button"));
-					NSTrackingArea ac = new NSTrackingArea (aa.Frame,
-						global::AppKit.NSTrackingAreaOptions.ActiveAlways | global::AppKit.NSTrackingAreaOptions.MouseEnteredAndExited, this, ab);
-					AddTrackingArea (ac);
+			foreach (var view in Subviews) {
+				if (view is NSButton && !string.IsNullOrEmpty (view.ToolTip)) {
+					var userInfo = NSDictionary.FromObjectAndKey (view, new NSString ("button"));
+					NSTrackingArea trackingArea = new NSTrackingArea (view.Frame,
+						global::AppKit.NSTrackingAreaOptions.ActiveAlways | global::AppKit.NSTrackingAreaOptions.MouseEnteredAndExited, this, userInfo);
+					AddTrackingArea (trackingArea);
 				}
 			}
 		}
@@ -63,18 +63,18 @@ namespace Subtitles
 		/// Saves the label text so MouseExited can restore it; an empty string is used if nothing
 		/// was saved.
 		/// </summary>
-		public override void MouseEntered (NSEvent aa)
+		public override void MouseEntered (NSEvent theEvent)
 		{
-			NSButton ab = (NSButton)aa.TrackingArea.UserInfo ["button"];
+			NSButton button = (NSButton)theEvent.TrackingArea.UserInfo ["button"];
 			savedText = GetTextLabel ().StringValue;
-			GetTextLabel ().StringValue = ab.ToolTip;
-			base.MouseEntered (aa);
+			GetTextLabel ().StringValue = button.ToolTip;
+			base.MouseEntered (theEvent);
 		}
 
-		public override void MouseExited (NSEvent aa)
+		public override void MouseExited (NSEvent theEvent)
 		{
 			GetTextLabel ().StringValue = savedText ?? string.Empty;
-			base.MouseExited (aa);
+			base.MouseExited (theEvent);
 		}
 	}
 

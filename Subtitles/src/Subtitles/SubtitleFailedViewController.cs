@@ -8,13 +8,13 @@ namespace Subtitles
 	[Register ("SubtitleFailedView")]
 	public class SubtitleFailedView : NSView
 	{
-		public SubtitleFailedView (IntPtr aa) : base (aa)
+		public SubtitleFailedView (IntPtr handle) : base (handle)
 		{
 			Initialize ();
 		}
 
 		[Export ("initWithCoder:")]
-		public SubtitleFailedView (NSCoder aa) : base (aa)
+		public SubtitleFailedView (NSCoder coder) : base (coder)
 		{
 			Initialize ();
 		}
@@ -30,13 +30,13 @@ namespace Subtitles
 		ISubtitleFailedListener listener;
 		SourceFile request;
 
-		public SubtitleFailedViewController (IntPtr aa) : base (aa)
+		public SubtitleFailedViewController (IntPtr handle) : base (handle)
 		{
 			Initialize ();
 		}
 
 		[Export ("initWithCoder:")]
-		public SubtitleFailedViewController (NSCoder aa) : base (aa)
+		public SubtitleFailedViewController (NSCoder coder) : base (coder)
 		{
 			Initialize ();
 		}
@@ -79,18 +79,18 @@ namespace Subtitles
 				if (IgnoreButton != null) {
 					IgnoreButton.Hidden = !request.IsFromWatchedFolder ();
 				}
-				string aa = RequestErrorExtensions.GetErrorMessage (request);
+				string message = RequestErrorExtensions.GetErrorMessage (request);
 				if (ErrorLabel != null) {
-					ErrorLabel.StringValue = aa;
-					CoreGraphics.CGRect ab = ErrorLabel.Bounds;
-					ab.Height = 100000;
-					CoreGraphics.CGSize ac = ErrorLabel.Cell.CellSizeForBounds (ab);
-					if (ac.Height > ErrorLabel.Bounds.Height) {
-						double ae = Math.Ceiling (ac.Height - ErrorLabel.Bounds.Height);
+					ErrorLabel.StringValue = message;
+					CoreGraphics.CGRect bounds = ErrorLabel.Bounds;
+					bounds.Height = 100000;
+					CoreGraphics.CGSize size = ErrorLabel.Cell.CellSizeForBounds (bounds);
+					if (size.Height > ErrorLabel.Bounds.Height) {
+						double extraHeight = Math.Ceiling (size.Height - ErrorLabel.Bounds.Height);
 						{
-							CoreGraphics.CGRect ag = View.Frame;
-							ag.Height += (nfloat)ae;
-							View.Frame = ag;
+							CoreGraphics.CGRect frame = View.Frame;
+							frame.Height += (nfloat)extraHeight;
+							View.Frame = frame;
 						}
 					}
 				}
@@ -125,14 +125,14 @@ namespace Subtitles
 		/// <summary>
 		/// Ignore and Retry are reported to the listener; nothing happens without one.
 		/// </summary>
-		void OnIgnoreActivated (object aa, EventArgs ab)
+		void OnIgnoreActivated (object sender, EventArgs e)
 		{
 			if (Listener != null) {
 				Listener.OnIgnore (this);
 			}
 		}
 
-		void OnRetryActivated (object aa, EventArgs ab)
+		void OnRetryActivated (object sender, EventArgs e)
 		{
 			if (Listener != null) {
 				Listener.OnRetry (this);
