@@ -117,9 +117,9 @@ namespace Subtitles.Tests
 			var images = AppFixture.OnMain (() => new [] { 1, 2 }.Select (r => ((NSTableCellView) table.GetView (0, r, true)).ImageView.Image.Name).ToArray ());
 			Assert.Equal ("NSStatusAvailable", images [chosen [0] - 1]);
 			Assert.Equal ("NSStatusNone", images [2 - chosen [0]]);
-			Assert.Equal (rows [chosen [0]].Item2, AppFixture.OnMain (() => Path.GetFileNameWithoutExtension (request.Items () ["en"].GetFileName ())));
+			Assert.Equal (rows [chosen [0]].Item2, AppFixture.OnMain (() => Path.GetFileNameWithoutExtension (request.Subtitles () ["en"].GetFileName ())));
 			// Without "overwrite existing" the first file stays and the new one is saved beside it.
-			var written = AppFixture.OnMain (() => request.ValueMap () ["en"]);
+			var written = AppFixture.OnMain (() => request.SubtitlePaths () ["en"]);
 			Assert.Equal (before, File.ReadAllText (english));
 			var after = File.ReadAllText (written);
 			Assert.NotEqual (before, after);

@@ -146,10 +146,10 @@ namespace Subtitles
 				return;
 			}
 
-			FilenameLabel.StringValue = Path.GetFileNameWithoutExtension (Request.FirstValue ());
+			FilenameLabel.StringValue = Path.GetFileNameWithoutExtension (Request.FirstSubtitlePath ());
 			LanguageLabel.StringValue = LanguagesStringValue ();
 
-			int results = Request.ReferenceCount ();
+			int results = Request.ResultCount ();
 			// The "more results" button appears only when there is more than one result to go back
 			// to.
 			if (results > 1) {
@@ -158,20 +158,20 @@ namespace Subtitles
 				ResultsButton.Hidden = true;
 			}
 
-			ImageView.Image = NSWorkspace.SharedWorkspace.IconForFile (Request.FirstValue ());
+			ImageView.Image = NSWorkspace.SharedWorkspace.IconForFile (Request.FirstSubtitlePath ());
 		}
 
 		string LanguagesStringValue ()
 		{
 			// The language names are joined in key order, for example "English / French". Codes
 			// with no known name are skipped.
-			if (Request != null && Request.Items ().Count > 0) {
+			if (Request != null && Request.Subtitles ().Count > 0) {
 				List<String> names = new List<string> ();
-				string[] codes = Request.Keys ();
+				string[] codes = Request.Languages ();
 				if (codes != null) {
 					foreach (string code in codes) {
 						SubtitleModel file;
-						if (Request.Items ().TryGetValue (code, out file)) {
+						if (Request.Subtitles ().TryGetValue (code, out file)) {
 							string name = FileRevealer.LanguageNameForCode (file.GetLanguage ());
 							if (!string.IsNullOrEmpty (name)) {
 								names.Add (name);
@@ -241,9 +241,9 @@ namespace Subtitles
 		{
 			// Files are revealed only for a non-empty path, since SelectFile needs a real
 			// location.
-			if (Request != null && !String.IsNullOrEmpty (Request.FirstValue ())) {
-				string directory = Path.GetDirectoryName (Request.FirstValue ());
-				NSWorkspace.SharedWorkspace.SelectFile (Request.FirstValue (), directory);
+			if (Request != null && !String.IsNullOrEmpty (Request.FirstSubtitlePath ())) {
+				string directory = Path.GetDirectoryName (Request.FirstSubtitlePath ());
+				NSWorkspace.SharedWorkspace.SelectFile (Request.FirstSubtitlePath (), directory);
 			}
 		}
 

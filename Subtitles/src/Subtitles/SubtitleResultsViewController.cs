@@ -152,8 +152,8 @@ namespace Subtitles
 			// A size of 0 asks for the system font at its default size.
 			var defaultMenuFont = NSFont.SystemFontOfSize (0);
 			nfloat maxFilenameWidth = 0;
-			if ((Request != null) && (Request.References () != null)) {
-				foreach (var pair in Request.References ()) {
+			if ((Request != null) && (Request.Results () != null)) {
+				foreach (var pair in Request.Results ()) {
 					if (pair.Value != null) {
 						foreach (var subtitle in pair.Value) {
 							var attrs = new NSMutableAttributedString (subtitle.GetFileName ());
@@ -251,15 +251,15 @@ namespace Subtitles
 				// This copy of the chosen-subtitle map is the baseline that SyncRows compares
 				// against. It has to be a separate dictionary, because the request's own map
 				// changes as downloads finish.
-				previousSubtitles = new Dictionary<string, SubtitleModel> (GetRequest ().Items ());
+				previousSubtitles = new Dictionary<string, SubtitleModel> (GetRequest ().Subtitles ());
 				items = new List<object> ();
 				// The flat row list holds each language code as a string, followed by that
 				// language's subtitles. Languages listed in Tags with no results, or an empty
 				// list, get no header row. For example, "en", a, b, "fr", c.
-				if ((GetRequest ().References () != null) && (GetRequest ().Tags () != null)) {
-					foreach (string code in GetRequest ().Tags ()) {
+				if ((GetRequest ().Results () != null) && (GetRequest ().WantedLanguages () != null)) {
+					foreach (string code in GetRequest ().WantedLanguages ()) {
 						List<SubtitleModel> subtitles;
-						if (GetRequest ().References ().TryGetValue (code, out subtitles) && subtitles.Count > 0) {
+						if (GetRequest ().Results ().TryGetValue (code, out subtitles) && subtitles.Count > 0) {
 							items.Add (code);
 							items.AddRange (subtitles);
 						}
@@ -285,7 +285,7 @@ namespace Subtitles
 			public void SyncRows (NSTableView table)
 			{
 				table.BeginUpdates ();
-				foreach (KeyValuePair<string, SubtitleModel> pair in GetRequest ().Items ()) {
+				foreach (KeyValuePair<string, SubtitleModel> pair in GetRequest ().Subtitles ()) {
 					SubtitleModel previousFile = null;
 					previousSubtitles.TryGetValue (pair.Key, out previousFile);
 					if (previousFile != pair.Value) {
@@ -310,7 +310,7 @@ namespace Subtitles
 
 				// The removals are collected into an array first, because taking entries out of
 				// previousSubtitles while enumerating it would throw.
-				KeyValuePair<string, SubtitleModel>[] removals = previousSubtitles.Where (pair => { return !GetRequest ().Items ().ContainsKey (pair.Key); }).ToArray ();
+				KeyValuePair<string, SubtitleModel>[] removals = previousSubtitles.Where (pair => { return !GetRequest ().Subtitles ().ContainsKey (pair.Key); }).ToArray ();
 				if (removals != null) {
 					foreach (KeyValuePair<string, SubtitleModel> pair in removals) {
 						int oldRow = IndexOfResult (pair.Value);

@@ -11,26 +11,26 @@ namespace Subtitles2 {
     private readonly string fullFileName;
 
     /// <summary>
-    /// The tags of this file.
+    /// The languages wanted for this file.
     /// </summary>
-    private string[] excludedFileNames;
+    private string[] wantedLanguages;
 
     public EventHandler Changed;
 
     /// <summary>
-    /// A mapping of a version to its <see cref="SubtitleModel"/>.
+    /// The saved subtitle of each language, as a <see cref="SubtitleModel"/>.
     /// </summary>
-    private readonly Dictionary<string, SubtitleModel> aliasedFileMatched = new Dictionary<string, SubtitleModel> ();
+    private readonly Dictionary<string, SubtitleModel> subtitles = new Dictionary<string, SubtitleModel> ();
 
     /// <summary>
-    /// The registered versions, in the order they were added.
+    /// The languages with a saved subtitle, in the order they were added.
     /// </summary>
-    private readonly List<string> languagePreferences = new List<string> ();
+    private readonly List<string> languages = new List<string> ();
 
     /// <summary>
-    /// A mapping of a version to its value.
+    /// The path of each language's saved subtitle.
     /// </summary>
-    private readonly Dictionary<string, string> aliasedFileMapping = new Dictionary<string, string> ();
+    private readonly Dictionary<string, string> subtitlePaths = new Dictionary<string, string> ();
 
     public SourceFile (string fileName) {
       fullFileName = fileName;
@@ -51,36 +51,36 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets a copy of the registered items.
+    /// Gets a copy of the saved subtitles.
     /// </summary>
-    public Dictionary<string, SubtitleModel> Items () {
-        // Returns a copy so callers cannot add or remove registrations behind the version list.
-        return new Dictionary<string, SubtitleModel> (this.aliasedFileMatched);
+    public Dictionary<string, SubtitleModel> Subtitles () {
+        // Returns a copy so callers cannot add or remove subtitles behind the language list.
+        return new Dictionary<string, SubtitleModel> (this.subtitles);
     }
 
     /// <summary>
-    /// Gets a copy of the registered values.
+    /// Gets a copy of the saved subtitle paths.
     /// </summary>
-    public Dictionary<string, string> ValueMap () {
-        return new Dictionary<string, string> (this.aliasedFileMapping);
+    public Dictionary<string, string> SubtitlePaths () {
+        return new Dictionary<string, string> (this.subtitlePaths);
     }
 
     /// <summary>
-    /// Gets the tags.
+    /// Gets the wanted languages.
     /// </summary>
-    public string[] Tags () {
-        // Hands out a clone so callers cannot change the stored array; before any tags are set, an
+    public string[] WantedLanguages () {
+        // Hands out a clone so callers cannot change the stored array; before any are set, an
         // empty array is returned instead of null.
-        return this.excludedFileNames == null ? new string[0] : (string[])this.excludedFileNames.Clone ();
+        return this.wantedLanguages == null ? new string[0] : (string[])this.wantedLanguages.Clone ();
     }
 
     /// <summary>
-    /// Sets the tags.
+    /// Sets the wanted languages.
     /// </summary>
-    /// <param name="tags">The tags.</param>
-    internal void SetTags (string[] tags) {
+    /// <param name="languages">The languages.</param>
+    internal void SetWantedLanguages (string[] languages) {
       // Stores the array as given, so later changes by the caller to that array show through.
-      this.excludedFileNames = tags;
+      this.wantedLanguages = languages;
     }
 
     /// <summary>
@@ -127,15 +127,15 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets the references.
+    /// Gets the search results of each language.
     /// </summary>
     Dictionary<string, List<SubtitleModel>> references;
 
-    public Dictionary<string, List<SubtitleModel>> References () {
+    public Dictionary<string, List<SubtitleModel>> Results () {
       return this.references;
     }
 
-    internal void SetReferences (Dictionary<string, List<SubtitleModel>> references) {
+    internal void SetResults (Dictionary<string, List<SubtitleModel>> references) {
       // Stores the caller's dictionary itself, so its later changes show in the counts below.
       this.references = references;
     }
@@ -173,13 +173,13 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets the number of references.
+    /// Gets the number of search results.
     /// </summary>
-    public int ReferenceCount () {
+    public int ResultCount () {
         int matchedCount = 0;
-        if (this.References () != null) {
+        if (this.Results () != null) {
 
-          foreach (var matched in this.References ()) {
+          foreach (var matched in this.Results ()) {
             // Null lists are skipped, so a key mapped to null adds nothing to the count.
             if (matched.Value != null)
               matchedCount += matched.Value.Count;
@@ -189,13 +189,13 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets the distinct modes of all references.
+    /// Gets the distinct providers of all search results.
     /// </summary>
-    public SubtitleProvider[] GetReferencedSymbols () {
+    public SubtitleProvider[] GetResultProviders () {
         List<SubtitleProvider> matchedNames = new List<SubtitleProvider> ();
-        if (this.References () != null) {
+        if (this.Results () != null) {
 
-          foreach (var matched in this.References ()) {
+          foreach (var matched in this.Results ()) {
             if (matched.Value != null) {
               foreach (var model in matched.Value) {
                 // Keeps the first occurrence of each mode, so the result follows the order in
@@ -210,14 +210,14 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets the first non-empty value in registration order.
+    /// Gets the first non-empty subtitle path in the order the languages were saved.
     /// </summary>
-    public string FirstValue () {
-        // Walks versions in registration order, so the earliest registered version with a
-        // non-empty value wins; returns null when none has one.
-        foreach (var alias in this.languagePreferences) {
+    public string FirstSubtitlePath () {
+        // Walks languages in registration order, so the earliest registered language with a
+        // non-empty path wins; returns null when none has one.
+        foreach (var alias in this.languages) {
           string revealValue;
-          if (this.aliasedFileMapping.TryGetValue (alias, out revealValue)) {
+          if (this.subtitlePaths.TryGetValue (alias, out revealValue)) {
             if (!string.IsNullOrEmpty (revealValue)) {
               return revealValue;
             }
@@ -227,54 +227,54 @@ namespace Subtitles2 {
     }
 
     /// <summary>
-    /// Gets the registered keys.
+    /// Gets the languages with a saved subtitle.
     /// </summary>
-    public string[] Keys () {
-        return this.languagePreferences.ToArray ();
+    public string[] Languages () {
+        return this.languages.ToArray ();
     }
 
     /// <summary>
-    /// Determines whether this instance holds an entry for the specified key.
+    /// Determines whether this instance holds a saved subtitle for the specified language.
     /// </summary>
-    /// <param name="fileKey">The key.</param>
+    /// <param name="language">The language.</param>
     /// <returns>
     /// <c>true</c> if the entry exists; otherwise, <c>false</c>.
     /// </returns>
-    internal bool HasEntry (string fileKey = null) {
+    internal bool HasEntry (string language = null) {
       // With no key, this reports whether anything is registered at all; with a key, the key must
       // be present in both the model and value maps.
-      if (string.IsNullOrEmpty (fileKey)) {
-        return this.aliasedFileMatched.Count > 0 && this.aliasedFileMapping.Count > 0;
+      if (string.IsNullOrEmpty (language)) {
+        return this.subtitles.Count > 0 && this.subtitlePaths.Count > 0;
       } else {
-        return this.aliasedFileMatched.ContainsKey (fileKey) && this.aliasedFileMapping.ContainsKey (fileKey);
+        return this.subtitles.ContainsKey (language) && this.subtitlePaths.ContainsKey (language);
       }
     }
 
     /// <summary>
-    /// Registers a model with the specified value.
+    /// Registers a model with the path it was saved to.
     /// </summary>
     /// <param name="model">The model.</param>
-    /// <param name="fileKey">The value.</param>
-    internal void Register (SubtitleModel model, string fileKey) {
-      // Any version already bound to this same value is dropped first, so each value stays bound
-      // to at most one version. Iterating a copy allows removal from the live dictionary during
+    /// <param name="path">The path.</param>
+    internal void Register (SubtitleModel model, string path) {
+      // Any language already bound to this same path is dropped first, so each path stays bound
+      // to at most one language. Iterating a copy allows removal from the live dictionary during
       // the loop.
-      foreach (var kvp in new Dictionary<string, string> (this.aliasedFileMapping)) {
-        if (kvp.Value == fileKey) {
-          this.languagePreferences.Remove (kvp.Key);
-          this.aliasedFileMapping.Remove (kvp.Key);
-          this.aliasedFileMatched.Remove (kvp.Key);
+      foreach (var kvp in new Dictionary<string, string> (this.subtitlePaths)) {
+        if (kvp.Value == path) {
+          this.languages.Remove (kvp.Key);
+          this.subtitlePaths.Remove (kvp.Key);
+          this.subtitles.Remove (kvp.Key);
         }
       }
-      // Re-registering an existing version keeps its original place in the order; only new
-      // versions are appended.
-      if (!languagePreferences.Contains (model.GetLanguage ())) {
-        this.languagePreferences.Add (model.GetLanguage ());
+      // Re-registering an existing language keeps its original place in the order; only new
+      // languages are appended.
+      if (!languages.Contains (model.GetLanguage ())) {
+        this.languages.Add (model.GetLanguage ());
       }
-      // Both dictionaries are written for the same version together, keeping their key sets equal
-      // to the list of registered versions.
-      this.aliasedFileMatched[model.GetLanguage ()] = model;
-      this.aliasedFileMapping[model.GetLanguage ()] = fileKey;
+      // Both dictionaries are written for the same language together, keeping their key sets equal
+      // to the list of registered languages.
+      this.subtitles[model.GetLanguage ()] = model;
+      this.subtitlePaths[model.GetLanguage ()] = path;
     }
 
     /// <summary>
@@ -285,7 +285,7 @@ namespace Subtitles2 {
     ///   <c>true</c> if the model is registered; otherwise, <c>false</c>.
     /// </returns>
     public bool Contains (SubtitleModel model) {
-      foreach (SubtitleModel item in this.aliasedFileMatched.Values) {
+      foreach (SubtitleModel item in this.subtitles.Values) {
         // Compares by reference, so a different instance with equal content does not count as
         // registered.
         if (item == model) {

@@ -68,7 +68,7 @@ namespace Subtitles2
             item.SetState(RequestState.On);
             item.SetError(RequestError.Level0);
             item.SetLoadError(null);
-            item.SetTags(this.Languages);
+            item.SetWantedLanguages(this.Languages);
 
             this.NotifyChanged(item);
 
@@ -112,13 +112,13 @@ namespace Subtitles2
             bool saved = false;
             RequestError failure = RequestError.Level0;
 
-            if (item.References() != null)
+            if (item.Results() != null)
             {
                 foreach (string language in this.Languages)
                 {
                     List<SubtitleModel> candidates;
 
-                    if (item.References().TryGetValue(language, out candidates) && candidates != null && candidates.Count > 0)
+                    if (item.Results().TryGetValue(language, out candidates) && candidates != null && candidates.Count > 0)
                     {
                         RequestError result = await this.DownloadSubtitleAsync(item, candidates[0]);
 

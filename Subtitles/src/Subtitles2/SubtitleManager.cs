@@ -586,11 +586,11 @@ namespace Subtitles2
 
             if (!await this.SearchAsync(item, stream, false))
             {
-                SubtitleProvider[] directions = item.GetReferencedSymbols();
+                SubtitleProvider[] directions = item.GetResultProviders();
 
                 if (directions != null && directions.Length == 1 && directions[0] == SubtitleProvider.Output)
                 {
-                    item.SetReferences(null);
+                    item.SetResults(null);
 
                     await this.SearchAsync(item, stream, true);
                 }
@@ -607,7 +607,7 @@ namespace Subtitles2
 
                 if (item.Error() == RequestError.Level0 && item.LoadError() == null)
                 {
-                    if (item.References() == null || item.References().Count == 0)
+                    if (item.Results() == null || item.Results().Count == 0)
                     {
                         item.SetError(RequestError.Level4);
                     }
@@ -646,7 +646,7 @@ namespace Subtitles2
                 {
                     Dictionary<string, List<SubtitleInfo>> results = await this.openSubtitles.SearchByStreamAsync(stream, item.SourcePath(), flags);
                     Dictionary<string, List<SubtitleModel>> candidates = SubtitleModel.ToViewModelMap(results);
-                    item.SetReferences(candidates);
+                    item.SetResults(candidates);
                 }
                 catch (Exception ex)
                 {
@@ -712,7 +712,7 @@ namespace Subtitles2
 
         private bool IsMissingLanguages(SourceFile item)
         {
-            if (item.References() == null)
+            if (item.Results() == null)
             {
                 return true;
             }
@@ -721,7 +721,7 @@ namespace Subtitles2
             {
                 List<SubtitleModel> candidates;
 
-                if (!item.References().TryGetValue(language, out candidates) || candidates == null || candidates.Count == 0)
+                if (!item.Results().TryGetValue(language, out candidates) || candidates == null || candidates.Count == 0)
                 {
                     return true;
                 }
@@ -734,9 +734,9 @@ namespace Subtitles2
         {
             if (results != null)
             {
-                if (item.References() == null)
+                if (item.Results() == null)
                 {
-                    item.SetReferences(results);
+                    item.SetResults(results);
                 }
                 else
                 {
@@ -744,10 +744,10 @@ namespace Subtitles2
                     {
                         List<SubtitleModel> existing;
 
-                        if (!item.References().TryGetValue(pair.Key, out existing))
+                        if (!item.Results().TryGetValue(pair.Key, out existing))
                         {
                             existing = new List<SubtitleModel>();
-                            item.References()[pair.Key] = existing;
+                            item.Results()[pair.Key] = existing;
                         }
 
                         foreach (SubtitleModel candidate in pair.Value)
@@ -775,7 +775,7 @@ namespace Subtitles2
 
         private void SortCandidates(SourceFile item)
         {
-            if (item.References() == null)
+            if (item.Results() == null)
             {
                 return;
             }
@@ -809,7 +809,7 @@ namespace Subtitles2
                     return 0;
                 };
 
-                foreach (KeyValuePair<string, List<SubtitleModel>> pair in item.References())
+                foreach (KeyValuePair<string, List<SubtitleModel>> pair in item.Results())
                 {
                     pair.Value.Sort(compare);
                 }
@@ -1157,13 +1157,13 @@ namespace Subtitles2
         {
             foreach (SourceFile item in this.GetItems())
             {
-                if (item.SourcePath() == videoPath && item.Keys() != null && item.ValueMap() != null)
+                if (item.SourcePath() == videoPath && item.Languages() != null && item.SubtitlePaths() != null)
                 {
-                    foreach (string key in item.Keys())
+                    foreach (string key in item.Languages())
                     {
                         string path;
 
-                        if (item.ValueMap().TryGetValue(key, out path) && this.platform.GetSettings().IsWritableFile(path))
+                        if (item.SubtitlePaths().TryGetValue(key, out path) && this.platform.GetSettings().IsWritableFile(path))
                         {
                             return path;
                         }
