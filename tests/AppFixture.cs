@@ -108,7 +108,7 @@ namespace Subtitles.Tests
 		/// <summary>Drags the paths over the main window and drops them, as the user does; true when it took them.</summary>
 		public bool Drop (params string [] paths) => OnMain (() => {
 			var board = new NSPasteboard ();
-			board.SetPropertyListForType (NSArray.FromStrings (paths), "NSFilenamesPboardType");
+			board.SetPropertyListForType (NSArray.FromStrings (paths), NSPasteboard.NSFilenamesType);
 			return Delegate.MainWindowController.DropView.DropAsUser (new NSDraggingInfo (board, null));
 		});
 

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Subtitles.Tests
 {
-	/// <summary>Job 8: File ▸ Embed Subtitles… as the user does it, with the real ffmpeg the service stand-in serves.</summary>
+	/// <summary>File ▸ Embed Subtitles… as the user does it, with the real ffmpeg the service stand-in serves.</summary>
 	public class EmbedTests
 	{
 		readonly AppFixture app = AppFixture.Instance;

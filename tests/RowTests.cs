@@ -10,18 +10,18 @@ using Xunit;
 
 namespace Subtitles.Tests
 {
-	/// <summary>Jobs 3, 4 and 5: a row's popovers and the list's context menu, on rows the program made.</summary>
+	/// <summary>A row's popovers and the list's context menu, on rows the program made.</summary>
 	public class RowTests
 	{
 		readonly AppFixture app = AppFixture.Instance;
 
 		NSTableView Table => AppFixture.OnMain (() => app.Delegate.MainWindowController.RequestsView);
 
-		static IEnumerable<NSView> All (NSView view) => new [] { view }.Concat (view.Subviews.SelectMany (All));
+		static IEnumerable<NSView> SelfAndSubviews (NSView view) => new [] { view }.Concat (view.Subviews.SelectMany (SelfAndSubviews));
 
-		static NSButton Button (NSView view, string title) => All (view).OfType<NSButton> ().First (b => b.Title == title || b.ToolTip == title);
+		static NSButton Button (NSView view, string title) => SelfAndSubviews (view).OfType<NSButton> ().First (b => b.Title == title || b.ToolTip == title);
 
-		static string[] Texts (NSView view) => All (view).OfType<NSTextField> ().Select (t => t.StringValue).ToArray ();
+		static string[] Texts (NSView view) => SelfAndSubviews (view).OfType<NSTextField> ().Select (t => t.StringValue).ToArray ();
 
 		int Row (string video) => AppFixture.OnMain (() => Enumerable.Range (0, (int) Table.RowCount)
 			.First (r => ((RequestCellView) Table.GetView (0, r, true)).Request.SourcePath () == video));
@@ -43,10 +43,10 @@ namespace Subtitles.Tests
 
 		static void ClosePopover () => AppFixture.OnMain (() => NSPopover.Current?.Close ());
 
-		static bool Did (string action) => AppFixture.OnMain (() => { lock (NSWorkspace.Actions) return NSWorkspace.Actions.Contains (action); });
+		static bool WorkspaceDid (string action) => AppFixture.OnMain (() => { lock (NSWorkspace.Actions) return NSWorkspace.Actions.Contains (action); });
 
 		/// <summary>Stores the languages and "all languages", then opens and closes Preferences, which applies them.</summary>
-		static void Preferences (NSObject languages, bool all) => AppFixture.OnMain (() => {
+		static void ApplyLanguages (NSObject languages, bool all) => AppFixture.OnMain (() => {
 			var defaults = NSUserDefaults.StandardUserDefaults;
 			defaults ["Languages"] = languages;
 			defaults.SetBool (all, "DownloadAllLanguages");
@@ -79,11 +79,11 @@ namespace Subtitles.Tests
 			var defaults = NSUserDefaults.StandardUserDefaults;
 			var (languages, all) = AppFixture.OnMain (() => (defaults ["Languages"], defaults.BoolForKey ("DownloadAllLanguages")));
 			string video;
-			Preferences (NSArray.FromStrings ("en", "fr"), true);
+			ApplyLanguages (NSArray.FromStrings ("en", "fr"), true);
 			try {
 				video = Done (folder, "Row.Movie.2011.mp4");
 			} finally {
-				Preferences (languages, all);
+				ApplyLanguages (languages, all);
 			}
 			var english = Path.Combine (folder, "Row.Movie.2011.en.srt");
 			Assert.Contains ("Film en rang", File.ReadAllText (Path.Combine (folder, "Row.Movie.2011.fr.srt")));
@@ -94,12 +94,12 @@ namespace Subtitles.Tests
 			Assert.Contains ("Row.Movie.2011.en", texts);
 			Assert.Contains ("English / French", texts);
 			AppFixture.OnMain (() => Button (done.View, "Reveal in Finder").PerformClick (null));
-			Assert.True (Did ("reveal " + english));
+			Assert.True (WorkspaceDid ("reveal " + english));
 			AppFixture.OnMain (() => Button (done.View, "3 results").PerformClick (null));
 			var results = Shown<SubtitleResultsViewController> ();
 
 			// The results list: a header row per language, then its results.
-			var table = AppFixture.OnMain (() => All (results.View).OfType<NSTableView> ().First ());
+			var table = AppFixture.OnMain (() => SelfAndSubviews (results.View).OfType<NSTableView> ().First ());
 			var rows = AppFixture.OnMain (() => Enumerable.Range (0, (int) table.RowCount)
 				.Select (r => (table.Source.IsGroupRow (table, r), ((NSTableCellView) table.GetView (0, r, true)).TextField.StringValue)).ToArray ());
 			Assert.Equal (new [] { "English", "French" }, rows.Where (r => r.Item1).Select (r => r.Item2));
@@ -141,28 +141,28 @@ namespace Subtitles.Tests
 				// No supported player (only another app): the alert offers the default player's download.
 				Directory.CreateDirectory (Path.Combine (apps, "TextEdit.app"));
 				var done = Assert.IsType<SubtitleDoneViewController> (Popover (video));
-				NSAlert.QueueResponse (1000);
+				NSAlert.QueueResponse ((nint) NSAlertButtonReturn.First);
 				AppFixture.OnMain (() => Button (done.View, "Play").PerformClick (null));
-				AppFixture.WaitUntil (() => Did ("open url https://www.videolan.org/vlc/"));
+				AppFixture.WaitUntil (() => WorkspaceDid ("open url https://www.videolan.org/vlc/"));
 
 				// One: the video opens in it.
 				Directory.CreateDirectory (Path.Combine (apps, "VLC.app"));
 				AppFixture.OnMain (() => Button (done.View, "Play").PerformClick (null));
-				Assert.True (Did ("open " + video + " with VLC.app"));
+				Assert.True (WorkspaceDid ("open " + video + " with VLC.app"));
 
 				// Several: the Player sheet lists them, and Open opens the chosen one.
 				Directory.CreateDirectory (Path.Combine (apps, "IINA.app"));
 				var main = AppFixture.OnMain (() => app.Delegate.MainWindowController.Window);
 				var sheet = AppFixture.OnMain (() => { Button (done.View, "Play").PerformClick (null); return main.AttachedSheet; });
 				Assert.IsType<PlayerWindowController> (AppFixture.OnMain (() => sheet.WindowController));
-				var list = AppFixture.OnMain (() => All (sheet.ContentView).OfType<NSTableView> ().First ());
+				var list = AppFixture.OnMain (() => SelfAndSubviews (sheet.ContentView).OfType<NSTableView> ().First ());
 				Assert.Equal (new [] { "IINA", "VLC" }, AppFixture.OnMain (() => Enumerable.Range (0, (int) list.RowCount)
 					.Select (r => ((NSTableCellView) list.GetView (0, r, true)).TextField.StringValue).ToArray ()));
 				AppFixture.OnMain (() => {
 					list.SelectRow (0, false);
 					Button (sheet.ContentView, "Open").PerformClick (null);
 				});
-				Assert.True (Did ("open " + video + " with IINA"));
+				Assert.True (WorkspaceDid ("open " + video + " with IINA"));
 				Assert.Null (AppFixture.OnMain (() => main.AttachedSheet));
 			} finally {
 				ClosePopover ();

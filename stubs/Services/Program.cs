@@ -154,7 +154,7 @@ string XmlRpc(string body, JsonNode catalogue, StringBuilder note)
                     var match = hash != null ? v.Hash == hash.ToLowerInvariant() && (size == null || size == v.Size.ToString())
                         : tag != null ? string.Equals(v.Name, tag, StringComparison.OrdinalIgnoreCase)
                         : imdb != null ? ImdbDigits((string)FindImdb(catalogue, v.Name)?["imdb_id"]) == ImdbDigits(imdb)
-                        : query != null && (season == null ? Norm(v.Name).Contains(Norm(query)) : ep != null && ep.Value.Series == Norm(query));
+                        : query != null && (season == null ? Normalize(v.Name).Contains(Normalize(query)) : ep != null && ep.Value.Series == Normalize(query));
                     if (!match || (hash == null && tag == null && (season != null && ep?.Season != season || episode != null && ep?.Episode != episode)))
                         continue;
                     foreach (var sub in v.Subs.Where(x => languages == null || languages.Count == 0 || languages.Contains(x.Lang)))
@@ -296,16 +296,16 @@ static string Hash(string file, out long size)
     return hash.ToString("x16");
 }
 
-static string Norm(string s) => Regex.Replace(s.ToLowerInvariant(), @"[\s._\-]+", " ").Trim();
+static string Normalize(string s) => Regex.Replace(s.ToLowerInvariant(), @"[\s._\-]+", " ").Trim();
 
 static (string Series, int Season, int Episode)? Episode(string name)
 {
     var m = Regex.Match(name, @"^(.*?)[\s._\-]*S(\d+)E(\d+)", RegexOptions.IgnoreCase);
-    return m.Success ? (Norm(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)) : null;
+    return m.Success ? (Normalize(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)) : null;
 }
 
 static string FindImdbKey(JsonNode catalogue, string name) =>
-    (catalogue["imdb"] as JsonObject)?.Select(kv => kv.Key).Where(k => Norm(name).StartsWith(Norm(k))).OrderByDescending(k => k.Length).FirstOrDefault();
+    (catalogue["imdb"] as JsonObject)?.Select(kv => kv.Key).Where(k => Normalize(name).StartsWith(Normalize(k))).OrderByDescending(k => k.Length).FirstOrDefault();
 
 static JsonNode FindImdb(JsonNode catalogue, string name) => FindImdbKey(catalogue, name) is { } key ? catalogue["imdb"][key] : null;
 

@@ -1,6 +1,7 @@
 // Stand-in for the nib loading of Xamarin.Mac's AppKit (headless): reads the Xcode .xib files in
-// the bundle's Resources (the subset described in the brief) and builds the objects, connects
-// outlets and actions, then sends AwakeFromNib. Also NSNib.
+// the bundle's Resources (objects by element or customClass, subviews, outlets, actions, menus and
+// table cell prototypes), builds the objects, connects outlets and actions, then sends
+// AwakeFromNib. Also NSNib.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

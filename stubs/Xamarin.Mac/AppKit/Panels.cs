@@ -66,7 +66,7 @@ namespace AppKit
 		}
 	}
 
-	public delegate bool NSOpenSavePanelUrlValidator (NSSavePanel panel, NSUrl url, out NSError outError);
+	public delegate bool NSOpenSavePanelValidate (NSSavePanel panel, NSUrl url, out NSError outError);
 
 	public class NSSavePanel : NSObject
 	{
@@ -101,7 +101,7 @@ namespace AppKit
 		public NSUrl DirectoryUrl { get; set; }
 		public string NameFieldStringValue { get; set; } = string.Empty;
 		public bool ShowsTagField { get; [Export ("setShowsTagField:")] set; }
-		public NSOpenSavePanelUrlValidator ValidateUrl { get; set; }
+		public NSOpenSavePanelValidate ValidateUrl { get; set; }
 		public virtual NSUrl Url { get; protected set; }
 
 		/// <summary>Writes the panel and answers it: 1 with a queued path the validator accepts, else 0 (Cancel).</summary>
