@@ -296,9 +296,8 @@ namespace App.Embedding
             Preferences.SetLanguages(list.ToArray());
             LanguagesTableView.BeginUpdates();
             LanguagesTableView.InsertRows(NSIndexSet.FromIndex(0), NSTableViewAnimation.Fade);
-            int i2;
-            for (i2 = 0; i2 < list.Count; i2++) {
-                LanguagesTableView.ReloadData(new NSIndexSet(i2), new NSIndexSet(0));
+            for (int i = 0; i < list.Count; i++) {
+                LanguagesTableView.ReloadData(new NSIndexSet(i), new NSIndexSet(0));
             }
             LanguagesTableView.EndUpdates();
             UpdateSubtitleFilenames();
@@ -361,14 +360,14 @@ namespace App.Embedding
 		/// </summary>
 		private void ResizeSignInButton()
 		{
-            var width = OpenSubtitlesSignIn.Cell.CellSize.Width;
-            var width2 = OpenSubtitlesSignIn.Bounds.Width - 10f;
-            var num = width - width2;
-            if (num > 0f)
+            var titleWidth = OpenSubtitlesSignIn.Cell.CellSize.Width;
+            var availableWidth = OpenSubtitlesSignIn.Bounds.Width - 10f;
+            var overflow = titleWidth - availableWidth;
+            if (overflow > 0f)
             {
                 var frame = OpenSubtitlesSignIn.Frame;
-                frame.Width = frame.Width + num;
-                frame.X = frame.X - num;
+                frame.Width = frame.Width + overflow;
+                frame.X = frame.X - overflow;
                 OpenSubtitlesSignIn.Frame = frame;
             }
 		}
@@ -411,26 +410,26 @@ namespace App.Embedding
                             // A result of 1 means the panel was confirmed; any other result leaves
                             // the list unchanged.
                             if (result == (int)NSModalResponse.OK) {
-                                var list = new List<string>();
-                                var array = this.preferences.GetWatchedFolders();
-                                if (array != null) {
-                                    list.AddRange(array);
+                                var folders = new List<string>();
+                                var stored = this.preferences.GetWatchedFolders();
+                                if (stored != null) {
+                                    folders.AddRange(stored);
                                 }
-                                var list2 = new List<string>();
+                                var added = new List<string>();
                                 foreach (var nsurl in openPanel.Urls) {
                                     var path = nsurl.Path;
                                     // Skips paths already watched and duplicates within this
                                     // selection.
-                                    if (!list.Contains(path) && !list2.Contains(path)) {
-                                        list2.Add(path);
-                                        list.Add(path);
+                                    if (!folders.Contains(path) && !added.Contains(path)) {
+                                        added.Add(path);
+                                        folders.Add(path);
                                     }
                                 }
                                 // Saves and reloads only when something new was added; the stored
                                 // list is kept sorted.
-                                if (list2.Count > 0) {
-                                    list.Sort();
-                                    this.preferences.SetWatchedFolders(list.ToArray());
+                                if (added.Count > 0) {
+                                    folders.Sort();
+                                    this.preferences.SetWatchedFolders(folders.ToArray());
                                     this.FoldersTableView.ReloadData();
                                 }
                             }
@@ -461,11 +460,11 @@ namespace App.Embedding
             // its right edge stays put.
             var size = DownloadAllLanguagesButton.Cell.CellSize;
             if (size.Width > DownloadAllLanguagesButton.Bounds.Width) {
-                nfloat num = DownloadAllLanguagesButton.Cell.CellSize.Width - DownloadAllLanguagesButton.Bounds.Width;
-                CGRect cgrect = DownloadAllLanguagesButton.Frame;
-                cgrect.X -= num;
-                cgrect.Width += num;
-                DownloadAllLanguagesButton.Frame = cgrect;
+                nfloat overflow = DownloadAllLanguagesButton.Cell.CellSize.Width - DownloadAllLanguagesButton.Bounds.Width;
+                CGRect frame = DownloadAllLanguagesButton.Frame;
+                frame.X -= overflow;
+                frame.Width += overflow;
+                DownloadAllLanguagesButton.Frame = frame;
             }
             
             DownloadAllLanguagesButton.Activated += delegate {
@@ -478,19 +477,19 @@ namespace App.Embedding
             // Item 0 is "Keep original"; its tag is left at the default, the others are tagged
             // with their encoding value so SelectItemWithTag can find the stored one.
             SubtitleEncodingMenu.AddItem(Localizer.Localize("Keep original"));
-            foreach (SubtitleEncoding ba in EncodingSupport.AllEncodings()) {
-                SubtitleEncodingMenu.AddItem(EncodingNames.GetDisplayName(ba));
-                NSMenuItem nsmenuItem = SubtitleEncodingMenu.ItemAtIndex(SubtitleEncodingMenu.ItemCount - 1);
-                nsmenuItem.Tag = (int)ba;
+            foreach (SubtitleEncoding encoding in EncodingSupport.AllEncodings()) {
+                SubtitleEncodingMenu.AddItem(EncodingNames.GetDisplayName(encoding));
+                NSMenuItem item = SubtitleEncodingMenu.ItemAtIndex(SubtitleEncodingMenu.ItemCount - 1);
+                item.Tag = (int)encoding;
             }
             
             if (Preferences != null) {
                 SubtitleEncodingMenu.SelectItemWithTag((int)Preferences.GetSubtitleEncoding());
-                int num = (int)Preferences.GetHearingImpaired();
+                int index = (int)Preferences.GetHearingImpaired();
                 // The policy value is used as a menu index, so out-of-range values leave the
                 // current selection.
-                if (num >= 0 && num < HearingImpairedMenu.ItemCount) {
-                    HearingImpairedMenu.SelectItem(HearingImpairedMenu.Items()[num]);
+                if (index >= 0 && index < HearingImpairedMenu.ItemCount) {
+                    HearingImpairedMenu.SelectItem(HearingImpairedMenu.Items()[index]);
                 }
             }
             
@@ -502,9 +501,9 @@ namespace App.Embedding
             };
             
             HearingImpairedMenu.Activated += delegate {
-                HearingImpairedPreference index = (HearingImpairedPreference)HearingImpairedMenu.IndexOfSelectedItem;
-                if (HearingImpairedPreferenceExtensions.IsValid(index) && Preferences != null) {
-                    Preferences.SetHearingImpaired(index);
+                HearingImpairedPreference preference = (HearingImpairedPreference)HearingImpairedMenu.IndexOfSelectedItem;
+                if (HearingImpairedPreferenceExtensions.IsValid(preference) && Preferences != null) {
+                    Preferences.SetHearingImpaired(preference);
                 }
             };
             
@@ -520,15 +519,15 @@ namespace App.Embedding
 		{
             var size = textField.Cell.CellSize;
             if (size.Width > textField.Frame.Width) {
-                var num = (nfloat)Math.Ceiling(textField.Cell.CellSize.Width - textField.Frame.Width);
+                var overflow = (nfloat)Math.Ceiling(textField.Cell.CellSize.Width - textField.Frame.Width);
                 var frame = textField.Frame;
-                frame.Width += num;
+                frame.Width += overflow;
                 textField.Frame = frame;
                 if (rightSiblingViews != null) {
                     foreach (var view in rightSiblingViews) {
-                        var frame2 = view.Frame;
-                        frame2.X += num;
-                        view.Frame = frame2;
+                        var siblingFrame = view.Frame;
+                        siblingFrame.X += overflow;
+                        view.Frame = siblingFrame;
                     }
                 }
             }
@@ -542,22 +541,22 @@ namespace App.Embedding
 		{
             // Menu index maps to the stored option: 0 Never, 1 Daily, 2 Weekly; any other index
             // falls back to Never.
-            var num = FilenameStyle.Never;
+            var style = FilenameStyle.Never;
             switch (SubtitleFilenamesMenu.IndexOfSelectedItem) {
                 case 0:
                     break;
                 case 1:
-                    num = FilenameStyle.Daily;
+                    style = FilenameStyle.Daily;
                     break;
                 case 2:
-                    num = FilenameStyle.Weekly;
+                    style = FilenameStyle.Weekly;
                     break;
                 default:
                     break;
             }
             
             if (Preferences != null) {
-                Preferences.SetFilenameStyle(num);
+                Preferences.SetFilenameStyle(style);
             }
             
             UpdateFilenameHint();
@@ -571,9 +570,9 @@ namespace App.Embedding
             if (preferences == null || SubtitleFilenamesMenu == null) {
                 return;
             }
-            int num = (int)preferences.GetFilenameStyle();
-            if (num >= 0 && num < SubtitleFilenamesMenu.ItemCount) {
-                SubtitleFilenamesMenu.SelectItem(num);
+            int index = (int)preferences.GetFilenameStyle();
+            if (index >= 0 && index < SubtitleFilenamesMenu.ItemCount) {
+                SubtitleFilenamesMenu.SelectItem(index);
             }
             UpdateFilenameHint();
             UpdateDownloadAllLanguages();
@@ -586,18 +585,18 @@ namespace App.Embedding
             }
             
             // Falls back to "en" for the example when no language is chosen.
-            var input = "en";
-            var array = Preferences.GetLanguages();
-            if (array != null && array.Length > 0) {
-                input = array[0];
+            var language = "en";
+            var languages = Preferences.GetLanguages();
+            if (languages != null && languages.Length > 0) {
+                language = languages[0];
             }
             
-            var input2 = SubtitleManager.FormatLanguage(input, Preferences.GetFilenameStyle());
+            var languageTag = SubtitleManager.FormatLanguage(language, Preferences.GetFilenameStyle());
             // For "video.mp4" with a language tag "en" the hint reads "video.mp4 → video.en.srt";
             // an empty tag gives "video.srt".
             var text = Path.GetFileNameWithoutExtension("video.mp4");
-            if (!string.IsNullOrEmpty(input2)) {
-                text = text + "." + input2;
+            if (!string.IsNullOrEmpty(languageTag)) {
+                text = text + "." + languageTag;
             }
             text += ".srt";
             SubtitleFilenamesHintLabel.StringValue = string.Format("{0} → {1}", new object[] { "video.mp4", text });
