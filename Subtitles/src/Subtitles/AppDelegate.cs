@@ -46,7 +46,7 @@ namespace Subtitles
 			mainWindowController.Window.MakeKeyAndOrderFront (this);
 			requests = new RequestsSource (mainWindowController, platform);
 			Core = new SubtitleManager (platform, requests);
-			Core.Filter = SubtitleLogger.CreateDefault ();
+			Core.Logger = SubtitleLogger.CreateDefault ();
 			Core.EncodingConverter = new App.Logging.TextEncodingConverter ();
 			requests.Manager = Core;
 			ApplyPreferences ();

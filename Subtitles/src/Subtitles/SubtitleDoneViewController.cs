@@ -269,13 +269,13 @@ namespace Subtitles
 					switch (matchingApps.Count) {
 					case 0:
 						var player = PlayerApp.GetDefaultApp ();
-						NSAlert appology = new NSAlert ();
-						appology.MessageText = string.Format ((Localizer.Localize ("Could not find any video players supported by {0}")), Localizer.Localize ("Subtitles"));
-						appology.InformativeText = string.Format ((Localizer.Localize ("Would you like to download {0}?")), player.Name);
-						appology.AlertStyle = NSAlertStyle.Informational;
-						var downloadButton = (NSButton)appology.AddButton (Localizer.Localize ("Download"));
-						appology.AddButton (Localizer.Localize ("No, thanks"));
-						appology.BeginSheetForResponse (NSApplication.SharedApplication.KeyWindow, (nint nResponse) => {
+						NSAlert alert = new NSAlert ();
+						alert.MessageText = string.Format (Localizer.Localize ("Could not find any video players supported by {0}"), Localizer.Localize ("Subtitles"));
+						alert.InformativeText = string.Format (Localizer.Localize ("Would you like to download {0}?"), player.Name);
+						alert.AlertStyle = NSAlertStyle.Informational;
+						var downloadButton = alert.AddButton (Localizer.Localize ("Download"));
+						alert.AddButton (Localizer.Localize ("No, thanks"));
+						alert.BeginSheetForResponse (NSApplication.SharedApplication.KeyWindow, (nint nResponse) => {
 							// The response is compared with the Tag that AddButton gave the
 							// Download button.
 							if (nResponse == downloadButton.Tag) {

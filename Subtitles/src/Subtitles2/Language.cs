@@ -9,8 +9,8 @@ namespace Subtitles2
 	{
 		private static Language[] _Languages;
 		
-		private readonly string MyId;
-		private readonly string MyLanguage;
+		private readonly string code;
+		private readonly string threeLetterCode;
 		/// <summary>
 		/// Codes are stored with "_" between language and region; changing Separator only alters
 		/// how Code is shown.
@@ -18,24 +18,24 @@ namespace Subtitles2
 		private static string Delimer = "_";
 		public static string Separator = Delimer;
 		
-		public Language(string Id, string Language){
-			this.MyId = Id;
-			this.MyLanguage = Language;
+		public Language(string code, string threeLetterCode){
+			this.code = code;
+			this.threeLetterCode = threeLetterCode;
 		}
 		
 		public string Code {
 			get {
 				// With Separator set to "-", "pt_BR" is reported as "pt-BR".
 				if (Separator != Delimer) {
-					return this.MyId.Replace (Delimer, Separator);
+					return this.code.Replace (Delimer, Separator);
 				} else {
-					return this.MyId;
+					return this.code;
 				}
 			}
 		}
 		public string ThreeLetterCode {
 			get {
-				return this.MyLanguage;
+				return this.threeLetterCode;
 			}
 		}
 		

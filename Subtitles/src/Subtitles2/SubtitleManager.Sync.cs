@@ -53,7 +53,7 @@ namespace Subtitles2
             }
 
             this.Languages = languages;
-            this.Filter = this.Filter;
+            this.Logger = this.Logger;
 
             this.LoadReplacements();
             this.FetchUsage();

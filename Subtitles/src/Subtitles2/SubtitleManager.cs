@@ -115,7 +115,7 @@ namespace Subtitles2
             return this.items.ToArray();
         }
 
-        public ILogWriter Filter
+        public ILogWriter Logger
         {
             get
             {
@@ -1628,25 +1628,25 @@ namespace Subtitles2
 
         private void Log(string format, params object[] args)
         {
-            if (this.Filter != null)
+            if (this.Logger != null)
             {
-                this.Filter.WriteInfo(format, args);
+                this.Logger.WriteInfo(format, args);
             }
         }
 
         private void LogWarning(string format, params object[] args)
         {
-            if (this.Filter != null)
+            if (this.Logger != null)
             {
-                this.Filter.WriteWarning(format, args);
+                this.Logger.WriteWarning(format, args);
             }
         }
 
         private void LogError(string format, params object[] args)
         {
-            if (this.Filter != null)
+            if (this.Logger != null)
             {
-                this.Filter.WriteError(format, args);
+                this.Logger.WriteError(format, args);
             }
         }
     }
