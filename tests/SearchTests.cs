@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Subtitles.Tests
 {
-	/// <summary>Find, download, clean and save subtitles, and the rules that rests on.</summary>
+	/// <summary>Find, download, clean and save subtitles, and the rules this rests on.</summary>
 	public class SearchTests
 	{
 		readonly AppFixture app = AppFixture.Instance;

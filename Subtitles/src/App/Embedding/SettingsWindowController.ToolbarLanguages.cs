@@ -67,7 +67,7 @@ namespace App.Embedding
 			/// </summary>
 			private string GetLanguage(nint row)
 			{
-				// Assumes Preferences is set and row is within the URL list.
+				// Assumes Preferences is set and row is within the language list.
 				return owner.Preferences.GetLanguages()[(int)row];
 			}
 
